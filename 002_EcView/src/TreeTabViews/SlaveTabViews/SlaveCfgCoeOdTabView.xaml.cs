@@ -1,0 +1,13 @@
+namespace EcView.TreeTabViews.SlaveTabViews
+{
+    /// <summary>
+    /// Interaction logic for SlaveCfgCoeOdTabView.xaml
+    /// </summary>
+    public partial class SlaveCfgCoeOdTabView 
+    {
+        public SlaveCfgCoeOdTabView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,13 @@
+namespace EcView.TreeTabViews.SlaveTabViews
+{
+    /// <summary>
+    /// Interaction logic for SlaveCfgXmlSlaveTabView.xaml
+    /// </summary>
+    public partial class SlaveCfgXmlSlaveTabView
+    {
+        public SlaveCfgXmlSlaveTabView()
+        {
+            InitializeComponent();
+        }
+    }
+}
