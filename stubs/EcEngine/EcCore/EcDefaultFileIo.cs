@@ -1,0 +1,7 @@
+// Stand-in for the engine (EcCore, package P1 of shared/gaps/engine.md): not the real engine.
+namespace EcCore
+{
+    public class EcDefaultFileIo
+    {
+    }
+}

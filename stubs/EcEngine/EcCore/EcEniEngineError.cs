@@ -1,0 +1,40 @@
+// Stand-in for the engine (EcCore, package P5 of shared/gaps/engine.md): not the real engine.
+namespace EcCore
+{
+    public enum EcEniEngineError
+    {
+        CircularConnectionDetected,
+        CommandFailed,
+        Communication,
+        CompoModuleConnectionDetected,
+        DataReading,
+        Failed,
+        FailedToConvertFromFixedSizeToNormalSize,
+        Fbus,
+        FbusPValueCommInitParm,
+        FbusRecvFrame,
+        FbusTimeout,
+        FbusTransFrame,
+        FileRead,
+        FileWriting,
+        IdentificationFailed,
+        InfoRequestRetryExceeded,
+        InitCommandChangeFailed,
+        InvalidObject,
+        MasterSettingsChangeNotSupported,
+        MaxSlaveChecked,
+        Mewtocol,
+        MewtocolCannotBeEmbedded,
+        MewtocolFramingError,
+        OnlineProhibited,
+        PdoAssignChangeFailed,
+        PdoAssignmentOperation,
+        PdoCannotChange,
+        PdoCannotDelete,
+        PingRequestRetryExceeded,
+        ProhibitedLoad,
+        Read,
+        SerializationFailed,
+        UnserializationFailed,
+    }
+}

@@ -1,0 +1,14 @@
+// Stand-in for the engine (EcCore, package P4 of shared/gaps/engine.md): not the real engine.
+namespace EcCore
+{
+    public class EcSlaveAoe
+    {
+        public class Diag
+        {
+        }
+
+        public class InitCmd
+        {
+        }
+    }
+}

@@ -1,0 +1,18 @@
+// Stand-in for the engine (EcCore, package P4 of shared/gaps/engine.md): not the real engine.
+namespace EcCore
+{
+    public class EcSlaveEscReg
+    {
+        public class Entry
+        {
+        }
+
+        public class EnumEntry
+        {
+        }
+
+        public class SubEntry
+        {
+        }
+    }
+}

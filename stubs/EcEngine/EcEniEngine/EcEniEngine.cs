@@ -1,0 +1,10 @@
+// Stand-in for the engine (EcEniEngine, package P5 of shared/gaps/engine.md): not the real engine.
+namespace EcEniEngine
+{
+    public class EcEniEngine
+    {
+        public class Restriction
+        {
+        }
+    }
+}

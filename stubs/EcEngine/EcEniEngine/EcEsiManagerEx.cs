@@ -1,0 +1,7 @@
+// Stand-in for the engine (EcEniEngine, package P5 of shared/gaps/engine.md): not the real engine.
+namespace EcEniEngine
+{
+    public class EcEsiManagerEx
+    {
+    }
+}

@@ -1,0 +1,12 @@
+// Stand-in for the engine (EcResources, package P1 of shared/gaps/engine.md): not the real engine.
+namespace EcResources
+{
+    public enum EiK
+    {
+        PdoEditDialogViewModelEditingPdo,
+        PdoEditDialogViewModelOverview,
+        PleaseWait,
+        ProgressCancelled,
+        QuestionDeletePdoEntry,
+    }
+}

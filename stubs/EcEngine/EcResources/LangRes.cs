@@ -1,0 +1,9 @@
+// Stand-in for the engine (EcResources, package P1 of shared/gaps/engine.md): not the real engine.
+namespace EcResources
+{
+    public enum LangRes
+    {
+        Cmd_MainExpert_Info_Applied,
+        Cnc_38,
+    }
+}

@@ -1,0 +1,17 @@
+// Stand-in for the engine (EcResources.Logger, package P1 of shared/gaps/engine.md): not the real engine.
+namespace EcResources.Logger
+{
+    public enum LogLevel
+    {
+        Alarm,
+        DEBUG,
+        EError,
+        EFatal,
+        Error,
+        IMPORTANT,
+        INFO,
+        Info,
+        WARN,
+        Warn,
+    }
+}
