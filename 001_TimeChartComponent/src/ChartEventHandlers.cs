@@ -1,6 +1,16 @@
 namespace TimeChartComponent
 {
     /// <summary>
+    /// チャートコンポーネントの各プロパティに変更点が発生したときに呼び出されるデリゲート
+    /// </summary>
+    public delegate void ChartPropertyChangedEventHandler(ChartDataProperty property, ChartPropertyChangedEventArgs e);
+
+    /// <summary>
+    /// カーソルパラメーター変更時呼ばれるイベント
+    /// </summary>
+    public delegate void CursorPropertyChangedEventHandler(CursorDataProperty property, CursorPropertyChangedEventArgs e);
+
+    /// <summary>
     /// シリーズパラメーター変更要求時に呼ばれるデリゲート
     /// </summary>
     public delegate void SeriesPropertyChangeRequestEventHandler(SeriesDataProperty sender, SeriesPropertyChangeRequestEventArgs e);

@@ -140,7 +140,7 @@ namespace TimeChartComponent {
                     if (this.scaleMinGrid > this.scaleMaxGrid) {
                         this.scaleMinGrid = this.scaleMaxGrid;
                         this.scaleMaxGrid = value;
-                        this.NotifyPropertyChanged("ScaleMaxValue");
+                        this.NotifyPropertyChanged("ScaleMaxGrid");
                     }
                 }
             }
@@ -159,7 +159,7 @@ namespace TimeChartComponent {
                     if (this.scaleMinGrid > this.scaleMaxGrid) {
                         this.scaleMaxGrid = this.scaleMinGrid;
                         this.scaleMinGrid = value;
-                        this.NotifyPropertyChanged("ScaleMinValue");
+                        this.NotifyPropertyChanged("ScaleMinGrid");
                     }
                 }
             }

@@ -138,6 +138,11 @@ namespace TimeChartComponent
         public enum DataTypes
         {
             Bit, Signed, Unsigned, Double, Single, Hex, Binary,
+            /// <summary>
+            /// No type (a blank series): no scale ticks are drawn. Last, so that the other
+            /// members keep their numbers.
+            /// </summary>
+            Empty,
         }
         public enum LabelModes { Hidden = 0, Narrow, Broad }
         /// <summary>
@@ -148,6 +153,19 @@ namespace TimeChartComponent
 
         //**************************************************
         public StringDataTable StringTable { get; private set; }
+
+        /// <summary>
+        /// The list behind Series. Clear() removes the series one by one from the end, so every
+        /// listener gets Remove events that carry the removed series and unhooks them; the Reset
+        /// of a plain ObservableCollection carries no OldItems.
+        /// </summary>
+        private class SeriesCollection : ObservableCollection<SeriesData>
+        {
+            protected override void ClearItems()
+            {
+                while (Count > 0) RemoveAt(Count - 1);
+            }
+        }
         #endregion
 
         //**************************************************
@@ -170,7 +188,7 @@ namespace TimeChartComponent
             Cursors = new CursorDataProperty();
             Cursors.PropertyChanged += Cursors_PropertyChanged;
 
-            Series = new ObservableCollection<SeriesData>();
+            Series = new SeriesCollection();
             Series.CollectionChanged += Series_CollectionChanged;
 
             // The constructor also stamps LastTime, so a MoveCursorPosition call within 100 ms of
@@ -434,7 +452,7 @@ namespace TimeChartComponent
             {
                 case "BackgroundColor": NotifyChartPropertyChanged((ChartDataProperty)sender, new ChartPropertyChangedEventArgs(ChartViewPropertyIndex.IndexOfBackgroundColor)); break;
                 case "ChartPanelColor": NotifyChartPropertyChanged((ChartDataProperty)sender, new ChartPropertyChangedEventArgs(ChartViewPropertyIndex.IndexOfChartPanelColor)); break;
-                case "fGridLineColor": NotifyChartPropertyChanged((ChartDataProperty)sender, new ChartPropertyChangedEventArgs(ChartViewPropertyIndex.IndexOfGridLineColor)); break;
+                case "GridLineColor": NotifyChartPropertyChanged((ChartDataProperty)sender, new ChartPropertyChangedEventArgs(ChartViewPropertyIndex.IndexOfGridLineColor)); break;
                 case "ScaleLineColor": NotifyChartPropertyChanged((ChartDataProperty)sender, new ChartPropertyChangedEventArgs(ChartViewPropertyIndex.IndexOfScaleLineColor)); break;
                 case "MessageColor": NotifyChartPropertyChanged((ChartDataProperty)sender, new ChartPropertyChangedEventArgs(ChartViewPropertyIndex.IndexOfMessageColor)); break;
                 // A change to the edge mode is copied into every series currently in the list, so

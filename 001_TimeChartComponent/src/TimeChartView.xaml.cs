@@ -141,7 +141,7 @@ namespace TimeChartComponent
             {new CommandKey(Key.Down, false,false), RequestCommands.Nothing},
             {new CommandKey(Key.Left, false,false), RequestCommands.Nothing},
             {new CommandKey(Key.Right, false,false), RequestCommands.Nothing},
-            {new CommandKey(Key.F3, false,false), RequestCommands.FindPrev},
+            {new CommandKey(Key.F3, false,false), RequestCommands.FindNext},
             {new CommandKey(Key.Home, false,false), RequestCommands.Nothing},
             {new CommandKey(Key.End, false,false), RequestCommands.Nothing},
             {new CommandKey(Key.Prior, false,false), RequestCommands.Nothing},
@@ -159,6 +159,18 @@ namespace TimeChartComponent
             // and YAxisScale, and wires the board's mouse and key handlers; every member below
             // relies on these fields having been set.
             InitializeComponent();
+
+            // The model's changes are relayed through the public events, and its series list is
+            // kept in step with the Y-axis scale and the chart board.
+            ChartData.ChartPropertyChanged += ChartData_ChartPropertyChanged;
+            ChartData.XAxisPropertyChanged += ChartData_XAxisPropertyChanged;
+            ChartData.YAxisPropertyChanged += ChartData_YAxisPropertyChanged;
+            ChartData.CursorPropertyChanged += ChartData_CursorPropertyChanged;
+            ChartData.SeriesPropertyChanged += ChartData_SeriesPropertyChanged;
+            ChartData.CollectionChanged += ChartData_CollectionChanged;
+
+            // The board's context-menu commands reach the host the same way as the key commands.
+            ChartBoard.FunctionRequest += ChartBoard_FunctionRequest;
         }
 
         /// <summary>
@@ -365,6 +377,16 @@ namespace TimeChartComponent
         }
 
         /// <summary>
+        /// Relays a command chosen in the board's context menu as FunctionRequest.
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void ChartBoard_FunctionRequest(object sender, FunctionRequestEventArgs e)
+        {
+            NotifyFunctionRequest(e.Command);
+        }
+
+        /// <summary>
         /// チャート系列コレクションの変更に対応する
         /// </summary>
         /// <param name="sender"></param>
@@ -396,10 +418,12 @@ namespace TimeChartComponent
                     if (e.OldItems != null)
                     {
                         // Unsubscribing before removal means a removed series' scale can no longer
-                        // raise edit requests through this view.
+                        // raise edit requests through this view, and its graph no longer follows
+                        // this chart's data.
                         foreach (SeriesData delData in e.OldItems)
                         {
                             delData.SeriesScale.ScaleDoubleClicked -= SeriesScale_ScaleDoubleClicked;
+                            delData.SeriesGraph.ChartData = null;
                             this.YAxisScale.RemoveItem(delData);
                             this.ChartBoard.RemoveItem(delData);
                         }
@@ -505,7 +529,7 @@ namespace TimeChartComponent
                         {
                             // Reached only with neither Ctrl nor Shift held; the table maps plain
                             // arrows, Home, End, PageUp and PageDown to Nothing, so they all
-                            // arrive here, while plain F3 was already raised as FindPrev.
+                            // arrive here, while plain F3 was already raised as FindNext.
                             switch (e.Key)
                             {
                                 // Up raises the Y view top position by one, and Down lowers it by

@@ -96,7 +96,7 @@ namespace TimeChartComponent {
                     NotifyPropertyChanged("XAxisViewGridCount");
 
                     //　XAxisTotalGridCountは「XAxisViewGridCount」に依存するので、XAxisViewGridCountが設定された場合、Bindingの都合上、明示的に変更通知送る必要あり
-                    if (Math.Ceiling((double)XAxisDataCount / (double)XAxisGridDataCount) < XAxisViewGridCount)
+                    if (Math.Ceiling((double)XAxisChartDataCount / (double)XAxisGridDataCount) < XAxisViewGridCount)
                         NotifyPropertyChanged("XAxisTotalGridCount");
 
                     // 表示終了位置の補正

@@ -96,8 +96,28 @@ namespace TimeChartComponent.Controls
             }
         }
 
+        /// <summary>
+        /// A series that joins a chart (ChartData set) is resampled and drawn at once, without
+        /// waiting for the next X-axis change or value.
+        /// </summary>
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+            if (e.Property == ChartDataProperty && e.NewValue != null)
+            {
+                SetValues();
+                DrawGraph();
+            }
+        }
+
         private void SetValues()
         {
+            // Outside a chart there is no X axis to sample by, so all values are kept.
+            if (ChartData == null)
+            {
+                ChartValues = Values.GetItems();
+                return;
+            }
             switch (ChartData.XAxis.XAxisUnitType)
             {
                 case TimeChartData.XAxisUnitTypes.SamplingNumber:
@@ -150,11 +170,11 @@ namespace TimeChartComponent.Controls
                             break;
                         case TimeChartData.DataTypes.Double:
                             range = Series.ScaleMaxValue / 10.0d - Series.ScaleMinValue / 10.0d;
-                            difference = Series.ScaleMaxValue / 10.0d - item.Value / 10.0d;
+                            difference = Series.ScaleMaxValue / 10.0d - Convert.ToDouble(item.Value) / 10.0d;
                             y = ActualHeight * (range != 0.0d ? difference / range : 1);
                             break;
                         case TimeChartData.DataTypes.Bit:
-                            y = item.Value != 0 ? 1 : ActualHeight - 2;
+                            y = Convert.ToDouble(item.Value) != 0 ? 1 : ActualHeight - 2;
                             break;
                         default:
                             range = Convert.ToDecimal(Series.ScaleMaxValue) - Convert.ToDecimal(Series.ScaleMinValue);

@@ -289,6 +289,7 @@ namespace TimeChartComponent.Controls
             while (yPosition <= BaseBoard.ActualHeight)
             {
                 Line g = new Line();
+                g.DataContext = this.ChartData;
                 g.SetBinding(Line.StrokeProperty, new Binding("ChartView.GridLineColor") { Converter = this.Resources["BrushConverter"] as ColorToBrushConverter });
                 g.SnapsToDevicePixels = true;
                 g.StrokeThickness = 0.2;

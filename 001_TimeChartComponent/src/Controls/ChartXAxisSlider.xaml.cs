@@ -183,7 +183,7 @@ namespace TimeChartComponent.Controls
         {
             double position = 0;
 
-            if (ChartData.XAxis.XAxisDataCount != 0)
+            if (ChartData.XAxis.SamplingTable.Count != 0)
             {
                 int dataIndex;
                 // Finds the first sampling entry at or past the number, or the last entry when the

@@ -98,7 +98,7 @@ namespace TimeChartComponent.Controls
                 string strDistance = DistanceValue.ToString("0.##") + DistanceUnit;
                 if (Width < Distance.ActualWidth)
                 {
-                    strDistance = "****************".Substring(0, strDistance.Length);
+                    strDistance = new string('*', strDistance.Length);
                 }
                 return (strDistance);
             }

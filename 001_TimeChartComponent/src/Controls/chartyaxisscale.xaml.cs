@@ -165,7 +165,7 @@ namespace TimeChartComponent.Controls
             {
                 // A label change repositions every bar, while a grid row change repositions only
                 // this series' bar.
-                case "ScaleMaxLable":
+                case "ScaleMaxLabel":
                 case "ScaleMinLabel":
                     DrawScale();
                     break;
