@@ -16,6 +16,12 @@ namespace EcEniEngine
 
         public class Device
         {
+            /// <summary>The ESI &lt;Device&gt; element this device was read from.</summary>
+            internal System.Xml.Linq.XElement Xml { get; set; }
+
+            public uint VendorId { get; set; }
+            public uint ProductCode { get; set; }
+            public uint RevisionNo { get; set; }
         }
 
         public class DeviceGroup
