@@ -1,9 +1,13 @@
 // Stand-in for the engine (EcResources, package P1 of shared/gaps/engine.md): not the real engine.
+// Text ids (int constants, used as LangMan[LangRes.x]), numbered by the stand-in from 7301.
 namespace EcResources
 {
-    public enum LangRes
+    /// <summary>
+    /// Text ids of the expert settings page.
+    /// </summary>
+    public static class LangRes
     {
-        Cmd_MainExpert_Info_Applied,
-        Cnc_38,
+        public const int Cmd_MainExpert_Info_Applied = 7301;
+        public const int Cnc_38 = 7302;
     }
 }
