@@ -208,7 +208,7 @@ namespace EcViewModel
         /// <param name="forGuiAccess">indicates GUI access, otherwise no GUI access</param>
         /// <param name="action">action with parameters</param>
         /// <param name="paramList">parameters</param>
-        public void ScheduleAction(bool forGuiAccess, Action<Object[]> action, Object[] paramList)
+        public void ScheduleAction(bool forGuiAccess, Action<Object[]> action, params Object[] paramList)
         {
             if (forGuiAccess)
             {

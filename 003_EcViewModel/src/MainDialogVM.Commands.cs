@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using EcEniEngine;
-using EcViewModel.JsonSettings;
 using System.Collections.Generic;
 using EcViewModel.TreeVM;
 using System.Windows.Data;
@@ -239,7 +238,7 @@ namespace EcViewModel
         {
             EditEmiFilesDialogViewModel editEmiFilesDialogViewModel = new EditEmiFilesDialogViewModel(this);
             ServiceLocator.Resolve<IDialogService>().ShowDialog(this, editEmiFilesDialogViewModel);
-            if (editEmiFilesDialogViewModel.DialogResult != DialogResult.OK)
+            if (editEmiFilesDialogViewModel.DialogResult != DialogResult.EOk)
             {
                 return;
             }

@@ -12,7 +12,6 @@ using EcResources.Language;
 using EcResources.Logger;
 using EcViewModel.ItemVM;
 using EcViewModel.TreeVM;
-using EcViewModel.Util;
 using EcViewPlugin;
 using Microsoft.Win32;
 

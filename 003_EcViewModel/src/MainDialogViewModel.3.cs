@@ -12,15 +12,12 @@ using EcViewModel.TreeVM;
 using System.ComponentModel;
 using System.Windows;
 using EcCore;
-using EcViewModel.ControlDialogs;
 using System.Diagnostics;
-using EcViewModel.IoViewer;
 using System.Xml.Linq;
 using System.Windows.Input;
 using System.Windows.Forms;
 using EcResources.Files;
 using EcViewModel.TreeTabVM.SlaveVM;
-using EcViewModel.TreeRootTabVM;
 using System.Diagnostics.CodeAnalysis;
 
 namespace EcViewModel
@@ -604,7 +601,7 @@ namespace EcViewModel
 
             menuItems.Add(n_helpMenu);
 
-            PluginManager.UpdateMenu(EcViewPlugin.EcViewPluginBase.EMenuType.StartUp, Menu);
+            PluginManager.UpdateMenu(EcViewPlugin.EcViewPluginBase.EMenuType.EMain, Menu);
 
             // Remove the discard and save exit items if all exit items are still in the file menu
             if (n_fileMenu.MenuItems.Contains(discardMenuItem) && n_fileMenu.MenuItems.Contains(saveAndExitMenuItem) && n_fileMenu.MenuItems.Contains(exitMenuItem))

@@ -11,7 +11,6 @@ using EcResources.Logger;
 using EcEniEngine;
 using EcResources.TextResources;
 using EcBase;
-using EcViewModel.JsonSettings;
 using System.Linq;
 
 namespace EcViewModel
@@ -249,7 +248,7 @@ namespace EcViewModel
                     DeviceViewModel deviceVm = node as DeviceViewModel;
                     if (deviceVm != null)
                     {
-                        PluginManager.EditCustomProperties(deviceVm.Device.Device);
+                        PluginManager.EditCustomProperties(deviceVm.Device.Device, CurrOpMode == OperationMode.EDiagnose);
                     }
                 }
 
@@ -459,7 +458,7 @@ namespace EcViewModel
             }
             OnCurrentChanged(CollectionViewSource.GetDefaultView(Workspaces), null);
 
-            OnPropertyChanged();
+            OnPropertyChanged(String.Empty);
         }
 
         public void ForceGuiRefresh()

@@ -20,13 +20,8 @@ using EcResources.ExtFuncs;
 using EcSerializer;
 using EcViewModel.TreeVM;
 using EcViewModel.DialogsVM;
-using EcViewModel.ViewPlugin;
-using EcViewModel.ControlsVM;
-using EcViewModel.ChartsVM;
-using EcViewModel.ChartJogVM;
 using static EcResources.EcFuncs;
-using EcCore.EcSlaveVariables;
-using EcViewModel.TreeVM.Folder;
+using static EcCore.EcSlaveVariables;
 
 namespace EcViewModel
 {

@@ -8,15 +8,13 @@ using System.Threading;
 
 using EcCore;
 using EcResources;
-using EcResources.EcFuncs;
+using static EcResources.EcFuncs;
 using EcEniEngine;
 using EcViewModel.TreeVM;
 using EcViewModel.DialogsVM;
 using EcViewModel.ItemVM;
 using EcResources.Language;
 using EcResources.LangItem;
-using EcViewModel.Slaves;
-using EcViewModel.Slaves.NominalData;
 
 namespace EcViewModel
 {
@@ -39,7 +37,7 @@ namespace EcViewModel
         /// <summary>
         /// 診断モード時の並行処理を行うためのワーカースレッド
         /// </summary>
-        private static System.ComponentModel.BackgroundWorker m_worker = new System.ComponentModel.BackgroundWorker() { WorkerSupportsCancellation = true };
+        private System.ComponentModel.BackgroundWorker m_worker = new System.ComponentModel.BackgroundWorker() { WorkerSupportsCancellation = true };
         private static AutoResetEvent m_evComplete = new AutoResetEvent(false);
 
         #endregion

@@ -8,7 +8,6 @@
  */
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.DataAnnotations;
 using System.Windows;
 using System.Xml.Serialization;
 using System.Timers;
@@ -25,7 +24,6 @@ using EcCore.SourceScript.Variable_Owner;
 using EcResources.Language;
 using EcResources.Logger;
 using EcResources.ViewModel;
-using EcView.Plugin;
 
 using EcViewModel.TreeVM;
 using EcViewModel.DialogsVM;
@@ -111,27 +109,6 @@ namespace EcViewModel
         {
             public ushort axisNo;
             public Boolean isEncorder;
-        }
-        /// <summary>
-        /// The nested arrays form a tree: a layout holds masters, each master holds slaves, and
-        /// each slave pairs a system name with a display name. In a default instance master is
-        /// null, as is each nested slave array, so walking it needs null checks.
-        /// </summary>
-        public struct TNameFileLayout
-        {
-            public string reflectName;
-
-            public TMaster[] master;
-
-            public struct TMaster
-            {
-                public TSlave[] slave;
-            }
-            public struct TSlave
-            {
-                public string systemName;
-                public string dispName;
-            }
         }
 
     }

@@ -24,7 +24,7 @@ using EcViewModel.TreeTabVM.SlaveVM;
 using EcViewModel.TreeTabVM.SlotVM;
 
 using EcViewModel.TreeVM;
-using EcViewPlugin.EcViewPluginTopologyControl;
+using static EcViewPlugin.EcViewPluginTopologyControl;
 using Res = EcResources;
 
 namespace EcViewModel

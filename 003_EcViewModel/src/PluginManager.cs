@@ -16,7 +16,6 @@ using EcCore;
 using EcEniEngine;
 using EcResources;
 using EcViewModel.ItemVM;
-using EcViewModel.Properties;
 using EcViewModel.TreeTabVM.RootVM;
 using EcViewModel.TreeVM;
 using EcViewPlugin;
@@ -32,6 +31,17 @@ namespace EcViewModel
 		private MainDialogViewModel n_mainDialogVm;
 		private EcViewPluginTopologyControl n_topologyPlugin;
 		private bool n_topologyPluginLoaded = false;
+
+		/// <summary>
+		/// Kind of the selected tree node, which decides the plug-in tab pages shown
+		/// (ShowInMasterMode, ShowInSlaveMode, ShowInMdpMode of the plug-in's user control).
+		/// </summary>
+		public enum ETreeType
+		{
+			Device = 0,
+			Slave = 1,
+			MdpSlot = 2
+		}
 
 		public EcViewPluginTopologyControl TopologyPlugin
 		{
@@ -72,7 +82,7 @@ namespace EcViewModel
 		{
 			foreach (Plugin plugin in _PLUGINS.Where(plugin => plugin.Workspaces.Any(pluginWs => pluginWs.WorkspaceVm == workspace)))
 			{
-				return plugin.Main.FindViewByTabViewModel(workspace);
+				return plugin.Main.FindViewByTabViewModel(workspace) as ViewModelBase;
 			}
 			return workspace;
 		}
@@ -146,14 +156,14 @@ namespace EcViewModel
 			}
 		}
 
-		public void UpdateWorkspaces(ObservableCollection<WorkspaceViewModel> workspaces, int masterMode, bool configMode, bool expertMode)
+		public void UpdateWorkspaces(ObservableCollection<WorkspaceViewModel> workspaces, ETreeType masterMode, bool configMode, bool expertMode)
 		{
 			foreach (Plugin plugin in _PLUGINS)
 			{
 				foreach (PluginWorkspace pluginWs in plugin.Workspaces)
 				{
-					if ((!pluginWs.ShowInMasterMode || masterMode != 0) && (!pluginWs.ShowInSlaveMode || masterMode != 1) &&
-						(!pluginWs.ShowInMdpMode || masterMode != 2))
+					if ((!pluginWs.ShowInMasterMode || masterMode != ETreeType.Device) && (!pluginWs.ShowInSlaveMode || masterMode != ETreeType.Slave) &&
+						(!pluginWs.ShowInMdpMode || masterMode != ETreeType.MdpSlot))
 					{
 						continue;
 					}
@@ -357,7 +367,7 @@ namespace EcViewModel
 
 		public object ExecuteCmd(EcCmd cmd, object[] data)
 		{
-			if (cmd == EcCmd.RequestConnection)
+			if (cmd == EcCmd.ELoadConfiguration)
 			{
 				string cfgFile = (string) data[0];
 				string niFile = (data.Length > 1) ? (string) data[1] : null;
@@ -501,7 +511,7 @@ namespace EcViewModel
 				}
 				return result;
 			}
-			if (cmd == EcCmd.GenerateEniAndLoadCfg)
+			if (cmd == EcCmd.EExportEni)
 			{
 				string niFile = (string) data[0]; // .ni
 				if (n_mainDialogVm.GetFirstDevice().GenerateEni(niFile, false, true))
@@ -509,38 +519,38 @@ namespace EcViewModel
 					n_mainDialogVm.SaveEcNadFile(niFile);
 				}
 			}
-			if (cmd == EcCmd.ExportProcessVariables)
+			if (cmd == EcCmd.EExportProcessVariables)
 			{
 				string outCfgFile = (string) data[0];
 				string exportFile = (string) data[1];
 				n_mainDialogVm.ExportProcessVariables(n_mainDialogVm.GetFirstDevice(), outCfgFile, exportFile);
 			}
-			if (cmd == EcCmd.AutoScan)
+			if (cmd == EcCmd.EScanBus)
 			{
 				n_mainDialogVm.ScanBus();
 				return n_mainDialogVm.GetFirstDevice().Device.Device.Slaves.Count > 0;
 			}
-			if (cmd == EcCmd.AutoState)
+			if (cmd == EcCmd.EEnableDiagMode)
 			{
 				return n_mainDialogVm.SetMode(OperationMode.EDiagnose);
 			}
-			if (cmd == EcCmd.Exit)
+			if (cmd == EcCmd.EExit)
 			{
 				int exitCode = data != null ? (int) data[0] : 0;
 				n_mainDialogVm.ApplicationExitCode = exitCode;
 				n_mainDialogVm.Exit();
 			}
-			if (cmd == EcCmd.HideToolbar)
+			if (cmd == EcCmd.EHideToolBar)
 			{
 				n_mainDialogVm.ToolBar.Show = false;
 			}
-			if (cmd == EcCmd.GetEmiSetting || cmd == EcCmd.SetEmiSetting)
+			if (cmd == EcCmd.ESetGlobalEmiFeature || cmd == EcCmd.ESetEmiFeature)
 			{
 				string[] xmlpath = ((string) data[0]).Split('.');
 				string value = (string) data[1];
 				uint valInt;
 				// hack: change cycle time of device
-				if (cmd == EcCmd.SetEmiSetting && data[0].Equals("Master.CycleTime.Value") && uint.TryParse(value, out valInt))
+				if (cmd == EcCmd.ESetEmiFeature && data[0].Equals("Master.CycleTime.Value") && uint.TryParse(value, out valInt))
 				{
 					EcDevice device = n_mainDialogVm.SelectedDeviceTreeNodeRecursive.Device.Device;
 					device.SettingsData.CycleTimeUs = valInt;
@@ -549,7 +559,7 @@ namespace EcViewModel
 
 				// get list of all devices
 				List<EcEmi> devices;
-				if (cmd == EcCmd.GetEmiSetting)
+				if (cmd == EcCmd.ESetGlobalEmiFeature)
 				{
 					devices = EcEmiManager.Instance.Emis;
 				}
@@ -619,7 +629,7 @@ namespace EcViewModel
 				}
 			}
 
-			if (cmd == EcCmd.GetPdoPropertyList)
+			if (cmd == EcCmd.EGetEditCustomProperties)
 			{
 				VariableViewModel vm = data[0] as VariableViewModel;
 				if (vm != null)
@@ -627,7 +637,7 @@ namespace EcViewModel
 					return new EcViewEditCustomProperties(vm.CustomProperties, vm.ProcessVariable, vm);
 				}
 			}
-			if (cmd == EcCmd.VerifyDependencies)
+			if (cmd == EcCmd.EUpdateDependencies)
 			{
 				if (n_mainDialogVm != null)
 				{
@@ -641,7 +651,7 @@ namespace EcViewModel
 					}
 				}
 			}
-			if (cmd == EcCmd.PrintMessage)
+			if (cmd == EcCmd.ELogMsg)
 			{
 				string msg = data[0] as string;
 				int type = data.Length > 1 ? (int) data[1] : 0;
@@ -658,7 +668,7 @@ namespace EcViewModel
 					}
 				}
 			}
-			if (cmd == EcCmd.GetTreeVisualizer)
+			if (cmd == EcCmd.EGetViewTreeVisualizer)
 			{
 				if (n_mainDialogVm != null && n_mainDialogVm.SelectedSlaveTreeNode != null)
 				{
@@ -669,7 +679,7 @@ namespace EcViewModel
 					return new EcViewTreeVisualizer(n_mainDialogVm.SelectedDeviceTreeNodeRecursive.RootSlaveVm.Slave);
 				}
 			}
-			if (cmd == EcCmd.SetSetting)
+			if (cmd == EcCmd.ESetViewModelSettings)
 			{
 				string key = data[0] as string;
 				if (key.Equals("UseWelcomePage"))
@@ -692,7 +702,7 @@ namespace EcViewModel
 					ViewModelSettings.UseWutMode = (bool) data[1];
 				}
 			}
-			if (cmd == EcCmd.GetSetting)
+			if (cmd == EcCmd.EGetDirPath)
 			{
 				string key = data[0] as string;
 				if (key.Equals("InstallDir"))

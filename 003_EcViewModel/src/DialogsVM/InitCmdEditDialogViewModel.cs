@@ -4,7 +4,7 @@ using System.Linq;
 using System.Collections;
 using System.Windows.Input;
 using EcCore.EcSlaveEsi;
-using EcCore.EcSlaveCoe;
+using static EcCore.EcSlaveCoe;
 using EcResources.Logger;
 using EcViewModel.DialogService;
 using EcViewModel.ItemVM;

@@ -191,7 +191,7 @@ namespace EcViewModel.DialogsVM
 
         public void Init(EcSlave slave, bool isOutput, ReadOnlyCollection<PdoEntry> pdoEntries)
         {
-            Dictionary = new CoeOdViewModel(null, null, slave, null, isOutput ? CoeOdViewModel.CoeOdFilter.EOutputs : CoeOdViewModel.CoeOdFilter.EInputs);
+            Dictionary = new CoeOdViewModel(null, null, slave, null, isOutput ? CoeOdViewModel.CoeOdFilter.ERx : CoeOdViewModel.CoeOdFilter.ETx);
             Dictionary.UpdateOds();
 
             n_datatypes = slave.CoeGenOdDataTypes();

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Input;
 using System.Windows;
-using EcViewModel.ViewService;
 
 namespace EcViewModel.ItemVM
 {

@@ -233,7 +233,7 @@ namespace EcViewModel.ItemVM
 
         public void Import()
         {
-            if (!_DEVICE_VM.PdoOrMdpScan(_SLAVE, preselect:false))
+            if (!_DEVICE_VM.PdoOrMdpScan(_SLAVE, pdoScan:false))
                 return;
             _MAIN_DIALOG_VM.ForceGuiRefresh();
         }

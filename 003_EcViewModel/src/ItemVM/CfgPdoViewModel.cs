@@ -763,7 +763,7 @@ namespace EcViewModel.ItemVM
             dlg_vm.Init();
             IDialogService dialog_svr = ServiceLocator.Resolve<IDialogService>();
             dialog_svr.ShowDialog(_MAIN_DIALOG_VM, dlg_vm);
-            if (dlg_vm.DialogResult != DialogResult.OK)
+            if (dlg_vm.DialogResult != DialogResult.EOk)
             {
                 return false;
             }

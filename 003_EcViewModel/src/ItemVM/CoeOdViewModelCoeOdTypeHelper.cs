@@ -1,6 +1,6 @@
 using System.Windows;
 using EcCore;
-using EcCore.EcSlaveCoe;
+using static EcCore.EcSlaveCoe;
 using EcResources;
 
 namespace EcViewModel.ItemVM

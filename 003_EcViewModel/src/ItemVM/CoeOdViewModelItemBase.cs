@@ -2,7 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Windows.Input;
 using EcCore;
-using EcCore.EcSlaveCoe;
+using static EcCore.EcSlaveCoe;
 using EcResources;
 using EcViewModel.TreeVM;
 

@@ -4,7 +4,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using EcCore;
 using EcResources;
-using EcViewModel.Dialogs;
 using EcViewModel.DialogsVM;
 
 namespace EcViewModel.ItemVM

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Input;
 using EcCore;
 using EcResources;
-using EcViewModel.Dialogs;
 
 namespace EcViewModel.ItemVM
 {

@@ -4,9 +4,8 @@ using System.IO;
 using System.Windows;
 using System.Windows.Threading;
 using EcCore;
-using EcGuiDevice;
+using static EcViewModel.EcGuiDevice;
 using EcResources;
-using EcViewModel.Dialogs;
 
 namespace EcViewModel.ItemVM
 {

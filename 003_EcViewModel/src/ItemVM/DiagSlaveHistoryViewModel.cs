@@ -7,7 +7,7 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using EcBase;
 using EcCore;
-using EcGuiDevice;
+using static EcViewModel.EcGuiDevice;
 using EcResources;
 using EcResources.Language;
 using EcViewModel.DialogsVM;

@@ -16,8 +16,6 @@ namespace EcViewModel.ItemVM
     using DialogService;
     using DialogsVM;
     using EcViewPlugin;
-    using EcViewPlugin.Properties;
-    using Settings;
     using TreeVM;
 
     /*-------------------------------------------------------------------------
@@ -556,7 +554,7 @@ namespace EcViewModel.ItemVM
 
             service.ShowDialog(_DEVICEVM.MainDialogVm, vm);
 
-            if (vm.DialogResult != DialogResult.Ok)
+            if (vm.DialogResult != DialogResult.EOk)
             {
                 return;
             }

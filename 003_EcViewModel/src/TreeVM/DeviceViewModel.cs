@@ -2851,6 +2851,22 @@ namespace EcViewModel.TreeVM
             BuildDiagModeContextMenu();
         }
 
+        /// <summary>
+        /// Rebuilds the configuration and diagnosis context menus, whose entries depend on state that
+        /// changes after construction (plug-in menu entries, the EniBuilder and ESI2C export switches,
+        /// the clipboard), and shows the menu of the current operation mode again.
+        /// </summary>
+        /// <param name="propertyName">Property to announce afterwards; empty announces all of them.</param>
+        public void UpdateContextMenus(string propertyName)
+        {
+            _CFG_CONTEXT_MENU.MenuItems.Clear();
+            _DIAG_CONTEXT_MENU.MenuItems.Clear();
+
+            BuildContextMenu();
+            OnOperationModeSwitch(MainDialogVm.CurrOpMode);
+            OnPropertyChanged(propertyName);
+        }
+
         private void BuildCfgExpertMenu()
         {
             n_cfgExpertMenuSeparator = new MenuItemViewModel
@@ -2895,7 +2911,7 @@ namespace EcViewModel.TreeVM
             });
 
             MainDialogVm.PluginManager.UpdateMenu(
-                EcViewPlugin.EcViewPluginBase.EMenuType.EView_MT_Tree_Diagnose, _DIAG_CONTEXT_MENU);
+                EcViewPlugin.EcViewPluginBase.EMenuType.EDiagDevice, _DIAG_CONTEXT_MENU);
         }
 
         private void BuildCfgModeContextMenu()
@@ -2985,7 +3001,7 @@ namespace EcViewModel.TreeVM
             });
 
             this.MainDialogVm.PluginManager.UpdateMenu(
-                EcViewPlugin.EcViewPluginBase.EMenuType.EView_MT_Tree_Configure, _CFG_CONTEXT_MENU);
+                EcViewPlugin.EcViewPluginBase.EMenuType.EConfigDevice, _CFG_CONTEXT_MENU);
         }
 
         private void ToggleCfgExpertMenu()

@@ -566,11 +566,11 @@ namespace EcViewModel.TreeVM
 
         private EcCore.EcSlaveMdp.ModuleEntry CallSlaveSelectDialog(bool append)
         {
-            var vmSlaveSelect = new SlaveSelectDialogViewModel(MainDialogVm.AppInstance.EniEngine) { Mode = append ? SlaveSelectDialogViewModel.EMode.ESelectAppend : SlaveSelectDialogViewModel.EMode.ESelectAssign, Slave = ParentVm.Slave, SlotVm = SlotVm };
+            var vmSlaveSelect = new SlaveSelectDialogViewModel(MainDialogVm.AppInstance.EniEngine) { Mode = append ? SlaveSelectDialogViewModel.EMode.EMdpSelectAppend : SlaveSelectDialogViewModel.EMode.EMdpSelectInsert, Slave = ParentVm.Slave, SlotVm = SlotVm };
             vmSlaveSelect.Init();
             DialogService.ServiceLocator.Resolve<IDialogService>().ShowDialog(MainDialogVm, vmSlaveSelect);
 
-            if (vmSlaveSelect.DialogResult != SlaveSelectDialogViewModel.EDialogResult.EOk)
+            if (vmSlaveSelect.DialogResult != DialogService.DialogResult.EOk)
                 return null;
 
             foreach (var module in ParentVm.MdpData.Modules)
@@ -583,7 +583,7 @@ namespace EcViewModel.TreeVM
 
         public override void OnOperationModeSwitch(OperationMode mode)
         {
-            MenuItemViewModel vm = mode == OperationMode.ECfg ? _CFG_CONTEXT_MENU : _DIAG_CONTEXT_MENU;
+            MenuItemViewModel vm = mode == OperationMode.EConfig ? _CFG_CONTEXT_MENU : _DIAG_CONTEXT_MENU;
 
             ContextMenu.MenuItems.Clear();
             foreach (var item in vm.MenuItems)

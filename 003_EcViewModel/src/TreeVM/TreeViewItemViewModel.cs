@@ -44,7 +44,7 @@ namespace EcViewModel.TreeVM
         #endregion
 
         #region M_Variables
-        private readonly TreeViewItemViewModel _PARENT;
+        private TreeViewItemViewModel n_parent;
         private bool n_isExpanded;
         private string n_text;
         private BitmapImage n_icon;
@@ -57,20 +57,25 @@ namespace EcViewModel.TreeVM
         /// <param name="parent">The parent node; null for a top node.</param>
         protected TreeViewItemViewModel(TreeViewItemViewModel parent)
         {
-            _PARENT = parent;
+            n_parent = parent;
             n_text = string.Empty;
         }
         #endregion
 
         #region Properties
         /// <summary>
-        /// The parent node; null for a top node.
+        /// The parent node; null for a top node. A derived node sets it when a node is reused
+        /// below another parent (the slave tree rebuilt in another tree style).
         /// </summary>
         public TreeViewItemViewModel Parent
         {
             get
             {
-                return _PARENT;
+                return n_parent;
+            }
+            protected set
+            {
+                n_parent = value;
             }
         }
 
@@ -82,7 +87,7 @@ namespace EcViewModel.TreeVM
         {
             get
             {
-                TreeViewItemViewModel root = _PARENT;
+                TreeViewItemViewModel root = n_parent;
                 while (root != null && root.Parent != null)
                 {
                     root = root.Parent;
@@ -108,9 +113,9 @@ namespace EcViewModel.TreeVM
                     OnPropertyChanged("IsExpanded");
                 }
 
-                if (n_isExpanded && _PARENT != null)
+                if (n_isExpanded && n_parent != null)
                 {
-                    _PARENT.IsExpanded = true;
+                    n_parent.IsExpanded = true;
                 }
             }
         }
