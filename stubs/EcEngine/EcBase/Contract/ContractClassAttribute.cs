@@ -1,7 +1,17 @@
 // Stand-in for the engine (EcBase.Contract, package P1 of shared/gaps/engine.md): not the real engine.
+// Marks an interface with the class that holds its contracts; nothing reads it at run time.
+using System;
+
 namespace EcBase.Contract
 {
-    public class ContractClassAttribute : System.Attribute
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Delegate, AllowMultiple = false, Inherited = false)]
+    public class ContractClassAttribute : Attribute
     {
+        public ContractClassAttribute(Type typeContainingContracts)
+        {
+            TypeContainingContracts = typeContainingContracts;
+        }
+
+        public Type TypeContainingContracts { get; private set; }
     }
 }
