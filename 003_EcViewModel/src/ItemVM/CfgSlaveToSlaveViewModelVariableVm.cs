@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Media.Imaging;
 using EcCore;
-using EcGuiDevice;
 using EcResources;
 using EcViewModel.TreeVM;
-using EcViewModel.Util;
 
 namespace EcViewModel.ItemVM
 {
@@ -46,7 +44,22 @@ namespace EcViewModel.ItemVM
         /// </summary>
         public EcMasterSlaveToSlaveCopy.EcCoreSlaveToSlaveCopyLink Link   { get; set; }
 
-        public Double Opacity { get; set; }
+        /// <summary>
+        /// 1 for a variable that can be linked to the current selection, less for one that cannot.
+        /// </summary>
+        public Double Opacity
+        {
+            get { return n_opacity; }
+            set
+            {
+                if (n_opacity != value)
+                {
+                    n_opacity = value;
+                    OnPropertyChanged("Opacity");
+                }
+            }
+        }
+        private Double n_opacity;
 
         public CfgSlaveToSlaveViewModelVariableVm()
         {

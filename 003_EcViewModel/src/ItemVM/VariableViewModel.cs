@@ -272,7 +272,14 @@ namespace EcViewModel.ItemVM
 
 		public string ToListSelectionItem()
 		{
-			return string.Format("{0:D4}-0x{1:X4}-0x{2:X4}-{3:00}", Parent.GetSlave().Address, Pdo.Index, PdoEntry.Index, PdoEntry.Subindex);
+			// Gap entries may have no PDO entry; the master's process image has no slave of its own
+			EcSlave slave = (ProcessVariable != null && ProcessVariable.Parent != null) ? ProcessVariable.Parent.Slave : Parent.GetSlave();
+			return string.Format("{0:D4}-0x{1:X4}-0x{2:X4}-{3:00}-{4}",
+				slave != null ? (object)slave.Address : 0,
+				Pdo != null ? Pdo.Index : 0,
+				PdoEntry != null ? PdoEntry.Index : 0,
+				PdoEntry != null ? PdoEntry.Subindex : null,
+				VariableName);
 		}
 
 		public void UpdateListSelectionItem(ListSelectionHelper.IItem item)
