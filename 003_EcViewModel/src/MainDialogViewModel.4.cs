@@ -530,7 +530,7 @@ namespace EcViewModel
                 }
                 else if(tabViewModel is SlaveCfgEoETabViewModel)
                 {
-                    return null;
+                    return slaveVM.ViewModels["InitCmds"];
                 }
                 else if(tabViewModel is SlaveCfgMdpTabViewModel)
                 {
