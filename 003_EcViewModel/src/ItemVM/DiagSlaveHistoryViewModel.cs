@@ -299,7 +299,7 @@ namespace EcViewModel.ItemVM
                 return;
             }
 
-            if (this.WriteCoeHistory(this._SLAVE != null ? this._SLAVE.Address : (ushort)0, etask, value))
+            if (this.WriteCoeHistory(this._SLAVE != null ? (ushort)this._SLAVE.Address : (ushort)0, etask, value))
             {
                 this.SelectedTask = this.Tasks[0];
                 Update();

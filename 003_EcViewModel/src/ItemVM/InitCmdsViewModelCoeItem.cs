@@ -148,7 +148,7 @@ namespace EcViewModel.ItemVM
 
             DialogService.ServiceLocator.Resolve<IDialogService>().ShowDialog(Parent.MainVm, initCmdToWrite);
 
-            if (initCmdToWrite.DialogResult != MessageBoxResult.OK)
+            if (initCmdToWrite.DialogResult != DialogService.DialogResult.EOk)
                 return false;
 
             coeObject.Data = initCmdToWrite.IsValueEnabled ? EcSlaveCoe.OdTypeHelper.ConvertStringToByteArray(initCmdToWrite.InitCmdValueAsString) : null;
