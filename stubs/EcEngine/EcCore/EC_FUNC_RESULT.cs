@@ -1,8 +1,13 @@
 // Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// Results of the host's master functions (the Delegate* calls of the view model return int): constants, so
+// that int results compare with them.
 namespace EcCore
 {
-    public enum EC_FUNC_RESULT
+    public static class EC_FUNC_RESULT
     {
-        EC_FUNC_RESULT_NO_ERROR,
+        public const int EC_FUNC_RESULT_NO_ERROR = 0;
+
+        /// <summary>The function failed (any other value is an error too).</summary>
+        public const int EC_FUNC_RESULT_ERROR = 1;
     }
 }

@@ -1,4 +1,5 @@
 // Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// Errors the engine reports through EcAppInstance.ErrorEvent.
 namespace EcCore
 {
     public enum EcCoreError

@@ -1,24 +1,26 @@
 // Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// EtherCAT states with their AL state codes, so that states compare in order (INIT < PREOP < SAFEOP < OP).
+// Names that mean the same state share one value.
 namespace EcCore
 {
     public enum EcEtherCatState
     {
-        EEcEtherCatStateBootstrap,
-        EEcEtherCatStateInit,
-        EEcEtherCatStateOperational,
-        EEcEtherCatStatePreOperational,
-        EEcEtherCatStateSafeOperational,
-        EEcEtherCatStateUnknown,
-        Init,
-        Invalid,
-        Op,
-        Operational,
-        PreOperational,
-        Preop,
-        SafeOperational,
-        Safeop,
-        eOP,
-        ePREOP,
-        eSAFEOP,
+        EEcEtherCatStateUnknown = 0,
+        Invalid = EEcEtherCatStateUnknown,
+        EEcEtherCatStateInit = 1,
+        Init = EEcEtherCatStateInit,
+        EEcEtherCatStatePreOperational = 2,
+        PreOperational = EEcEtherCatStatePreOperational,
+        Preop = EEcEtherCatStatePreOperational,
+        ePREOP = EEcEtherCatStatePreOperational,
+        EEcEtherCatStateBootstrap = 3,
+        EEcEtherCatStateSafeOperational = 4,
+        SafeOperational = EEcEtherCatStateSafeOperational,
+        Safeop = EEcEtherCatStateSafeOperational,
+        eSAFEOP = EEcEtherCatStateSafeOperational,
+        EEcEtherCatStateOperational = 8,
+        Operational = EEcEtherCatStateOperational,
+        Op = EEcEtherCatStateOperational,
+        eOP = EEcEtherCatStateOperational,
     }
 }

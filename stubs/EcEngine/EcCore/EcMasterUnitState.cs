@@ -1,13 +1,14 @@
 // Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// State of the connection to the master unit. Names that mean the same state share one value.
 namespace EcCore
 {
     public enum EcMasterUnitState
     {
+        Undefined,
         Disconnected,
         EInitialising,
-        OPERATIONAL,
-        Operation,
         Ready,
-        Undefined,
+        Operation,
+        OPERATIONAL = Operation,
     }
 }

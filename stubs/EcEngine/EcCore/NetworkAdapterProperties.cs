@@ -1,7 +1,21 @@
 // Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// A network adapter of this computer a master can use.
+using System.Net.NetworkInformation;
+
 namespace EcCore
 {
     public class NetworkAdapterProperties
     {
+        internal NetworkAdapterProperties(NetworkInterface adapter)
+        {
+            NetworkAdapter = adapter;
+        }
+
+        public NetworkInterface NetworkAdapter { get; private set; }
+
+        public override string ToString()
+        {
+            return NetworkAdapter.Name + " (" + NetworkAdapter.Description + ")";
+        }
     }
 }
