@@ -337,8 +337,7 @@ namespace EcCore
             WriteWord(0x0008, (ushort)(xml.Child("Dc") != null ? 0x0004 : 0x0000)); // ESC features: DC
             WriteWord(0x0010, (ushort)BusSlave.Address);           // configured station address
             WriteWord(0x0012, (ushort)(n_eeprom[8] | (n_eeprom[9] << 8))); // station alias (EEPROM word 4)
-            // DL status: PDI operational, link and communication on port 0, the other ports closed
-            WriteWord(0x0110, 0x5611);
+            WriteWord(0x0110, DlStatus);                           // DL status
             WriteWord(0x0120, 0x0001);                              // AL control
             WriteWord(0x0130, 0x0001);                              // AL status
             _ESC[0x0140] = n_eeprom[0];                             // PDI control (EEPROM word 0)
@@ -386,6 +385,33 @@ namespace EcCore
             }
         }
 
+        /// <summary>
+        /// DL status register from the bus topology: PDI operational; per port A..D link and "open, communication
+        /// established" when the port leads to the master or to a connected slave, else "closed, no communication".
+        /// </summary>
+        private ushort DlStatus
+        {
+            get
+            {
+                ushort status = 0x0001;
+                var input = BusSlave.InputPort;
+                foreach (var port in BusSlave.Ports.Where(p => p.Index >= 0 && p.Index < 4))
+                {
+                    var linked = port == input || port.ConnectedSlave != null;
+                    if (linked)
+                    {
+                        status |= (ushort)(0x0010 << port.Index);
+                        status |= (ushort)(0x2 << (8 + 2 * port.Index));
+                    }
+                    else
+                    {
+                        status |= (ushort)(0x1 << (8 + 2 * port.Index));
+                    }
+                }
+                return status;
+            }
+        }
+
         /// <summary>ESC bytes from offset on (the AL status registers follow the simulated master's state of the slave).</summary>
         public bool ReadEsc(ushort offset, int length, out byte[] data)
         {
@@ -398,6 +424,7 @@ namespace EcCore
                 }
                 WriteWord(0x0130, AlStatus);
                 WriteWord(0x0120, AlStatus);
+                WriteWord(0x0110, DlStatus);
                 data = new byte[length];
                 Array.Copy(_ESC, offset, data, 0, length);
                 return true;
