@@ -534,6 +534,27 @@ namespace EcCore
             return true;
         }
 
+        /// <summary>The master's object dictionary (identity, and one object per configured slave).</summary>
+        public EcSlaveCoe.CoeOd ReadCoeOd()
+        {
+            if (!n_connected)
+            {
+                SetLastError(3, "The master is not connected.");
+                return null;
+            }
+            return EcSlaveCoe.CreateMasterOd(this);
+        }
+
+        /// <summary>Reads the sub-indices of a master object again (the dictionary is built from the configuration on each read).</summary>
+        public bool CoeOdUpdateSubIndices(uint index, bool onFirstRowExpandOnly)
+        {
+            if (!n_connected)
+            {
+                return SetLastError(3, "The master is not connected.");
+            }
+            return true;
+        }
+
         #endregion
 
         #region Network adapters

@@ -314,6 +314,14 @@ namespace EcCore
                 }
                 SetFeature(EFeature.DistributedClocks, EcXmlHelper.First(slaveElement, "DC") != null);
             }
+            if (!fromProject && MdpData != null)
+            {
+                List<uint> idents = ReadSlotInitCmds(slaveElement);
+                if (idents.Count > 0)
+                {
+                    MdpData.ApplyIdents(idents);
+                }
+            }
             PdosData.Load(slaveElement, fromProject || !fromEsi);
 
             CoeData.Load(slaveElement);
@@ -324,15 +332,6 @@ namespace EcCore
 
             if (!fromProject)
             {
-                if (MdpData != null)
-                {
-                    List<uint> idents = ReadSlotInitCmds(slaveElement);
-                    if (idents.Count > 0)
-                    {
-                        MdpData.ApplyIdents(idents);
-                        PdosData.Load(slaveElement, false);
-                    }
-                }
                 return;
             }
             string features = EcXmlHelper.Child(slaveElement, "Features");

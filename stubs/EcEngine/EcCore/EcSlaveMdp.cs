@@ -424,7 +424,7 @@ namespace EcCore
             }
             for (int i = 0; i < idents.Count && i < _SLOTS.Count; i++)
             {
-                ModuleEntry entry = FindModuleEntry(idents[i]);
+                ModuleEntry entry = idents[i] != 0 ? FindModuleEntry(idents[i]) : null;
                 if (entry != null && IsModuleAllowed(_SLOTS[i], entry))
                 {
                     Assign(_SLOTS[i], entry, null);
@@ -436,10 +436,10 @@ namespace EcCore
             }
         }
 
-        /// <summary>Module idents of the assigned slots, in slot order (object 0xF030).</summary>
+        /// <summary>Module idents of the slots up to the last one in use, 0 for an empty slot (object 0xF030).</summary>
         internal List<uint> AssignedIdents()
         {
-            return _SLOTS.Where(s => s.IsModuleAssigned).Select(s => s.ModuleEntry.Ident).ToList();
+            return _SLOTS.Take(GetLastUsedSlotIdx() + 1).Select(s => s.IsModuleAssigned ? s.ModuleEntry.Ident : 0u).ToList();
         }
 
         #endregion

@@ -466,6 +466,11 @@ namespace EcCore
             foreach (XElement sm in EcXmlHelper.All(esiDevice, "Sm"))
             {
                 string kind = sm.Value.Trim();
+                if (EcXmlHelper.Attr(sm, "Enable") == "0")
+                {
+                    nr++;
+                    continue;
+                }
                 if (kind == "Outputs")
                 {
                     _SMS.Add(new SyncManager(nr, ESyncManagerType.ESmTypeIn, EcXmlHelper.ParseUInt(EcXmlHelper.Attr(sm, "StartAddress"))));
