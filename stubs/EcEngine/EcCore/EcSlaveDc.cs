@@ -1,7 +1,7 @@
 // Stand-in for the engine (EcCore, package P4 of shared/gaps/engine.md): not the real engine.
 // The distributed-clock settings of a slave as configuration data: the operation modes its ESI <Dc> offers,
 // the chosen mode and the SYNC0/SYNC1 cycle and shift times; written to and read from the slave's <DC> element
-// of the project file and the ENI. Choosing another mode takes that mode's defaults on the next Write.
+// of the project file and the ENI. Choosing another mode takes that mode's defaults.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -60,7 +60,27 @@ namespace EcCore
                 CycleTime1SyncUnit0Multiplicator = 1.0;
             }
 
-            public OpModeEntry OpMode { get; set; }
+            private OpModeEntry n_opMode;
+
+            /// <summary>The chosen mode; choosing another one sets the SYNC flags, factors and shifts to that mode's defaults.</summary>
+            public OpModeEntry OpMode
+            {
+                get { return n_opMode; }
+                set
+                {
+                    if (value != n_opMode)
+                    {
+                        n_opMode = value;
+                        _OWNER.ApplyDefaults(value);
+                    }
+                }
+            }
+
+            /// <summary>Sets the mode without taking its defaults (project file and ENI).</summary>
+            internal void SetOpModeOnly(OpModeEntry mode)
+            {
+                n_opMode = mode;
+            }
 
             public bool UseSyncUnits { get; set; }
 
@@ -111,7 +131,6 @@ namespace EcCore
 
         private readonly EcSlave _SLAVE;
         private readonly List<OpModeEntry> _OP_MODES = new List<OpModeEntry>();
-        private OpModeEntry n_writtenOpMode;
 
         #endregion
 
@@ -197,24 +216,19 @@ namespace EcCore
 
         #region Methods
 
-        /// <summary>Accepts the settings (a newly chosen mode brings its defaults) and tells the device DC changed.</summary>
+        /// <summary>Accepts the settings and tells the device DC changed.</summary>
         public void Write()
         {
             Write(true);
         }
 
-        /// <summary>Accepts the settings (a newly chosen mode brings its defaults); notify = tell the device DC changed.</summary>
+        /// <summary>Accepts the settings (without a mode the first one is chosen); notify = tell the device DC changed.</summary>
         public void Write(bool notify)
         {
             if (Settings.OpMode == null && _OP_MODES.Count > 0)
             {
                 Settings.OpMode = _OP_MODES[0];
             }
-            if (Settings.OpMode != n_writtenOpMode)
-            {
-                ApplyDefaults(Settings.OpMode);
-            }
-            n_writtenOpMode = Settings.OpMode;
             if (!Settings.UseSyncUnits)
             {
                 Settings.UseSyncUnit0 = false;
@@ -226,7 +240,7 @@ namespace EcCore
             }
         }
 
-        private void ApplyDefaults(OpModeEntry mode)
+        internal void ApplyDefaults(OpModeEntry mode)
         {
             if (mode == null)
             {
@@ -268,11 +282,9 @@ namespace EcCore
                 });
             }
             Settings = new DcSettings(this);
-            n_writtenOpMode = null;
             if (_OP_MODES.Count > 0)
             {
                 Settings.OpMode = _OP_MODES[0];
-                Write(false);
             }
         }
 
@@ -341,7 +353,6 @@ namespace EcCore
             var dc = slaveElement.Element("DC");
             _OP_MODES.Clear();
             Settings = new DcSettings(this);
-            n_writtenOpMode = null;
             if (dc == null)
             {
                 return;
@@ -360,7 +371,7 @@ namespace EcCore
                 });
             }
             var s = Settings;
-            s.OpMode = _OP_MODES.FirstOrDefault(m => m.Name == (string)dc.Attribute("OpMode")) ?? _OP_MODES.FirstOrDefault();
+            s.SetOpModeOnly(_OP_MODES.FirstOrDefault(m => m.Name == (string)dc.Attribute("OpMode")) ?? _OP_MODES.FirstOrDefault());
             s.UseSyncUnits = EcEsiXml.ParseBool((string)dc.Attribute("UseSyncUnits"));
             s.UseSyncUnit0 = EcEsiXml.ParseBool((string)dc.Attribute("UseSyncUnit0"));
             s.UseSyncUnit1 = EcEsiXml.ParseBool((string)dc.Attribute("UseSyncUnit1"));
@@ -373,7 +384,6 @@ namespace EcCore
             s.CycleTime1SyncUnit0Multiplicator = Number((string)dc.Attribute("CycleTime1Sync0Multiplicator"), 1.0);
             s.CycleTime1UserDef = (uint)Number((string)dc.Attribute("CycleTime1UserDef"), 0);
             s.ShiftTime1 = (int)Number((string)dc.Attribute("ShiftTime1"), 0);
-            n_writtenOpMode = s.OpMode;
         }
 
         private static double Number(string text, double fallback)
