@@ -21,7 +21,7 @@ namespace EcCore
         #region Properties
 
         /// <summary>Name of the group in the EMI file (Master, LocalSystem, RemoteSystem, DC, Features, Params).</summary>
-        public string Name { get; private set; }
+        internal string Name { get; private set; }
 
         public bool Visible { get; set; }
 

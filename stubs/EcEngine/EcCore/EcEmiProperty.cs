@@ -64,7 +64,7 @@ namespace EcCore
 
         #region Properties
 
-        public EcEmiGroup Group { get; private set; }
+        internal EcEmiGroup Group { get; private set; }
 
         public string Name { get; set; }
 

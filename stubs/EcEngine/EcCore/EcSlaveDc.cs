@@ -28,10 +28,10 @@ namespace EcCore
         {
             public string Name { get; internal set; }
 
-            public string Description { get; internal set; }
+            internal string Description { get; set; }
 
             /// <summary>Value for the ESC's DC activation register (0x0980): 0 = no DC, bit 9 = SYNC0, bit 10 = SYNC1.</summary>
-            public uint AssignActivate { get; internal set; }
+            internal uint AssignActivate { get; set; }
 
             internal double Sync0Factor { get; set; }
 

@@ -46,7 +46,7 @@ namespace EcCore
 
         #region Properties
 
-        public EcSlave Slave { get; private set; }
+        internal EcSlave Slave { get; private set; }
 
         public List<Entry> Entries { get; private set; }
 

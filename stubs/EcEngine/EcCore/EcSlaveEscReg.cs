@@ -84,7 +84,7 @@ namespace EcCore
 
         #region Properties
 
-        public EcSlave Slave { get; private set; }
+        internal EcSlave Slave { get; private set; }
 
         public List<Entry> Entries { get; private set; }
 
