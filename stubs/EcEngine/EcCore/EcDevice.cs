@@ -197,7 +197,6 @@ namespace EcCore
         private long n_imageVersion;
         private uint n_inputBytes;
         private uint n_outputBytes;
-        private bool n_performanceMonitoring;
 
         #endregion
 
@@ -206,9 +205,13 @@ namespace EcCore
         internal EcDevice(EcAppInstance appInstance, EcEmi emi)
         {
             AppInstance = appInstance;
-            Emi = emi ?? new EcEmi();
+            Emi = CopyOf(emi);
             Name = Emi.Name;
-            SettingsData = new Settings();
+            SettingsData = new Settings
+            {
+                CycleTimeUs = EcXmlHelper.ParseUInt(EmiValue("CycleTime"), 1000),
+                InitCmdsRetries = EcXmlHelper.ParseUInt(EmiValue("InitCmdsRetries"), 3),
+            };
             CustomProperties = new EcCustomPropertyList();
             ConfigDevice = new ConfigDeviceData(this);
             SlaveToSlaveCopy = new EcMasterSlaveToSlaveCopy(this);
@@ -218,6 +221,19 @@ namespace EcCore
             EoeConnectionName = string.Empty;
             LastErrorText = string.Empty;
             UpdateNetworkAdapterList(false);
+        }
+
+        /// <summary>The device's own copy of a master unit (a new default one for null).</summary>
+        private static EcEmi CopyOf(EcEmi emi)
+        {
+            var copy = new EcEmi();
+            if (emi != null)
+            {
+                copy.FromXml(emi.ToXml());
+                copy.FileName = emi.FileName;
+                copy.ReadOnly = emi.ReadOnly;
+            }
+            return copy;
         }
 
         /// <summary>A new device for the master unit (the first known master unit, or the default one, when emi is null).</summary>
@@ -327,6 +343,13 @@ namespace EcCore
 
         #endregion
 
+        /// <summary>A value of the master unit's master group, null when it has none.</summary>
+        internal string EmiValue(string name)
+        {
+            EcEmiProperty property;
+            return Emi.MasterGrp.Properties.TryGetValue(name, out property) ? property.Value : null;
+        }
+
         #region Notifications
 
         public event GenericNotificationHandler GenericNotificationEvent;
@@ -406,7 +429,8 @@ namespace EcCore
 
         /// <summary>
         /// Lays out the process image when the configuration changed: slaves in bus order, each direction from
-        /// bit 0; a pinned group starts at its configured byte offset (when that lies further on).
+        /// bit 0 (each slave on a byte boundary when the master unit says ByteAlignProcessImage); a pinned group
+        /// starts at its configured byte offset (when that lies further on).
         /// </summary>
         internal void EnsureProcessImage()
         {
@@ -417,8 +441,14 @@ namespace EcCore
             n_imageVersion = n_configVersion;
             uint inBits = 0;
             uint outBits = 0;
+            bool byteAlign = EcXmlHelper.ParseBool(EmiValue("ByteAlignProcessImage"));
             foreach (EcSlave slave in Slaves)
             {
+                if (byteAlign)
+                {
+                    inBits = (inBits + 7) / 8 * 8;
+                    outBits = (outBits + 7) / 8 * 8;
+                }
                 GroupMember group = slave.IsGroupHead ? slave.n_groupSettings : null;
                 if (group != null && group.PinGroup)
                 {
@@ -458,10 +488,14 @@ namespace EcCore
             UpdateDependencies();
         }
 
-        /// <summary>Switches the master's performance monitoring (no effect on the simulated master's timing).</summary>
+        /// <summary>Switches the master's performance monitoring: the simulated master has no timing to measure, so it only notes the switch in the log.</summary>
         public void PerformanceMonitoring(bool on)
         {
-            n_performanceMonitoring = on;
+            EcResources.Logger.LogManager logger = EcResources.Logger.LogManager.GlobalLogger;
+            if (logger != null)
+            {
+                logger.LogMsg(EcResources.Logger.LogLevel.Info, "Performance monitoring " + (on ? "on" : "off") + " (the simulated master has no timing to measure).");
+            }
         }
 
         #endregion
@@ -523,10 +557,11 @@ namespace EcCore
             return source != null ? source.CloneFor(this) : null;
         }
 
-        private static uint NextFreeAddress(IEnumerable<uint> used)
+        /// <summary>The lowest free address from the master unit's first slave address (SlaveStartAddress, else 1001) on.</summary>
+        private uint NextFreeAddress(IEnumerable<uint> used)
         {
             var set = new HashSet<uint>(used);
-            uint address = 1001;
+            uint address = EcXmlHelper.ParseUInt(EmiValue("SlaveStartAddress"), 1001);
             while (set.Contains(address))
             {
                 address++;
