@@ -24,7 +24,8 @@ namespace EcResources.Logger
         /// <summary>
         /// Opens the log file.
         /// </summary>
-        /// <param name="fileName">Log file; its folder is created when missing.</param>
+        /// <param name="fileName">Log file; its folder is created when missing. When the file cannot be
+        /// opened, the logger tries again with each entry.</param>
         /// <param name="append">true: keep what the file holds and write after it; false: start it empty.</param>
         /// <param name="maxSize">Size in bytes at which the file is rolled over (0 or less: never).</param>
         public FileLogger(string fileName, bool append, int maxSize)
@@ -35,12 +36,20 @@ namespace EcResources.Logger
             }
             _FILE_NAME = Path.GetFullPath(fileName);
             _MAX_SIZE = maxSize;
-            string dir = Path.GetDirectoryName(_FILE_NAME);
-            if (!String.IsNullOrEmpty(dir))
+            try
             {
-                Directory.CreateDirectory(dir);
+                Open(append ? FileMode.Append : FileMode.Create);
             }
-            Open(append ? FileMode.Append : FileMode.Create);
+            catch (IOException)
+            {
+                // The log file cannot be opened now (locked, folder not writable): the program starts
+                // anyway and the next entry tries again.
+                n_writer = null;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                n_writer = null;
+            }
         }
         #endregion
 
@@ -105,21 +114,39 @@ namespace EcResources.Logger
         #region Private Methods
         private void Open(FileMode mode)
         {
+            Directory.CreateDirectory(Path.GetDirectoryName(_FILE_NAME));
             // Others may read the file while it is written (the "log file" button opens it).
             FileStream stream = new FileStream(_FILE_NAME, mode, FileAccess.Write, FileShare.ReadWrite | FileShare.Delete);
             n_writer = new StreamWriter(stream, new UTF8Encoding(false));
         }
 
+        /// <summary>
+        /// Renames the file to &lt;name&gt;.old&lt;ext&gt; and starts a new one; when the file cannot be
+        /// renamed (opened elsewhere without sharing), writing goes on in it.
+        /// </summary>
         private void RollOver()
         {
             CloseWriter();
             string oldName = Path.Combine(Path.GetDirectoryName(_FILE_NAME),
                 Path.GetFileNameWithoutExtension(_FILE_NAME) + ".old" + Path.GetExtension(_FILE_NAME));
-            if (File.Exists(oldName))
+            try
             {
-                File.Delete(oldName);
+                if (File.Exists(oldName))
+                {
+                    File.Delete(oldName);
+                }
+                File.Move(_FILE_NAME, oldName);
             }
-            File.Move(_FILE_NAME, oldName);
+            catch (IOException)
+            {
+                Open(FileMode.Append);
+                return;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                Open(FileMode.Append);
+                return;
+            }
             Open(FileMode.Create);
         }
 
