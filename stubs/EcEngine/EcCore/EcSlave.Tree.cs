@@ -48,6 +48,10 @@ namespace EcCore
             while (stack.Count > 0)
             {
                 EcSlave slave = stack.Pop();
+                if (slave == child)
+                {
+                    continue;
+                }
                 SlavePort port = FindCompatiblePort(slave, child, true);
                 if (port != null)
                 {
@@ -194,6 +198,10 @@ namespace EcCore
             port.ConnectedSlave = slaves[0];
             for (int i = 1; i < slaves.Count; i++)
             {
+                if (slaves[i].Parent == slaves[i - 1])
+                {
+                    continue;
+                }
                 if (!AttachBehind(slaves[i - 1], slaves[i]))
                 {
                     AttachBehind(slaves[0], slaves[i]);

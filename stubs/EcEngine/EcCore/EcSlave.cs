@@ -114,6 +114,10 @@ namespace EcCore
                         n_connectedSlave.Parent = null;
                         n_connectedSlave.n_parentPort = null;
                     }
+                    if (value != null && (value == Owner || value.IsAncestorOf(Owner)))
+                    {
+                        throw new InvalidOperationException("A slave cannot be linked behind itself.");
+                    }
                     if (value != null)
                     {
                         if (value.n_parentPort != null && value.n_parentPort != this)
