@@ -110,8 +110,8 @@ namespace EcResources
         #region Constants
         private const int _ERROR_LOG_SIZE = 1024 * 1024;
 
-        /// <summary>The product families the checks below know (numbers of the stand-in).</summary>
-        private const uint _PANASONIC_VENDOR_ID = 0x0000066F;
+        /// <summary>The vendor id and product families the checks below know (numbers made up for the stand-in).</summary>
+        private const uint _CHECKED_VENDOR_ID = 0x0000066F;
         private static readonly uint[] _SERVO_A5B_A6B_FAMILIES = { 0x51500000, 0x60380000 };
         private const uint _PRODUCT_FAMILY_MASK = 0xFFFF0000;
         private const uint _PIDSX_SC_GU3_03_PRODUCT_CODE = 0x47550303;
@@ -325,10 +325,10 @@ namespace EcResources
         #endregion
 
         #region Product checks
-        /// <summary>Whether the device is a MINAS A5B or A6B servo amplifier under Panasonic's vendor id.</summary>
+        /// <summary>Whether the device is of the A5B or A6B servo amplifier families under the checked vendor id.</summary>
         public static bool isPanasonicA5B_A6B(uint vendorId, uint productCode)
         {
-            return vendorId == _PANASONIC_VENDOR_ID && IsServoA5B_A6B(productCode);
+            return vendorId == _CHECKED_VENDOR_ID && IsServoA5B_A6B(productCode);
         }
 
         /// <summary>Whether the device is of the A5B or A6B servo amplifier families, under any vendor id.</summary>
@@ -337,10 +337,10 @@ namespace EcResources
             return IsServoA5B_A6B(productCode);
         }
 
-        /// <summary>Whether the device is the Panasonic GU3-03 unit.</summary>
+        /// <summary>Whether the device is the GU3-03 unit under the checked vendor id.</summary>
         public static bool isPIDSX_SC_GU3_03(uint vendorId, uint productCode)
         {
-            return vendorId == _PANASONIC_VENDOR_ID && productCode == _PIDSX_SC_GU3_03_PRODUCT_CODE;
+            return vendorId == _CHECKED_VENDOR_ID && productCode == _PIDSX_SC_GU3_03_PRODUCT_CODE;
         }
         #endregion
 
