@@ -111,7 +111,7 @@ namespace EcResources
         private const int _ERROR_LOG_SIZE = 1024 * 1024;
 
         /// <summary>The vendor id and product families the checks below know (numbers made up for the stand-in).</summary>
-        private const uint _CHECKED_VENDOR_ID = 0x0000066F;
+        private const uint _CHECKED_VENDOR_ID = 0x00000ECF;
         private static readonly uint[] _SERVO_A5B_A6B_FAMILIES = { 0x51500000, 0x60380000 };
         private const uint _PRODUCT_FAMILY_MASK = 0xFFFF0000;
         private const uint _PIDSX_SC_GU3_03_PRODUCT_CODE = 0x47550303;
