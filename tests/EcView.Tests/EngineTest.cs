@@ -1,0 +1,136 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Threading;
+using EcCore;
+using EcViewModel;
+using Xunit;
+
+// The engine stand-in reads its data folder and bus file from process-wide environment variables.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace EcView.Tests
+{
+    /// <summary>
+    /// Base of the tests that run the program's code with the engine stand-in: a fresh data folder
+    /// (ECVIEW_DATA_DIR) and no bus (ECVIEW_BUS_FILE) per test, removed afterwards.
+    /// Under Mono only the parts of 003 without WPF types load (see README): the tree node of a master
+    /// (DeviceViewModel) does not, the device it wraps (EcGuiDevice) and the tree built from it
+    /// (SlaveTreeNode) do, so the tests make the engine calls of the handlers they name and read the
+    /// result through EcGuiDevice, as the tree does.
+    /// </summary>
+    public abstract class EngineTest : IDisposable
+    {
+        #region Constants
+        protected const uint VENDOR = 0xECE;
+        protected const uint DI8 = 0x101;
+        protected const uint DO8 = 0x102;
+        protected const uint AIO2 = 0x203;
+        protected const uint IOM = 0x310;
+        #endregion
+
+        private readonly List<EcGuiDevice> _GUI_DEVICES = new List<EcGuiDevice>();
+
+        protected EngineTest()
+        {
+            DataDir = Path.Combine(Path.GetTempPath(), "EcViewTests_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(DataDir);
+            Environment.SetEnvironmentVariable("ECVIEW_DATA_DIR", DataDir);
+            Environment.SetEnvironmentVariable("ECVIEW_BUS_FILE", null);
+            App = new EcAppInstance();
+        }
+
+        protected string DataDir { get; private set; }
+
+        protected EcAppInstance App { get; private set; }
+
+        /// <summary>The sample files shipped with the engine stand-in (copied beside the tests).</summary>
+        protected static string Sample(string name)
+        {
+            return Path.Combine(EcDefaultFileIo.GetInstallDir(), "Samples", name);
+        }
+
+        /// <summary>File > New (MainDialogViewModel.Reset, AddDevice): the default master unit as a new master.</summary>
+        protected EcDevice NewMaster(EcAppInstance app = null)
+        {
+            app = app ?? App;
+            var emi = new EcEmi();
+            emi.Load(Path.Combine(EcDefaultFileIo.GetInstallDir(), "EMI/default.emi"));
+            EcDevice device = app.IoDevices.CreateDevice(emi);
+            app.IoDevices.AddDevice(device);
+            return device;
+        }
+
+        /// <summary>The device a master's tree node holds (DeviceViewModel's constructor).</summary>
+        protected EcGuiDevice Gui(EcDevice device)
+        {
+            var gui = new EcGuiDevice(null, device, Dispatcher.CurrentDispatcher);
+            _GUI_DEVICES.Add(gui);
+            return gui;
+        }
+
+        /// <summary>MainDialogViewModel.AppendSlave(device, ...): a slave of the sample vendor behind the last one.</summary>
+        protected static EcSlave Append(EcDevice device, uint productCode)
+        {
+            EcSlave slave = device.CreateSlave(VENDOR, productCode, 0);
+            Assert.NotNull(slave);
+            Assert.True(device.AddSlave(slave));
+            return slave;
+        }
+
+        /// <summary>
+        /// The slaves as the tree shows them after an update (DeviceViewModel.UpdateChildren):
+        /// each node of the chosen view, depth first.
+        /// </summary>
+        protected static List<EcSlave> Tree(EcGuiDevice gui, bool flat = false)
+        {
+            gui.VerifyUpdateDependencies();
+            var result = new List<EcSlave>();
+            Collect(flat ? gui.SlavesAsFlatView : gui.SlavesAsClassicView, result);
+            return result;
+        }
+
+        private static void Collect(SlaveTreeNode node, List<EcSlave> result)
+        {
+            foreach (SlaveTreeNode child in node.Children)
+            {
+                result.Add(child.Slave);
+                Collect(child, result);
+            }
+        }
+
+        /// <summary>A slave's configuration in one line: what a saved, imported or copied slave must keep.</summary>
+        protected static string Describe(EcSlave slave)
+        {
+            var pdos = slave.PdosData.InputPdos.Concat(slave.PdosData.OutputPdos)
+                .Where(pdo => pdo.Sm != null).Select(pdo => pdo.Index.ToString("X4"));
+            var variables = slave.VariablesData.CfgVariables.Where(v => !v.IsAlignmentEntry)
+                .Select(v => v.Name + "@" + v.BitOffset + (v.IsInput ? "I" : "Q"));
+            var initCmds = slave.CoeData.InitCmds.Select(cmd => cmd.Index.ToString("X4") + ":" + cmd.SubIndex);
+            var modules = slave.MdpData == null ? Enumerable.Empty<string>()
+                : slave.MdpData.Slots.Where(s => s.IsModuleAssigned).Select(s => s.Nr + "=" + s.ModuleEntry.Name);
+            return string.Format("{0} {1} {2:X}/{3:X} pdos[{4}] vars[{5}] init[{6}] mdp[{7}]",
+                slave.Address, slave.Name, slave.VendorId, slave.ProductCode,
+                string.Join(",", pdos), string.Join(",", variables), string.Join(",", initCmds), string.Join(",", modules));
+        }
+
+        public void Dispose()
+        {
+            foreach (EcGuiDevice gui in _GUI_DEVICES)
+            {
+                gui.OnRemoveFromDevice();
+            }
+            Environment.SetEnvironmentVariable("ECVIEW_DATA_DIR", null);
+            Environment.SetEnvironmentVariable("ECVIEW_BUS_FILE", null);
+            try
+            {
+                Directory.Delete(DataDir, true);
+            }
+            catch (IOException)
+            {
+                // the engine's log file may still be open; the folder is in the temporary folder
+            }
+        }
+    }
+}
