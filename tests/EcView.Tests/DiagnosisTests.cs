@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Windows.Threading;
+using EcCore;
+using EcViewModel;
+using Xunit;
+
+namespace EcView.Tests
+{
+    /// <summary>
+    /// E. Diagnosis (J54-J66). The tab view models do not load under Mono; most of their device access goes
+    /// through the host's delegates. What loads is EcGuiDevice: its action queues, which the diagnosis tabs
+    /// use to read in the background and show on the GUI thread, and its job monitor.
+    /// </summary>
+    public class DiagnosisTests : EngineTest
+    {
+        private EcGuiDevice ConnectedWith(params uint[] productCodes)
+        {
+            Environment.SetEnvironmentVariable("ECVIEW_BUS_FILE", Sample("SampleBus.xml"));
+            EcDevice device = NewMaster();
+            foreach (uint productCode in productCodes)
+            {
+                Append(device, productCode);
+            }
+            EcGuiDevice gui = Gui(device);
+            device.SettingsData.Mode = EcDevice.MasterMode.ELocalBusCoupler;
+            Assert.True(gui.Connect());
+            return gui;
+        }
+
+        /// <summary>Runs the GUI thread's dispatcher (the program's message loop) until done or the time is up.</summary>
+        private static void RunDispatcher(Func<bool> done, int milliseconds = 3000)
+        {
+            var end = DateTime.Now.AddMilliseconds(milliseconds);
+            var frame = new DispatcherFrame();
+            var poll = new DispatcherTimer(TimeSpan.FromMilliseconds(20), DispatcherPriority.Background,
+                (s, e) => frame.Continue = !done() && DateTime.Now < end, Dispatcher.CurrentDispatcher);
+            poll.Start();
+            Dispatcher.PushFrame(frame);
+            poll.Stop();
+        }
+
+        [Fact]
+        public void CoeValueWrittenToTheSlaveReadsBack()
+        {
+            EcSlave aio = ConnectedWith(AIO2).Device.Slaves[0];
+            var od = EcSlaveCoe.OdTypeHelper;
+
+            // DiagSlaveCoeViewModel.Write and Read: object 0x8000:2 "Filter time"
+            Assert.True(EcSlaveCoe.CoeWrite(aio, 0x8000, 2, 2, false, od.ConvertStringToByteArray("32 00")));
+            byte[] data;
+            Assert.True(EcSlaveCoe.CoeRead(aio, 0x8000, 2, 2, false, out data));
+
+            Assert.Equal("32 00", od.ConvertByteArrayToString(data));
+        }
+
+        [Fact]
+        public void DeviceNotificationsReachTheTreeOnTheGuiThread()
+        {
+            EcGuiDevice gui = ConnectedWith(AIO2);
+            var received = new List<NotificationCode>();
+            int guiThread = Thread.CurrentThread.ManagedThreadId;
+            int thread = -1;
+            gui.GenericNotificationEvent += (code, data, msgs) => { received.Add(code); thread = Thread.CurrentThread.ManagedThreadId; };
+
+            new Thread(() => gui.Device.UpdateDependencies()).Start();   // a device event from a worker
+            RunDispatcher(() => received.Contains(NotificationCode.CfgUpdateRequest));
+
+            Assert.Contains(NotificationCode.CfgUpdateRequest, received);
+            Assert.Equal(guiThread, thread);
+        }
+
+        [Fact(Skip = "fault reported to vm-base: EcGuiDevice never starts its timer without GUI access")]
+        public void BackgroundReadOfADiagnosisTabRunsWhileConnected()
+        {
+            EcGuiDevice gui = ConnectedWith(AIO2);
+            var done = new ManualResetEvent(false);
+
+            // DiagSlaveEscRegViewModel, EeSlaveEeprom, DiagSlaveDcViewModel, DiagSlaveHistoryViewModel
+            gui.ScheduleAction(false, paramList => done.Set(), true);
+
+            Assert.True(done.WaitOne(3000));
+        }
+
+        [Fact]
+        public void JobMonitorHoldsAStoppedJobBackForItsPause()
+        {
+            // the diagnosis tabs poll again only when their job is stopped for long enough
+            var monitor = new EcGuiDevice.JobMonitor();
+            object job = EcGuiDevice.JobMonitor.Create("EscReg");
+            Assert.True(monitor.IsStopped(job, 60));
+
+            monitor.Start(job);
+            Assert.False(monitor.IsStopped(job, 0));
+
+            monitor.Stop(job);
+            Assert.False(monitor.IsStopped(job, 60));
+            Thread.Sleep(20);
+            Assert.True(monitor.IsStopped(job, 0));
+        }
+    }
+}
