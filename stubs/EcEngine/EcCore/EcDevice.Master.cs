@@ -444,9 +444,18 @@ namespace EcCore
             return GetMasterState();
         }
 
+        /// <summary>Brings the configured master to PREOP (for mailbox access) when it is in another state; true when it is in PREOP.</summary>
         public bool VerifyMasterIsInPreop()
         {
-            return n_connected && n_masterState == EcEtherCatState.PreOperational;
+            if (!n_connected)
+            {
+                return SetLastError(3, "The master is not connected.");
+            }
+            if (n_masterState != EcEtherCatState.PreOperational && !SetMasterState(EcEtherCatState.PreOperational))
+            {
+                return false;
+            }
+            return n_masterState == EcEtherCatState.PreOperational;
         }
 
         /// <summary>

@@ -207,20 +207,43 @@ namespace EcCore
 
         #region Public operations
 
-        /// <summary>The sync managers the PDO can be assigned to.</summary>
+        /// <summary>
+        /// The sync managers the PDO can be assigned to: those of its direction (that the ESI allows for it). For a
+        /// PDO the slave does not have yet, the direction follows from its index (0x1600.. outputs, 0x1A00.. inputs);
+        /// without an index all process data sync managers are offered.
+        /// </summary>
         public List<uint> GetSyncManagersOfPdo(Pdo pdo)
         {
-            bool rx = IsRxPdo(pdo);
-            ESyncManagerType type = rx ? ESyncManagerType.ESmTypeIn : ESyncManagerType.ESmTypeOut;
-            List<uint> ofDirection = SyncManagers.Where(sm => sm.Type == type).Select(sm => sm.Nr).ToList();
-            if (ofDirection.Count == 0)
-            {
-                ofDirection.Add(rx ? 2u : 3u);
-            }
             Pdo stored = Find(pdo);
-            List<uint> allowed = stored != null ? stored.AllowedSms : pdo.AllowedSms;
-            List<uint> result = ofDirection.Where(nr => allowed.Count == 0 || allowed.Contains(nr)).ToList();
-            return result.Count > 0 ? result : ofDirection;
+            bool? rx = stored != null ? stored.IsRx : DirectionOfIndex(pdo.Index);
+            var result = new List<uint>();
+            foreach (bool direction in rx.HasValue ? new[] { rx.Value } : new[] { true, false })
+            {
+                ESyncManagerType type = direction ? ESyncManagerType.ESmTypeIn : ESyncManagerType.ESmTypeOut;
+                List<uint> ofDirection = SyncManagers.Where(sm => sm.Type == type).Select(sm => sm.Nr).ToList();
+                if (ofDirection.Count == 0)
+                {
+                    ofDirection.Add(direction ? 2u : 3u);
+                }
+                List<uint> allowed = stored != null ? stored.AllowedSms : pdo.AllowedSms;
+                List<uint> fitting = ofDirection.Where(nr => allowed.Count == 0 || allowed.Contains(nr)).ToList();
+                result.AddRange(fitting.Count > 0 ? fitting : ofDirection);
+            }
+            return result;
+        }
+
+        /// <summary>Direction by the standard PDO index ranges: true for outputs (Rx), false for inputs (Tx), null when neither.</summary>
+        private static bool? DirectionOfIndex(uint index)
+        {
+            if (index >= 0x1600 && index <= 0x17FF)
+            {
+                return true;
+            }
+            if (index >= 0x1A00 && index <= 0x1BFF)
+            {
+                return false;
+            }
+            return null;
         }
 
         /// <summary>Adds a new PDO (output PDO when isRx) with its excluded PDOs and entries.</summary>
@@ -401,12 +424,6 @@ namespace EcCore
                 .Select((p, i) => new { p, i })
                 .OrderBy(x => x.p.Sm ?? fallback).ThenBy(x => x.i)
                 .Select(x => x.p);
-        }
-
-        internal bool IsRxPdo(Pdo pdo)
-        {
-            Pdo stored = Find(pdo);
-            return stored != null ? stored.IsRx : pdo.IsRx;
         }
 
         /// <summary>The stored PDO: the same object, else the one with that index (in the PDO's direction first).</summary>
