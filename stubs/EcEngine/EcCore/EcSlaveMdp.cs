@@ -15,7 +15,7 @@ namespace EcCore
     {
         #region Nested types
 
-        /// <summary>A group of modules (the ESI ModuleClass).</summary>
+        /// <summary>A group of modules (the ESI ModuleClass); its image is that of its first module.</summary>
         public class Module
         {
             internal readonly List<ModuleEntry> _ENTRIES = new List<ModuleEntry>();
@@ -140,7 +140,11 @@ namespace EcCore
                     owner = new Module(group);
                     _MODULES.Add(owner);
                 }
-                owner._ENTRIES.Add(new ModuleEntry(module, info));
+                owner._ENTRIES.Add(new ModuleEntry(module, info) { ImageData = EcXmlHelper.ParseHex(EcXmlHelper.Child(module, "ImageData16x14")) });
+                if (owner.ImageData == null)
+                {
+                    owner.ImageData = owner._ENTRIES[0].ImageData;
+                }
             }
             uint nr = 0;
             foreach (XElement slot in EcXmlHelper.All(slots, "Slot"))
@@ -150,7 +154,10 @@ namespace EcCore
                 List<uint> allowed = EcXmlHelper.All(slot, "ModuleIdent").Select(m => EcXmlHelper.ParseUInt(m.Value)).ToList();
                 for (uint i = 0; i < count; i++, nr++)
                 {
-                    var s = new Slot(this, nr, string.Format("{0:D3}: {1}", nr + 1, name), slot);
+                    var s = new Slot(this, nr, string.Format("{0:D3}: {1}", nr + 1, name), slot)
+                    {
+                        ImageData = EcXmlHelper.ParseHex(EcXmlHelper.Child(slot, "ImageData16x14")),
+                    };
                     s._ALLOWED.AddRange(allowed);
                     _SLOTS.Add(s);
                 }

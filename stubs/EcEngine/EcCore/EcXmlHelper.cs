@@ -61,6 +61,29 @@ namespace EcCore
             return value.ToString(CultureInfo.InvariantCulture);
         }
 
+        /// <summary>Bytes of a hex string ("0A1B..."), null when empty or not hex.</summary>
+        internal static byte[] ParseHex(string text)
+        {
+            if (string.IsNullOrEmpty(text))
+            {
+                return null;
+            }
+            text = text.Trim();
+            if (text.Length % 2 != 0)
+            {
+                return null;
+            }
+            var bytes = new byte[text.Length / 2];
+            for (int i = 0; i < bytes.Length; i++)
+            {
+                if (!byte.TryParse(text.Substring(i * 2, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out bytes[i]))
+                {
+                    return null;
+                }
+            }
+            return bytes;
+        }
+
         #endregion
 
         #region Elements
