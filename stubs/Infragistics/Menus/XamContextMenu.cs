@@ -1,0 +1,37 @@
+// Stand-in for the third-party control suite's context menu (Infragistics.Controls.Menus.XamContextMenu):
+// a plain WPF ContextMenu whose item containers are XamMenuItems and which reports clicks through ItemClicked.
+using System;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Infragistics.Controls.Menus
+{
+    /// <summary>
+    /// A context menu. A click on an item without sub-items raises <see cref="ItemClicked"/>.
+    /// </summary>
+    public class XamContextMenu : ContextMenu
+    {
+        public XamContextMenu()
+        {
+            AddHandler(MenuItem.ClickEvent, new RoutedEventHandler(OnMenuItemClick));
+        }
+
+        /// <summary>
+        /// Raised when an item without sub-items is clicked.
+        /// </summary>
+        public event EventHandler<ItemClickedEventArgs> ItemClicked;
+
+        protected override DependencyObject GetContainerForItemOverride()
+        {
+            return new XamMenuItem();
+        }
+
+        private void OnMenuItemClick(object sender, RoutedEventArgs e)
+        {
+            if (e.OriginalSource is XamMenuItem item)
+            {
+                ItemClicked?.Invoke(this, new ItemClickedEventArgs(item));
+            }
+        }
+    }
+}
