@@ -3,6 +3,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Input;
 
 namespace Infragistics.Controls.Menus
 {
@@ -35,6 +36,20 @@ namespace Infragistics.Controls.Menus
         {
             base.PrepareContainerForItemOverride(element, item);
             ((XamDataTreeNode)element).Prepare(n_tree, item);
+        }
+
+        /// <summary>
+        /// A double click does not expand or collapse the node: the views' MouseDoubleClick handlers do that
+        /// themselves (MasterCfgSlaveToSlaveCopyTabView) and would undo it. The tree still raises MouseDoubleClick.
+        /// </summary>
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            if (e.ClickCount % 2 == 0)
+            {
+                e.Handled = true;
+                return;
+            }
+            base.OnMouseLeftButtonDown(e);
         }
 
         protected override void OnSelected(RoutedEventArgs e)
