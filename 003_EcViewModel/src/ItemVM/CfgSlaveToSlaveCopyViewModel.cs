@@ -410,8 +410,7 @@ namespace EcViewModel.ItemVM
             }
             return a.Pdo.Index == b.Pdo.Index &&
                    a.PdoEntry.Index == b.PdoEntry.Index &&
-                   a.PdoEntry.Subindex == b.PdoEntry.Subindex &&
-                   a.BitOffset == b.BitOffset;
+                   a.PdoEntry.Subindex == b.PdoEntry.Subindex;
         }
 
         /// <summary>

@@ -41,8 +41,6 @@ namespace EcViewModel.ItemVM
         private bool n_isOutputDirection;
 
         private bool n_isVariablesEditOn;
-        private bool n_isRefreshPending;
-        private bool? n_builtOnline;
 
         private ICommand n_addCommand;
         private ICommand n_exportCommand;
@@ -71,7 +69,6 @@ namespace EcViewModel.ItemVM
             _DEVICE_VM = deviceVm;
             _SLAVE_VM = slaveVm;
             _SLOT_VM = slotVm;
-            n_isRefreshPending = true;
         }
 
         protected override void OnDispose()
@@ -326,10 +323,9 @@ namespace EcViewModel.ItemVM
                 IsVariablesEditOn = mainDialogVm.IsVariablesEditOn;
             }
 
-            if (n_isRefreshPending || n_builtOnline != Online)
-            {
-                Update();
-            }
+            // always rebuilt: the PDO tab, the MDP tab and a mode switch change the variables
+            // without this list being told in every case
+            Update();
         }
 
         public override void OnRefresh()
@@ -338,8 +334,8 @@ namespace EcViewModel.ItemVM
         }
 
         /// <summary>
-        /// Rebuilds the list when the PDO data or the slaves change: at once if the list is shown,
-        /// else on its next activation.
+        /// Rebuilds the list at once when the PDO data or the slaves change while it is shown
+        /// (otherwise the next activation rebuilds it).
         /// </summary>
         public override void OnGenericDeviceNotification(NotificationCode code, object data, string msg)
         {
@@ -359,10 +355,6 @@ namespace EcViewModel.ItemVM
                 {
                     Update();
                 }
-                else
-                {
-                    n_isRefreshPending = true;
-                }
             }
         }
 
@@ -376,7 +368,6 @@ namespace EcViewModel.ItemVM
         /// </summary>
         public void Update()
         {
-            n_isRefreshPending = false;
             if (isDisposing || _DEVICE_VM == null || _DEVICE_VM.Device == null)
             {
                 return;
@@ -385,7 +376,6 @@ namespace EcViewModel.ItemVM
             _DEVICE_VM.Device.VerifyUpdateDependencies();
 
             bool online = Online;
-            n_builtOnline = online;
 
             List<VariableViewModel> inputs = new List<VariableViewModel>();
             List<VariableViewModel> outputs = new List<VariableViewModel>();
@@ -731,7 +721,6 @@ namespace EcViewModel.ItemVM
             }
 
             EcSlavePdo.Pdo pdo = variable.Pdo;
-            EcSlavePdo.PdoEntry pdoEntry = variable.PdoEntry;
             EcSlave slave = GetSlaveOfPdo(pdo);
             bool canChangeMapping = CanChangeMapping(slave, pdo);
 
@@ -761,23 +750,40 @@ namespace EcViewModel.ItemVM
                 return;
             }
 
-            // name and comment first: a changed mapping gives the slave new variable objects
-            if (!String.IsNullOrEmpty(dialogVm.Name) && dialogVm.Name != variable.VariableName)
-            {
-                UpdateVariableName(variable.ProcessVariable, dialogVm.Name, ChangeCompleteVariableName, variable);
-            }
-            if (dialogVm.ShowComments && (dialogVm.Comment ?? String.Empty) != variable.Comment)
-            {
-                UpdateVariableComment(variable.ProcessVariable, dialogVm.Comment ?? String.Empty, variable);
-            }
+            string name = dialogVm.Name;
+            bool renamed = !String.IsNullOrEmpty(name) && name != variable.VariableName;
+            bool hadCustomName = variable.ProcessVariable != null && variable.ProcessVariable.CustomName != null;
+            string comment = dialogVm.ShowComments ? (dialogVm.Comment ?? String.Empty) : variable.Comment;
 
-            if (!canChangeMapping)
+            VariableViewModel row = variable;
+            if (canChangeMapping)
             {
-                return;
+                row = ChangeMapping(variable, slave, targetPdos, dialogVm.SelectedDatatype, dialogVm.SelectedGroup) ?? variable;
             }
+            // a variable moved to another PDO takes its name and comment along
+            bool moved = row.ProcessVariable != variable.ProcessVariable;
+
+            if ((renamed || (moved && hadCustomName)) && !String.IsNullOrEmpty(name) && name != row.VariableName)
+            {
+                UpdateVariableName(row.ProcessVariable, name, ChangeCompleteVariableName, row);
+            }
+            if (comment != row.Comment)
+            {
+                UpdateVariableComment(row.ProcessVariable, comment, row);
+            }
+        }
+
+        /// <summary>
+        /// Applies the data type and PDO chosen in the edit dialog to the entry of a variable.
+        /// </summary>
+        /// <returns>The row of the variable after the change, or null if nothing changed</returns>
+        private VariableViewModel ChangeMapping(VariableViewModel variable, EcSlave slave, List<EcSlavePdo.Pdo> targetPdos,
+                                                EcSlaveCoe.OdDataType datatype, string group)
+        {
+            EcSlavePdo.Pdo pdo = variable.Pdo;
+            EcSlavePdo.PdoEntry pdoEntry = variable.PdoEntry;
 
             EcSlavePdo.PdoEntry newEntry = pdoEntry;
-            EcSlaveCoe.OdDataType datatype = dialogVm.SelectedDatatype;
             if (datatype != null && datatype.Name != pdoEntry.Datatype)
             {
                 newEntry = pdoEntry.Clone();
@@ -785,37 +791,50 @@ namespace EcViewModel.ItemVM
                 newEntry.BitLen = datatype.BitSize;
             }
 
-            EcSlavePdo.Pdo targetPdo = targetPdos.FirstOrDefault(p => GetGroupName(p) == dialogVm.SelectedGroup) ?? pdo;
+            EcSlavePdo.Pdo targetPdo = targetPdos.FirstOrDefault(p => GetGroupName(p) == group) ?? pdo;
 
             if (targetPdo == pdo)
             {
                 if (newEntry == pdoEntry)
                 {
-                    return;
+                    return null;
                 }
                 List<EcSlavePdo.PdoEntry> entries = pdo.PdoEntries.ToList();
                 int index = entries.IndexOf(pdoEntry);
                 if (index < 0)
                 {
-                    return;
+                    return null;
                 }
                 entries[index] = newEntry;
                 GetSelectionHelper(variable.PdoOutput).LastAction = ListSelectionHelper.ELastAction.EUpdatedItem;
                 WritePdo(slave, pdo, entries);
-                return;
             }
-
-            // the variable moves to another PDO of the same direction
-            List<EcSlavePdo.PdoEntry> sourceEntries = pdo.PdoEntries.ToList();
-            sourceEntries.Remove(pdoEntry);
-            List<EcSlavePdo.PdoEntry> targetEntries = targetPdo.PdoEntries.ToList();
-            targetEntries.Add(newEntry);
-
-            GetSelectionHelper(variable.PdoOutput).LastAction = ListSelectionHelper.ELastAction.EAddedItem;
-            if (WritePdo(slave, pdo, sourceEntries, false))
+            else
             {
+                // the variable moves to another PDO of the same direction: its name and comment
+                // belong to its place in the old PDO, so they are cleared there and set again
+                // on the new row by the caller
+                EcSlaveVariables.Variable processVariable = variable.ProcessVariable;
+                if (processVariable != null && processVariable.Parent != null)
+                {
+                    processVariable.Parent.WriteName(processVariable, null, false, true);
+                    processVariable.Parent.WriteComment(processVariable, null);
+                }
+
+                List<EcSlavePdo.PdoEntry> sourceEntries = pdo.PdoEntries.ToList();
+                sourceEntries.Remove(pdoEntry);
+                List<EcSlavePdo.PdoEntry> targetEntries = targetPdo.PdoEntries.ToList();
+                targetEntries.Add(newEntry);
+
+                GetSelectionHelper(variable.PdoOutput).LastAction = ListSelectionHelper.ELastAction.EAddedItem;
+                if (!WritePdo(slave, pdo, sourceEntries, false))
+                {
+                    return null;
+                }
                 WritePdo(slave, targetPdo, targetEntries);
             }
+
+            return n_variables.FirstOrDefault(v => v.PdoEntry == newEntry);
         }
 
         /// <summary>
