@@ -473,7 +473,7 @@ namespace EcViewModel.ItemVM
             variable.Offset = FormatBitCount(processVariable.BitOffset);
             variable.Size = FormatBitCount(processVariable.BitSize);
             variable.GroupInfo = GetGroupName(processVariable.Pdo);
-            variable.UMAddress = FormatUmAddress(processVariable.IsInput, processVariable.BitOffset, processVariable.BitSize);
+            variable.UMAddress = VariablesPdoListViewModelUm.FormatUmAddress(processVariable.IsInput, processVariable.BitOffset, processVariable.BitSize);
             // outputs can be written online; gap fillers are never edited
             variable.IsEditable = !processVariable.IsInput && !processVariable.IsAlignmentEntry;
 
