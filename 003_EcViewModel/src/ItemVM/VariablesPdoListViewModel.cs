@@ -403,6 +403,9 @@ namespace EcViewModel.ItemVM
 
             _INPUT_SELECTION_HELPER.Update(n_inputVariables, newInputs, selectedInput);
             _OUTPUT_SELECTION_HELPER.Update(n_outputVariables, newOutputs, selectedOutput);
+            // without a selection the helpers keep the last action; it is spent all the same
+            _INPUT_SELECTION_HELPER.LastAction = ListSelectionHelper.ELastAction.EUnknown;
+            _OUTPUT_SELECTION_HELPER.LastAction = ListSelectionHelper.ELastAction.EUnknown;
 
             // a new collection each time: UpdateVariables() enumerates the rows from the worker
             // thread and must never see a collection that is being changed
