@@ -552,13 +552,16 @@ namespace EcViewModel.TreeVM
 
             List<SlaveViewModel> before = deviceVm.GetViewModelMapping().Values.ToList();
 
+            // New top-level slaves get free axis numbers while the device rebuilds its tree. The
+            // free numbers come from the list of used axes (UsedAxisList); without it there is none
+            // to give. The device clears the flag when it has rebuilt the tree.
+            mainVm.IsDuringCreateNewSlave = newSlaves && mainVm.UsedAxisList != null;
+
             Mouse.OverrideCursor = Cursors.Wait;
             bool result;
             try
             {
                 result = change();
-
-                mainVm.IsDuringCreateNewSlave = newSlaves && result;
                 deviceVm.UpdateChildren();
             }
             finally
