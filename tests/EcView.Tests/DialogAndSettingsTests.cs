@@ -1,0 +1,65 @@
+using System.Collections.Generic;
+using System.Linq;
+using EcCore;
+using EcEniEngine;
+using EcViewModel;
+using EcViewModel.DialogsVM;
+using EcViewModel.ItemVM;
+using Xunit;
+
+namespace EcView.Tests
+{
+    /// <summary>
+    /// F. Settings and view (J67-J78) and G. dialogs (J79-J82). The dialog view models themselves
+    /// (ViewModelBase) do not load under Mono; their entries and helpers do.
+    /// </summary>
+    public class DialogAndSettingsTests : EngineTest
+    {
+        [Fact]
+        public void EsiFileAddedIsFoundByIdentity()
+        {
+            AddTestEsi();
+
+            EcEsiManager.Device device = EcEsiManager.Create(App.EniEngine).FindFirstDevice(TEST_VENDOR, TERMINAL, 1);
+            Assert.NotNull(device);
+            Assert.Equal("TT-DI2", device.Name);
+            Assert.NotNull(NewMaster().CreateSlave(TEST_VENDOR, TERMINAL, 1));   // then offered by Append Slave
+        }
+
+        [Fact]
+        public void TreeStyleClassicNestsTheTerminalsOfACouplerAndFlatDoesNot()
+        {
+            AddTestEsi();
+            EcDevice device = NewMaster();
+            EcGuiDevice gui = Gui(device);
+            Append(device, AIO2);
+            foreach (uint productCode in new[] { COUPLER, TERMINAL, TERMINAL })
+            {
+                Assert.True(device.AddSlave(device.CreateSlave(TEST_VENDOR, productCode, 1)));
+            }
+            gui.VerifyUpdateDependencies();
+
+            // DeviceViewModel.UpdateChildren: top level nodes of the chosen style (ETreeStyle)
+            Assert.Equal(new[] { "EV-AIO2:0", "TT-CPL:2" }, gui.SlavesAsClassicView.Children.Select(n => n.Slave.Type + ":" + n.Children.Count));
+            Assert.Equal(4, gui.SlavesAsFlatView.Children.Count);
+            Assert.Equal(Tree(gui), Tree(gui, flat: true));
+        }
+
+        [Fact(Skip = "fault reported to vm-base: EditEmiFilesDialogEntry.Copy makes parameter entries plain entries")]
+        public void CopiedMasterUnitKeepsItsParameters()
+        {
+            // EditEmiFilesDialogViewModel.Copy -> new EditEmiFilesDialogFile(file) -> entry.Copy(file);
+            // Convert(file) then writes only EditEmiFilesDialogEntryParamGrp entries back to ParamsGrp
+            var paramsGrp = new EditEmiFilesDialogEntry(null) { Name = "ParamsGrp" };
+            paramsGrp.Children.Add(new EditEmiFilesDialogEntryParamGrp(paramsGrp) { Name = "Timeout", Value = "100", Description = "ms", Visible = true });
+
+            EditEmiFilesDialogEntry copy = paramsGrp.Copy(null);
+
+            var parameter = copy["Timeout"] as EditEmiFilesDialogEntryParamGrp;
+            Assert.NotNull(parameter);
+            Assert.Equal("100", parameter.Value);
+            Assert.Equal("ms", parameter.Description);
+            Assert.True(parameter.Visible);
+        }
+    }
+}
