@@ -1,9 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows.Threading;
 using EcCore;
+using EcResources;
 using EcViewModel;
+using EcViewModel.ItemVM;
 using Xunit;
 
 namespace EcView.Tests
@@ -53,6 +57,48 @@ namespace EcView.Tests
             Assert.True(EcSlaveCoe.CoeRead(aio, 0x8000, 2, 2, false, out data));
 
             Assert.Equal("32 00", od.ConvertByteArrayToString(data));
+        }
+
+        /// <summary>CoeOdViewModel.loadFromFile, then saveToFile: a .coe file through the OD of a slave.</summary>
+        private bool LoadAndSaveCoeFile(string objects)
+        {
+            EcSlave aio = Append(NewMaster(), AIO2);
+            string file = Path.Combine(DataDir, "aio.coe");
+            File.WriteAllText(file, "<CoeData>" + objects + "</CoeData>");
+            var helper = new CoeOdViewModel.CoeOdHelper(aio, CoeOdViewModel.CoeOdFilter.ENone, null);
+            Assert.True(helper.xmlImportCoeOd(file));
+            string saved = Path.Combine(DataDir, "saved.coe");
+            if (!helper.xmlExportCoeOd(saved))
+            {
+                return false;
+            }
+
+            ObjectDictionaryList before, after;
+            ObjectDictionaryList.xmlImport(file, out before);
+            ObjectDictionaryList.xmlImport(saved, out after);
+            Assert.Equal(Values(before), Values(after));
+            return true;
+        }
+
+        [Fact]
+        public void CoeFileLoadedAndSavedAgainKeepsTheValues()
+        {
+            Assert.True(LoadAndSaveCoeFile(
+                "<Object Index=\"#x1008\" SubIndex=\"0\" Name=\"Device name\" Type=\"STRING(7)\" Access=\"RO\" Value=\"EV-AIO2\"/>" +
+                "<Object Index=\"#x8000\" SubIndex=\"1\" Name=\"Enable filter\" Type=\"BOOL\" Access=\"RW\" Value=\"TRUE\"/>" +
+                "<Object Index=\"#x8000\" SubIndex=\"2\" Name=\"Filter time\" Type=\"UINT\" Access=\"RW\" Value=\"50\"/>"));
+        }
+
+        [Fact(Skip = "fault reported to vm-base: CoeOdHelper.createObjectDictionaryList refuses REAL values")]
+        public void CoeFileWithARealValueCanBeSavedAgain()
+        {
+            Assert.True(LoadAndSaveCoeFile(
+                "<Object Index=\"#x8001\" SubIndex=\"0\" Name=\"Gain\" Type=\"REAL\" Access=\"RW\" Value=\"1.5\"/>"));
+        }
+
+        private static IEnumerable<string> Values(ObjectDictionaryList od)
+        {
+            return od.getTObjectsList().Select(o => string.Format("{0:X4}:{1} {2} {3}", o.index, o.subIndex, o.ecType, o.stringValue));
         }
 
         [Fact]

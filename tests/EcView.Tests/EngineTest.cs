@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows.Threading;
 using EcCore;
 using EcEniEngine;
 using EcViewModel;
 using EcViewModel.DialogsVM;
+using EcViewModel.ItemVM;
 using Xunit;
 
 // The engine stand-in reads its data folder and bus file from process-wide environment variables.
@@ -46,6 +48,20 @@ namespace EcView.Tests
         #endregion
 
         private readonly List<EcGuiDevice> _GUI_DEVICES = new List<EcGuiDevice>();
+
+        /// <summary>
+        /// Under Mono a class whose field is of a class that failed to load does not load either, but only
+        /// when that failure came first: the JIT tries MainDialogViewModel (a ViewModelBase, with a field of
+        /// PresentationCore's Visibility) as soon as it compiles a method that names it, e.g. when it tries
+        /// to inline EcGuiDevice.Logger. So the classes the tests use that hold such a field load here first.
+        /// </summary>
+        static EngineTest()
+        {
+            foreach (Type type in new[] { typeof(EcGuiDevice), typeof(CoeOdViewModel.CoeOdHelper), typeof(PluginManager.EcViewEditCustomProperties) })
+            {
+                RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+            }
+        }
 
         protected EngineTest()
         {
