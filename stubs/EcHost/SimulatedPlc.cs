@@ -173,15 +173,16 @@ namespace EcHost
         #region States
         /// <summary>
         /// The states as ESM codes (EcFuncs.EsmOperation): the master's, and per slave at the index of its
-        /// station address - 1 (as the callers read it); no frames are counted.
+        /// station address - 1 (as the callers read it, also for slaves configured later, so the list covers
+        /// every station address); no frames are counted.
         /// </summary>
         public int GetEsmNotification(out ushort masterState, out ushort[] slaveStates, out uint sentFrames, out uint receivedFrames, out string errorMessage)
         {
             lock (_LOCK)
             {
                 IList<EcSlave> slaves = EcSimulatedMaster.BusSlaves;
-                slaveStates = new ushort[Math.Max(1, slaves.Count == 0 ? 0 : (int)slaves.Max(s => s.Address))];
-                foreach (EcSlave slave in slaves.Where(s => s.Address >= 1))
+                slaveStates = new ushort[UInt16.MaxValue];
+                foreach (EcSlave slave in slaves.Where(s => s.Address >= 1 && s.Address <= UInt16.MaxValue))
                 {
                     slaveStates[slave.Address - 1] = (ushort)EcSimulatedMaster.GetSlaveState(slave);
                 }
