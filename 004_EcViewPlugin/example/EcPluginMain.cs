@@ -84,13 +84,13 @@ namespace EcViewPluginExample
 
         /// <summary>
         /// Exports the ENI of the first master to the temporary folder (EcCmd.EExportEni answers
-        /// nothing, so the file tells whether it worked).
+        /// nothing, so the file tells whether it worked: a failed export leaves it empty).
         /// </summary>
         public bool ExportEni()
         {
             File.Delete(_ENI_FILE);
             ExecuteCmd(EcCmd.EExportEni, new object[] { _ENI_FILE });
-            bool done = File.Exists(_ENI_FILE);
+            bool done = File.Exists(_ENI_FILE) && new FileInfo(_ENI_FILE).Length > 0;
             LastResult = done ? "ENI exported to " + _ENI_FILE : "ENI not exported.";
             Log("Example plugin. " + LastResult, done ? _LOG_INFO : _LOG_WARN);
             return done;

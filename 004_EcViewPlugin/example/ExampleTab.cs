@@ -2,6 +2,7 @@
  * The example plugin's tab page, on the master node in both modes. PluginManager creates it by name
  * ("EcViewPluginExample.ExampleTab", from EcPluginMain.GetTabPlugins) and sets Main before OnLoaded.
  */
+using System;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -57,7 +58,7 @@ namespace EcViewPluginExample
         #endregion
 
         #region Private Methods
-        private void AddButton(string caption, System.Action action)
+        private void AddButton(string caption, Action action)
         {
             Button button = new Button { Content = caption, HorizontalAlignment = HorizontalAlignment.Left, Margin = new Thickness(0, 4, 0, 0) };
             button.Click += (sender, e) =>
