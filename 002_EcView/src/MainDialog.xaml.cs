@@ -1,4 +1,6 @@
+using System.ComponentModel;
 using System.Windows;
+using EcViewModel;
 
 namespace EcView
 {
@@ -30,6 +32,18 @@ namespace EcView
         {
             if (WindowState != WindowState.Minimized)
                 m_windowStatus = WindowState;
+        }
+
+        /// <summary>
+        /// Asks the view model whether the program may end (save question, leaving diagnosis mode);
+        /// OnExit returns true to keep the window open.
+        /// </summary>
+        private void MainWindowClosing(object sender, CancelEventArgs e)
+        {
+            if (DataContext is MainDialogViewModel mainVM)
+            {
+                e.Cancel = mainVM.OnExit();
+            }
         }
     }
 }

@@ -53,6 +53,22 @@ namespace EcView
         }
 
         /// <summary>
+        /// Gives a tree node its own context menu, made from MainDialogResources' ContextMenuTemplate;
+        /// the menu takes the node's view model as DataContext.
+        /// </summary>
+        private void TreeNodeLoaded(object sender, RoutedEventArgs e)
+        {
+            var node = sender as FrameworkElement;
+            if (node == null || node.ContextMenu != null)
+                return;
+
+            if (node.TryFindResource("ContextMenuTemplate") is DataTemplate template)
+            {
+                node.ContextMenu = template.LoadContent() as ContextMenu;
+            }
+        }
+
+        /// <summary>
         /// hack to set keyboard focus.
         /// </summary>
         private void DeviceEditorLostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
