@@ -14,7 +14,8 @@ namespace EcView.TreeTabViews.SlaveTabViews
 
         private void XamGridExCellDoubleClicked(object sender, CellClickedEventArgs e)
         {
-            if (btnEdit.Command.CanExecute(null))
+            // No command while no init command is selected (SelectedItem.EditCommand).
+            if (btnEdit.Command != null && btnEdit.Command.CanExecute(null))
                 btnEdit.Command.Execute(null);
         }
     }
