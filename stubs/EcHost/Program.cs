@@ -52,10 +52,9 @@ namespace EcHost
             SetHostProperties(viewModel);
             viewModel.Logger.LogMsg(LogLevel.Info, EcSimulatedMaster.BusInfo);
 
-            // The window is the registered view of the main view model: the owner of its message boxes,
-            // the trial check's among them.
+            // The window (registered with the dialog service by its XAML) is the view of the main view model:
+            // the owner of its message boxes, the trial check's among them.
             MainDialog window = new MainDialog { DataContext = viewModel };
-            DialogService.SetIsRegisteredView(window, true);
 
             DateTime installDate;
             if (!HostFiles.TryGetInstallDate(out installDate))
@@ -73,7 +72,6 @@ namespace EcHost
 
             viewModel.RequestShow += (sender, e) => window.Activate();
             viewModel.RequestClose += (sender, e) => window.Close();
-            window.Closing += (sender, e) => e.Cancel = viewModel.OnExit();
             EventHandler rendered = null;
             rendered = (sender, e) =>
             {
