@@ -102,6 +102,31 @@ namespace EcView.Tests
         }
 
         [Fact]
+        public void OnlineValuesComeFromTheUmWordsAndEnteredValuesAreTyped()
+        {
+            EcDevice device = NewMaster();
+            EcSlave aio = Append(device, AIO2);
+            EcSlave di = Append(device, DI8);
+            Tree(Gui(device));
+            EcSlaveVariables.Variable ai1 = aio.VariablesData.CfgVariables.First(v => v.IsInput);
+            EcSlaveVariables.Variable input3 = di.VariablesData.CfgVariables.Single(v => v.Name == "Input 3");
+
+            // VariablesPdoListViewModel.UpdateVariables: the host's UM words from 0x1000, two bytes each
+            var words = new ushort[4];
+            words[ai1.BitOffset / 16] = 0xFFFB;
+            words[input3.BitOffset / 16] |= (ushort)(1 << (int)(input3.BitOffset % 16));
+            byte[] data = words.SelectMany(w => new[] { (byte)w, (byte)(w >> 8) }).ToArray();
+
+            Assert.Equal((short)-5, VariablesPdoListViewModelUm.DecodeValue(data, ai1.BitOffset, ai1.BitSize, ai1.Datatype));
+            Assert.Equal(true, VariablesPdoListViewModelUm.DecodeValue(data, input3.BitOffset, input3.BitSize, input3.Datatype));
+            Assert.Equal("UM04098.2", VariablesPdoListViewModelUm.FormatUmAddress(true, input3.BitOffset, input3.BitSize));
+
+            // WriteItemValueAsObj: the entered text as the value the host writes
+            Assert.Equal((short)-5, VariablesPdoListViewModelUm.ParseValue("0xFFFB", "INT", 16));
+            Assert.Null(VariablesPdoListViewModelUm.ParseValue("70000", "INT", 16));
+        }
+
+        [Fact]
         public void DeviceNotificationsReachTheTreeOnTheGuiThread()
         {
             EcGuiDevice gui = ConnectedWith(AIO2);
