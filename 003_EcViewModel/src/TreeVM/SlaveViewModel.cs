@@ -351,7 +351,7 @@ namespace EcViewModel.TreeVM
 
         /// <summary>
         /// Gets or sets the first axis number of the slave (0: no axis assigned). The tree text
-        /// follows with RaisePortNameChanged.
+        /// shows it.
         /// </summary>
         public int AxisNo
         {
@@ -366,6 +366,7 @@ namespace EcViewModel.TreeVM
 
                 n_axisNo = value;
                 OnPropertyChanged("AxisNo");
+                RaisePortNameChanged();
             }
         }
 
