@@ -12,9 +12,10 @@ namespace EcViewModel.TreeTabVM.DeviceVM
     public class MasterCfgSlaveToSlaveCopyTabViewModel : TreeTabViewModelBase
     {
         /// <summary>
-        /// Language id of the caption: block of the process-variable texts 2242-2261, whose variables it links.
+        /// Language id of the caption: in the block of the process-variable texts 2242-2261, whose
+        /// variables it links, after them (2200/2201 name the variables tabs).
         /// </summary>
-        private const int _CAPTION_ID = 2200;
+        private const int _CAPTION_ID = 2270;
 
         /// <summary>
         /// Creates the tab.
