@@ -43,6 +43,11 @@ namespace EcViewModel
             n_timer.Interval = TimeSpan.FromMilliseconds(n_WorkerSleepTimeMs / 2.0);
             n_timer.Start();
 
+            // Actions scheduled without GUI access (background reads of the diagnosis tabs) run on a
+            // thread-pool timer with the same period, so a slow device read never blocks the GUI.
+            n_timerWithNoGuiAccess = new Timer(UpdateOnTimerWithNoGuiAccess, null,
+                n_WorkerSleepTimeMs / 2, n_WorkerSleepTimeMs / 2);
+
 
         }
 
