@@ -256,11 +256,17 @@ namespace EcCore
             var range = new ImageRange { BitStart = bitOffset };
             foreach (EcSlavePdo.Pdo pdo in _SLAVE.PdosData.AssignedPdos(rx))
             {
-                int position = 0;
+                // An entry is known by its index and subindex; the count of earlier entries with the same ones in
+                // the PDO (gaps) tells them apart, so moving an entry within the PDO keeps its name and comment.
+                var seen = new Dictionary<string, int>();
                 foreach (EcSlavePdo.PdoEntry entry in pdo.PdoEntries)
                 {
-                    string key = string.Format("{0}:{1:X4}:{2}:{3:X4}:{4}:{5}", rx ? "O" : "I", pdo.Index,
-                        pdo.SlotNr.HasValue ? pdo.SlotNr.Value.ToString() : "-", entry.Index, entry.Subindex ?? 0, position++);
+                    string id = string.Format("{0:X4}:{1}", entry.Index, entry.Subindex ?? 0);
+                    int occurrence;
+                    seen.TryGetValue(id, out occurrence);
+                    seen[id] = occurrence + 1;
+                    string key = string.Format("{0}:{1:X4}:{2}:{3}:{4}", rx ? "O" : "I", pdo.Index,
+                        pdo.SlotNr.HasValue ? pdo.SlotNr.Value.ToString() : "-", id, occurrence);
                     Variable variable;
                     if (!former.TryGetValue(key, out variable))
                     {
@@ -276,6 +282,32 @@ namespace EcCore
             }
             range.BitLength = bitOffset - range.BitStart;
             return range;
+        }
+
+        /// <summary>
+        /// Takes the name and comment an ENI gives a variable (import): a name that does not start with the
+        /// variable's path is taken as a complete name.
+        /// </summary>
+        internal void TakeEniName(Variable variable, string fullName, string comment)
+        {
+            if (!string.IsNullOrEmpty(fullName) && fullName != variable.FullName)
+            {
+                string path = variable.Path;
+                bool complete = path.Length == 0 || fullName.Length <= path.Length || !fullName.StartsWith(path, StringComparison.Ordinal);
+                _NAMES[variable.Key] = complete ? fullName : fullName.Substring(path.Length);
+                if (complete)
+                {
+                    _COMPLETE.Add(variable.Key);
+                }
+                else
+                {
+                    _COMPLETE.Remove(variable.Key);
+                }
+            }
+            if (comment != null && comment != variable.Comment)
+            {
+                _COMMENTS[variable.Key] = comment;
+            }
         }
 
         private void Changed(bool notify)
