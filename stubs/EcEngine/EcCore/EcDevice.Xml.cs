@@ -166,7 +166,29 @@ namespace EcCore
                 }
             }
             OnTopologyChanged();
+            ReadEniVariables(EcXmlHelper.First(config, "ProcessImage"));
             return true;
+        }
+
+        /// <summary>
+        /// Gives the slaves' variables the names and comments of the ENI's process image, matched in order per
+        /// direction (alignment entries are not listed there), where the bit sizes agree.
+        /// </summary>
+        private void ReadEniVariables(XElement processImage)
+        {
+            List<EcSlaveVariables.Variable> variables = GetProcessVariables().Where(v => !v.IsAlignmentEntry).ToList();
+            foreach (bool inputs in new[] { true, false })
+            {
+                List<EcSlaveVariables.Variable> own = variables.Where(v => v.IsInput == inputs).ToList();
+                List<XElement> listed = EcXmlHelper.All(EcXmlHelper.First(processImage, inputs ? "Inputs" : "Outputs"), "Variable").ToList();
+                for (int i = 0; i < own.Count && i < listed.Count; i++)
+                {
+                    if (EcXmlHelper.ParseUInt(EcXmlHelper.Child(listed[i], "BitSize")) == own[i].BitSize)
+                    {
+                        own[i].Parent.TakeEniName(own[i], EcXmlHelper.Child(listed[i], "Name"), EcXmlHelper.Child(listed[i], "Comment"));
+                    }
+                }
+            }
         }
 
         /// <summary>
