@@ -28,7 +28,12 @@ namespace EcViewModel.DialogsVM
         /// <returns>Kopie</returns>
         public EditEmiFilesDialogEntry Copy(object parent)
         {
-            EditEmiFilesDialogEntry entryCopy = new EditEmiFilesDialogEntry(parent);
+            // A parameter entry stays one, with its description and visibility, so a copied master
+            // unit still writes its parameters (EditEmiFilesDialogFile.Convert).
+            EditEmiFilesDialogEntryParamGrp paramEntry = this as EditEmiFilesDialogEntryParamGrp;
+            EditEmiFilesDialogEntry entryCopy = (paramEntry != null) ?
+                new EditEmiFilesDialogEntryParamGrp(parent) { Description = paramEntry.Description, Visible = paramEntry.Visible } :
+                new EditEmiFilesDialogEntry(parent);
             entryCopy.Name = Name;
             entryCopy.Value = Value;
             entryCopy.GroupIsChangeable = GroupIsChangeable;

@@ -61,11 +61,13 @@ namespace EcViewModel.ItemVM
 
             if (selectedItem == null)
             {
+                LastAction = ELastAction.EUnknown;
                 return true;
             }
 
             if (src == null)
             {
+                LastAction = ELastAction.EUnknown;
                 return true;
             }
 
