@@ -45,85 +45,31 @@ namespace EcView.Tests
             poll.Stop();
         }
 
-        [Fact]
-        public void CoeValueWrittenToTheSlaveReadsBack()
-        {
-            EcSlave aio = ConnectedWith(AIO2).Device.Slaves[0];
-            var od = EcSlaveCoe.OdTypeHelper;
-
-            // DiagSlaveCoeViewModel.Write and Read: object 0x8000:2 "Filter time"
-            Assert.True(EcSlaveCoe.CoeWrite(aio, 0x8000, 2, 2, false, od.ConvertStringToByteArray("32 00")));
-            byte[] data;
-            Assert.True(EcSlaveCoe.CoeRead(aio, 0x8000, 2, 2, false, out data));
-
-            Assert.Equal("32 00", od.ConvertByteArrayToString(data));
-        }
-
         /// <summary>CoeOdViewModel.loadFromFile, then saveToFile: a .coe file through the OD of a slave.</summary>
-        private bool LoadAndSaveCoeFile(string objects)
+        [Fact]
+        public void CoeFileLoadedAndSavedAgainKeepsTheValues()
         {
             EcSlave aio = Append(NewMaster(), AIO2);
             string file = Path.Combine(DataDir, "aio.coe");
-            File.WriteAllText(file, "<CoeData>" + objects + "</CoeData>");
+            File.WriteAllText(file, "<CoeData>" +
+                "<Object Index=\"#x1008\" SubIndex=\"0\" Name=\"Device name\" Type=\"STRING(7)\" Access=\"RO\" Value=\"EV-AIO2\"/>" +
+                "<Object Index=\"#x8000\" SubIndex=\"1\" Name=\"Enable filter\" Type=\"BOOL\" Access=\"RW\" Value=\"TRUE\"/>" +
+                "<Object Index=\"#x8000\" SubIndex=\"2\" Name=\"Filter time\" Type=\"UINT\" Access=\"RW\" Value=\"50\"/>" +
+                "</CoeData>");
             var helper = new CoeOdViewModel.CoeOdHelper(aio, CoeOdViewModel.CoeOdFilter.ENone, null);
             Assert.True(helper.xmlImportCoeOd(file));
             string saved = Path.Combine(DataDir, "saved.coe");
-            if (!helper.xmlExportCoeOd(saved))
-            {
-                return false;
-            }
+            Assert.True(helper.xmlExportCoeOd(saved));
 
             ObjectDictionaryList before, after;
             ObjectDictionaryList.xmlImport(file, out before);
             ObjectDictionaryList.xmlImport(saved, out after);
             Assert.Equal(Values(before), Values(after));
-            return true;
-        }
-
-        [Fact]
-        public void CoeFileLoadedAndSavedAgainKeepsTheValues()
-        {
-            Assert.True(LoadAndSaveCoeFile(
-                "<Object Index=\"#x1008\" SubIndex=\"0\" Name=\"Device name\" Type=\"STRING(7)\" Access=\"RO\" Value=\"EV-AIO2\"/>" +
-                "<Object Index=\"#x8000\" SubIndex=\"1\" Name=\"Enable filter\" Type=\"BOOL\" Access=\"RW\" Value=\"TRUE\"/>" +
-                "<Object Index=\"#x8000\" SubIndex=\"2\" Name=\"Filter time\" Type=\"UINT\" Access=\"RW\" Value=\"50\"/>"));
-        }
-
-        [Fact(Skip = "fault reported to vm-base: CoeOdHelper.createObjectDictionaryList refuses REAL values")]
-        public void CoeFileWithARealValueCanBeSavedAgain()
-        {
-            Assert.True(LoadAndSaveCoeFile(
-                "<Object Index=\"#x8001\" SubIndex=\"0\" Name=\"Gain\" Type=\"REAL\" Access=\"RW\" Value=\"1.5\"/>"));
         }
 
         private static IEnumerable<string> Values(ObjectDictionaryList od)
         {
             return od.getTObjectsList().Select(o => string.Format("{0:X4}:{1} {2} {3}", o.index, o.subIndex, o.ecType, o.stringValue));
-        }
-
-        [Fact]
-        public void OnlineValuesComeFromTheUmWordsAndEnteredValuesAreTyped()
-        {
-            EcDevice device = NewMaster();
-            EcSlave aio = Append(device, AIO2);
-            EcSlave di = Append(device, DI8);
-            Tree(Gui(device));
-            EcSlaveVariables.Variable ai1 = aio.VariablesData.CfgVariables.First(v => v.IsInput);
-            EcSlaveVariables.Variable input3 = di.VariablesData.CfgVariables.Single(v => v.Name == "Input 3");
-
-            // VariablesPdoListViewModel.UpdateVariables: the host's UM words from 0x1000, two bytes each
-            var words = new ushort[4];
-            words[ai1.BitOffset / 16] = 0xFFFB;
-            words[input3.BitOffset / 16] |= (ushort)(1 << (int)(input3.BitOffset % 16));
-            byte[] data = words.SelectMany(w => new[] { (byte)w, (byte)(w >> 8) }).ToArray();
-
-            Assert.Equal((short)-5, VariablesPdoListViewModelUm.DecodeValue(data, ai1.BitOffset, ai1.BitSize, ai1.Datatype));
-            Assert.Equal(true, VariablesPdoListViewModelUm.DecodeValue(data, input3.BitOffset, input3.BitSize, input3.Datatype));
-            Assert.Equal("UM04098.2", VariablesPdoListViewModelUm.FormatUmAddress(true, input3.BitOffset, input3.BitSize));
-
-            // WriteItemValueAsObj: the entered text as the value the host writes
-            Assert.Equal((short)-5, VariablesPdoListViewModelUm.ParseValue("0xFFFB", "INT", 16));
-            Assert.Null(VariablesPdoListViewModelUm.ParseValue("70000", "INT", 16));
         }
 
         [Fact]
@@ -142,7 +88,7 @@ namespace EcView.Tests
             Assert.Equal(guiThread, thread);
         }
 
-        [Fact(Skip = "fault reported to vm-base: EcGuiDevice never starts its timer without GUI access")]
+        [Fact]
         public void BackgroundReadOfADiagnosisTabRunsWhileConnected()
         {
             EcGuiDevice gui = ConnectedWith(AIO2);

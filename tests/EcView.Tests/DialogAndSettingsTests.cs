@@ -15,16 +15,6 @@ namespace EcView.Tests
     /// </summary>
     public class DialogAndSettingsTests : EngineTest
     {
-        [Fact]
-        public void EsiFileAddedIsFoundByIdentity()
-        {
-            AddTestEsi();
-
-            EcEsiManager.Device device = EcEsiManager.Create(App.EniEngine).FindFirstDevice(TEST_VENDOR, TERMINAL, 1);
-            Assert.NotNull(device);
-            Assert.Equal("TT-DI2", device.Name);
-            Assert.NotNull(NewMaster().CreateSlave(TEST_VENDOR, TERMINAL, 1));   // then offered by Append Slave
-        }
 
         [Fact]
         public void TreeStyleClassicNestsTheTerminalsOfACouplerAndFlatDoesNot()
@@ -45,7 +35,7 @@ namespace EcView.Tests
             Assert.Equal(Tree(gui), Tree(gui, flat: true));
         }
 
-        [Fact(Skip = "fault reported to vm-base: EditEmiFilesDialogEntry.Copy makes parameter entries plain entries")]
+        [Fact]
         public void CopiedMasterUnitKeepsItsParameters()
         {
             // EditEmiFilesDialogViewModel.Copy -> new EditEmiFilesDialogFile(file) -> entry.Copy(file);

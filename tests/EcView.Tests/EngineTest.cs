@@ -21,8 +21,8 @@ namespace EcView.Tests
     /// (ECVIEW_DATA_DIR) and no bus (ECVIEW_BUS_FILE) per test, removed afterwards.
     /// Under Mono only the parts of 003 without WPF types load (see README): the tree node of a master
     /// (DeviceViewModel) does not, the device it wraps (EcGuiDevice) and the tree built from it
-    /// (SlaveTreeNode) do, so the tests make the engine calls of the handlers they name and read the
-    /// result through EcGuiDevice, as the tree does.
+    /// (SlaveTreeNode) do; the tests set up the configuration with the engine calls of the handlers they
+    /// name and run the program's code that loads.
     /// </summary>
     public abstract class EngineTest : IDisposable
     {
@@ -31,7 +31,6 @@ namespace EcView.Tests
         protected const uint DI8 = 0x101;
         protected const uint DO8 = 0x102;
         protected const uint AIO2 = 0x203;
-        protected const uint IOM = 0x310;
 
         /// <summary>Test data: a made-up vendor with a coupler (Ethernet in, E-Bus out) and an E-Bus terminal.</summary>
         protected const uint TEST_VENDOR = 0xECF;
@@ -144,21 +143,6 @@ namespace EcView.Tests
                 result.Add(child.Slave);
                 Collect(child, result);
             }
-        }
-
-        /// <summary>A slave's configuration in one line: what a saved, imported or copied slave must keep.</summary>
-        protected static string Describe(EcSlave slave)
-        {
-            var pdos = slave.PdosData.InputPdos.Concat(slave.PdosData.OutputPdos)
-                .Where(pdo => pdo.Sm != null).Select(pdo => pdo.Index.ToString("X4"));
-            var variables = slave.VariablesData.CfgVariables.Where(v => !v.IsAlignmentEntry)
-                .Select(v => v.Name + "@" + v.BitOffset + (v.IsInput ? "I" : "Q"));
-            var initCmds = slave.CoeData.InitCmds.Select(cmd => cmd.Index.ToString("X4") + ":" + cmd.SubIndex);
-            var modules = slave.MdpData == null ? Enumerable.Empty<string>()
-                : slave.MdpData.Slots.Where(s => s.IsModuleAssigned).Select(s => s.Nr + "=" + s.ModuleEntry.Name);
-            return string.Format("{0} {1} {2:X}/{3:X} pdos[{4}] vars[{5}] init[{6}] mdp[{7}]",
-                slave.Address, slave.Name, slave.VendorId, slave.ProductCode,
-                string.Join(",", pdos), string.Join(",", variables), string.Join(",", initCmds), string.Join(",", modules));
         }
 
         public void Dispose()
