@@ -370,7 +370,7 @@ namespace EcViewModel
                 IsCheckable = true,
                 Param = level
             };
-            menuItem.Command = new RelayCommand((param) => { CurrentLogLevel = level; });
+            menuItem.Command = new RelayCommand((param) => { CurrentLogLevel = level; menuItem.IsChecked = true; });
 
             if (level == CurrentLogLevel)
                 menuItem.IsChecked = true;
@@ -401,6 +401,9 @@ namespace EcViewModel
                 MenuIconFromRessources = "new.png",
                 Command = NewCommand
             });
+            n_masterUnitMenu = new MenuItemViewModel() { FallbackText = "Add Master Unit" };
+            BuildMasterUnitMenu();
+            n_fileMenu.MenuItems.Add(n_masterUnitMenu);
             n_fileMenu.MenuItems.Add(new MenuItemViewModel()
             {
                 FallbackText = "Open",
@@ -409,6 +412,9 @@ namespace EcViewModel
                 MenuIconFromRessources = "open.png",
                 Command = LoadCommand
             });
+            n_recentFileMenu = new MenuItemViewModel() { FallbackText = "Recent Files" };
+            BuildRecentFileMenu();
+            n_fileMenu.MenuItems.Add(n_recentFileMenu);
             n_fileMenu.MenuItems.Add(new MenuItemViewModel()
             {
                 FallbackText = "Save",
@@ -463,6 +469,7 @@ namespace EcViewModel
                 LanguageId = (int)LogMsg.EC_EDIT_ESIMANAGER,
                 Command = EditEsiFilesCommand
             });
+            n_fileMenu.MenuItems.Add(new MenuItemViewModel() { FallbackText = "EMI Manager", Command = EditEmiFilesCommand });
 
             var discardMenuItem = new MenuItemViewModel()
             {
@@ -541,6 +548,7 @@ namespace EcViewModel
                 LanguageId = (int)LogMsg.EC_NETWORK_MISMATCH_ANALYZER,
                 Command = ShowBusMismatchAnalyzerCommand
             });
+            n_networkMenu.MenuItems.Add(new MenuItemViewModel() { FallbackText = "EoE Endpoint", Command = ShowEoeEndpointCommand });
             n_networkMenu.MenuItems.Add(new MenuItemViewModel()
             {
                 FallbackText = "Clear Error Counters",
@@ -586,18 +594,41 @@ namespace EcViewModel
             n_enableInitCommandsEditMenuItem.Command = new RelayCommand((param) => { ToggleInitCommandsEditItem(n_enableInitCommandsEditMenuItem); });
             n_enableSlaveEdit.MenuItems.Add(n_enableInitCommandsEditMenuItem);
             
+            n_expertModeMenuItem = new MenuItemViewModel() { FallbackText = "Expert Mode", LanguageId = 303, IsCheckable = true, IsChecked = IsExpertModeOn };
+            n_expertModeMenuItem.Command = new RelayCommand((param) => { ToggleExpertModeItem(n_expertModeMenuItem); });
+            n_settingsMenu.MenuItems.Add(n_expertModeMenuItem);
+            n_configurationModeMenuItem = new MenuItemViewModel() { FallbackText = "Configuration", LanguageId = 301, IsCheckable = true, IsChecked = IsConfigurationModeOn };
+            n_configurationModeMenuItem.Command = new RelayCommand((param) => { ToggleCfgDgsModeItem(n_configurationModeMenuItem, OperationMode.EConfig); });
+            n_settingsMenu.MenuItems.Add(n_configurationModeMenuItem);
+            n_diagnosisModeMenuItem = new MenuItemViewModel() { FallbackText = "Diagnosis", LanguageId = 302, IsCheckable = true, IsChecked = IsDiagnosisModeOn };
+            n_diagnosisModeMenuItem.Command = new RelayCommand((param) => { ToggleCfgDgsModeItem(n_diagnosisModeMenuItem, OperationMode.EDiagnose); });
+            n_settingsMenu.MenuItems.Add(n_diagnosisModeMenuItem);
+            n_settingsMenu.MenuItems.Add(MenuItemViewModel.Separator);
             n_settingsMenu.MenuItems.Add(n_enableSlaveEdit);
+            n_settingsMenu.MenuItems.Add(MenuItemViewModel.Separator);
+            n_languagesMenuItem = new MenuItemViewModel() { FallbackText = "Language" };
+            BuildLanguagesMenu(n_languagesMenuItem);
+            n_settingsMenu.MenuItems.Add(n_languagesMenuItem);
+            n_themeMenuItem = new MenuItemViewModel() { FallbackText = "Theme" };
+            BuildThemeMenu(n_themeMenuItem);
+            n_settingsMenu.MenuItems.Add(n_themeMenuItem);
+            n_logLevelMenuItem = new MenuItemViewModel() { FallbackText = "Log Level" };
+            BuildLogLevelMenu(n_logLevelMenuItem);
+            n_settingsMenu.MenuItems.Add(n_logLevelMenuItem);
 
             menuItems.Add(n_settingsMenu);
    
             // Help Menu
             n_helpMenu = new MenuItemViewModel() { FallbackText = "Help", LanguageId = 40 };
+            n_helpMenu.MenuItems.Add(new MenuItemViewModel() { FallbackText = "User Manual", Command = ShowUserManualCommand });
             n_helpMenu.MenuItems.Add(new MenuItemViewModel()
             {
                 FallbackText = "Show Log File",
                 LanguageId = (int)LogMsg.EC_LOG_FILE_BUTTON,
                 Command = ShowLogFileCommand
             });
+            n_helpMenu.MenuItems.Add(MenuItemViewModel.Separator);
+            n_helpMenu.MenuItems.Add(new MenuItemViewModel() { FallbackText = "About", Command = ShowAboutDlgCommand });
 
             menuItems.Add(n_helpMenu);
 

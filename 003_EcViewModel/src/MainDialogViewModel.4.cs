@@ -172,6 +172,8 @@ namespace EcViewModel
 
             n_currOpMode = mode;
             OnPropertyChanged("CurrOpMode");
+            n_configurationModeMenuItem.IsChecked = (mode == OperationMode.EConfig);
+            n_diagnosisModeMenuItem.IsChecked = (mode == OperationMode.EDiagnose);
 
             foreach(TreeViewSubItemViewModel deviceNode in TreeViewModelCollection)
             {
