@@ -2909,6 +2909,11 @@ namespace EcViewModel.TreeVM
                 LanguageId = 52,
                 Command = ClearErrorCountersCommand
             });
+            _DIAG_CONTEXT_MENU.MenuItems.Add(new MenuItemViewModel { FallbackText = "Show Master Diff", Command = ShowMasterDiffCommand });
+            n_diagPerfMonitoringMenu.FallbackText = "Performance Monitoring";
+            n_diagPerfMonitoringMenu.IsCheckable = true;
+            n_diagPerfMonitoringMenu.Command = EnablePerfMonitoringCommand;
+            _DIAG_CONTEXT_MENU.MenuItems.Add(n_diagPerfMonitoringMenu);
 
             MainDialogVm.PluginManager.UpdateMenu(
                 EcViewPlugin.EcViewPluginBase.EMenuType.EDiagDevice, _DIAG_CONTEXT_MENU);
@@ -2999,6 +3004,12 @@ namespace EcViewModel.TreeVM
                 MenuIconFromRessources = "open.png",
                 Command = ImportEniCommand
             });
+
+            entries.Add(MenuItemViewModel.Separator);
+            entries.Add(new MenuItemViewModel { FallbackText = "Change Master Unit", Command = ChangeMasterUnitCommand });
+            entries.Add(new MenuItemViewModel { FallbackText = "Reset ESI Data", Command = ResetEsiDataCommand });
+            entries.Add(new MenuItemViewModel { FallbackText = "Remove Master", MenuIconFromRessources = "remove.png", Command = RemoveCommand });
+            BuildCfgExpertMenu();
 
             this.MainDialogVm.PluginManager.UpdateMenu(
                 EcViewPlugin.EcViewPluginBase.EMenuType.EConfigDevice, _CFG_CONTEXT_MENU);
