@@ -511,7 +511,7 @@ namespace EcViewModel.DialogsVM
         {
             ProgressDialogViewModelHelper.Show(_OWNER_VIEW_MODEL, LangMan[841].Text, () =>
             {
-                _ESI_MANAGER.LoadCache("1033", false);
+                _ESI_MANAGER.LoadCache(LangMan.ActiveLanguageKey.Key.ToString(), false);
             });
             OnRequestClose();
         }
