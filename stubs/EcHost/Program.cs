@@ -106,6 +106,7 @@ namespace EcHost
             viewModel.MasterCycleTimeInCMI = _MASTER_CYCLE_TIME_US;
             viewModel.CmiRevisionCheck = MainDialogViewModel.RevisionCheck.Disabled;
             viewModel.RecentFiles = HostFiles.LoadRecentFiles();
+            viewModel.BuildRecentFileMenu();
         }
         #endregion
     }
