@@ -163,18 +163,9 @@ namespace EcCore
             lock (_LOCK)
             {
                 data = null;
-                EcSlaveCoe.CoeOdEntry entry;
-                if (!_OBJECTS.TryGetValue(index, out entry))
+                var subEntries = FindSubEntries(index, subIndex, completeAccess, out abortCode);
+                if (subEntries == null)
                 {
-                    abortCode = ABORT_NO_OBJECT;
-                    return false;
-                }
-                var subEntries = completeAccess
-                    ? entry.SubEntries.Where(s => s.SubIndex >= subIndex).ToList()
-                    : entry.SubEntries.Where(s => s.SubIndex == subIndex).ToList();
-                if (subEntries.Count == 0)
-                {
-                    abortCode = ABORT_NO_SUBINDEX;
                     return false;
                 }
                 if (subEntries.Any(s => !s.IsReadable))
@@ -193,18 +184,9 @@ namespace EcCore
         {
             lock (_LOCK)
             {
-                EcSlaveCoe.CoeOdEntry entry;
-                if (!_OBJECTS.TryGetValue(index, out entry))
+                var subEntries = FindSubEntries(index, subIndex, completeAccess, out abortCode);
+                if (subEntries == null)
                 {
-                    abortCode = ABORT_NO_OBJECT;
-                    return false;
-                }
-                var subEntries = completeAccess
-                    ? entry.SubEntries.Where(s => s.SubIndex >= subIndex).ToList()
-                    : entry.SubEntries.Where(s => s.SubIndex == subIndex).ToList();
-                if (subEntries.Count == 0)
-                {
-                    abortCode = ABORT_NO_SUBINDEX;
                     return false;
                 }
                 if (subEntries.Any(s => !s.IsWritable))
@@ -235,6 +217,25 @@ namespace EcCore
                 abortCode = ABORT_NONE;
                 return true;
             }
+        }
+
+        /// <summary>
+        /// The sub-entries an SDO access reaches: the sub-index, or with complete access the sub-indices from it on;
+        /// null with the abort code when the object or the sub-index does not exist.
+        /// </summary>
+        private List<EcSlaveCoe.CoeOdSubEntry> FindSubEntries(ushort index, byte subIndex, bool completeAccess, out uint abortCode)
+        {
+            EcSlaveCoe.CoeOdEntry entry;
+            if (!_OBJECTS.TryGetValue(index, out entry))
+            {
+                abortCode = ABORT_NO_OBJECT;
+                return null;
+            }
+            var subEntries = completeAccess
+                ? entry.SubEntries.Where(s => s.SubIndex >= subIndex).ToList()
+                : entry.SubEntries.Where(s => s.SubIndex == subIndex).ToList();
+            abortCode = subEntries.Count == 0 ? ABORT_NO_SUBINDEX : ABORT_NONE;
+            return subEntries.Count == 0 ? null : subEntries;
         }
 
         /// <summary>The slave's object dictionary with its current values.</summary>
