@@ -13,7 +13,7 @@ using Xunit;
 namespace EcView.Tests
 {
     /// <summary>
-    /// E. Diagnosis (J54-J66). The tab view models do not load under Mono; most of their device access goes
+    /// Diagnosis. The tab view models do not load under Mono; most of their device access goes
     /// through the host's delegates. What loads is EcGuiDevice: its action queues, which the diagnosis tabs
     /// use to read in the background and show on the GUI thread, and its job monitor.
     /// </summary>

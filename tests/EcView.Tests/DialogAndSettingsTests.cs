@@ -10,7 +10,7 @@ using Xunit;
 namespace EcView.Tests
 {
     /// <summary>
-    /// F. Settings and view (J67-J78) and G. dialogs (J79-J82). The dialog view models themselves
+    /// Settings, view and dialogs. The dialog view models themselves
     /// (ViewModelBase) do not load under Mono; their entries and helpers do.
     /// </summary>
     public class DialogAndSettingsTests : EngineTest

@@ -6,7 +6,7 @@ using Xunit;
 namespace EcView.Tests
 {
     /// <summary>
-    /// H. Plugins (J83-J93). PluginManager holds the topology plugin (a UserControl) and does not load
+    /// Plugins. PluginManager holds the topology plugin (a UserControl) and does not load
     /// under Mono; the objects it hands to plugins do: they are built here as PluginManager builds them.
     /// </summary>
     public class PluginTests : EngineTest

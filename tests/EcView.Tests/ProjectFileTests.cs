@@ -8,7 +8,7 @@ using Xunit;
 namespace EcView.Tests
 {
     /// <summary>
-    /// A. Project files (gaps/jobs.md J01-J11): the export of process variables (J08) in the PLC format.
+    /// Project files: the export of process variables in the PLC format.
     /// The handlers of the other project-file jobs (MainDialogViewModel, IoDevicesViewModel, DeviceViewModel)
     /// do not load under Mono.
     /// </summary>

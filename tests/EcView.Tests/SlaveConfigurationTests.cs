@@ -5,7 +5,7 @@ using Xunit;
 namespace EcView.Tests
 {
     /// <summary>
-    /// D. Slave configuration (J33-J53): the selection helper of the PDO lists (J37). The tree node of a slave
+    /// Slave configuration: the selection helper of the PDO lists. The tree node of a slave
     /// (SlaveViewModel) and the tab view models do not load under Mono.
     /// </summary>
     public class SlaveConfigurationTests

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcBase, package P3 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcBase): not the real engine.
 // Error states of a device configuration (set by the dependency checks and plugins), kept as flags in memory.
 namespace EcBase
 {

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcBase, package P3 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcBase): not the real engine.
 // The dependency-check view of a configured slave: the slave it stands for and its ESI profile data (the
 // diagnosis message texts of <Profile><DiagMessages>).
 using System.Collections.Generic;

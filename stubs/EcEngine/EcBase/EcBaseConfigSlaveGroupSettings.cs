@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcBase, package P3 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcBase): not the real engine.
 // Settings of a slave group as the dependency checks see them: hot-connect identification and the process
 // data offsets the group is pinned to.
 namespace EcBase

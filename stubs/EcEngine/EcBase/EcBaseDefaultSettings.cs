@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcBase, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcBase): not the real engine.
 // Version strings of the engine and of the running program, read from the assemblies, and the switch for
 // the XML slave pages.
 using System.Reflection;

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcBase, package P3 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcBase): not the real engine.
 // Dependency checks of a configuration: here the grouping of slaves into hot-connect and pinned groups.
 using System.Collections.Generic;
 using EcCore;

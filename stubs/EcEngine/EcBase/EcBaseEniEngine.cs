@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcBase, package P5 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcBase): not the real engine.
 // The ENI engine of an application instance: owner of the ESI catalogue (EcEniEngine.EcEsiManager.Create)
 // and the source of ENI-engine errors, which it reports through ErrorEvent.
 using EcCore;

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcBase, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcBase): not the real engine.
 // The image encoder the engine uses for device pictures: the program installs its own (EcViewModel.EcGdi,
 // which makes the ESI background colours transparent and writes PNG) as Current.
 namespace EcBase

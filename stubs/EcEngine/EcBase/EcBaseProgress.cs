@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcBase, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcBase): not the real engine.
 // The progress hook of long engine jobs: the program sets Current while a progress dialog runs a job
 // (ProgressDialogViewModelHelper) and the job reports its steps and asks for cancellation through it.
 namespace EcBase

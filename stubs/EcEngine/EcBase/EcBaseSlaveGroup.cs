@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcBase, package P3 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcBase): not the real engine.
 // A group of slaves found by the dependency checks: group 0 holds the slaves of no special group.
 using System.Collections.Generic;
 

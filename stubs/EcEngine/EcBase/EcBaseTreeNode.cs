@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcBase, package P3 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcBase): not the real engine.
 // A node of a tree that is read from its owner on demand (the physical tree of the slaves): parent, value and a
 // pre-order walk through the node and everything below it.
 using System;

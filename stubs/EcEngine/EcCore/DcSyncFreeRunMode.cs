@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // DC synchronisation modes, reported as arguments of DC errors (values only, cast from numbers).
 namespace EcCore
 {

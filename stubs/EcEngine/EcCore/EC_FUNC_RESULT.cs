@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Results of the host's master functions (the Delegate* calls of the view model return int): constants, so
 // that int results compare with them.
 namespace EcCore

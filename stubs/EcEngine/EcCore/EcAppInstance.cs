@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // One instance of the engine: its devices (the configuration), its ESI/ENI engine, the language of the ESI
 // texts and the core error event.
 using EcBase;

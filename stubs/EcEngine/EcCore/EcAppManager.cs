@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Program-wide file names: the log file in the engine's data folder and the user manual in the install folder.
 using System.IO;
 

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P4 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // The CoE data types the stand-in knows (the ESI base type names: BOOL, USINT, UINT, ..., STRING(n)):
 // their bit size and kind, and the conversion of values between CLR values, CoE bytes (little endian)
 // and display text.

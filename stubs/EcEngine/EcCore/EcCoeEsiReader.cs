@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P4 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Builds a slave's configured CoE object dictionary from the ESI <Profile><Dictionary> (data types with
 // sub-items, arrays and enums; objects with defaults and access flags), and writes and reads that dictionary
 // as the stand-in's <Objects> element (project file, ENI, bus file).

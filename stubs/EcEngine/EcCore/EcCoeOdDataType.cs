@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P4 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // The data types of CoE object dictionary entries as the program distinguishes them (EcSlaveCoe.CoeOdSubEntry.Type).
 namespace EcCore
 {

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P4 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // The data type name (as the ESI format and the data type lists write it) of a CoE object dictionary type.
 using System.Globalization;
 

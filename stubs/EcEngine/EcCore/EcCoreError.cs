@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Errors the engine reports through EcAppInstance.ErrorEvent.
 namespace EcCore
 {

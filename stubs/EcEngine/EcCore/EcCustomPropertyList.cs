@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P3 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Custom properties of a device or slave in memory. The helpers give the properties of a variable or MDP slot
 // as a view on the owner's list (keys with a prefix). Saved in the project file as <CustomProperties>.
 using System;

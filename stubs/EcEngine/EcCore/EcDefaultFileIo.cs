@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Answers where the engine lives (the folder of EcEngine.dll) and where it keeps its data (ESI catalogue,
 // EMI store, log file): the folder named by the environment variable ECVIEW_DATA_DIR, else
 // <LocalApplicationData>/EcView, created when first asked for.

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Program-wide defaults: product name, default project file, worker cycle of the master unit and the
 // levels at which diagnosis counters count as warning or error (per million cyclic frames, lost links absolute).
 using System.IO;

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Device calls of EcDevice, answered by the simulated master (EcSimulatedMaster): connect and disconnect, bus
 // scan, PDO and MDP scan, configuring the master with an ENI, master state changes, master information and the
 // comparison of configured and found slaves. The master reaches a state only with a configuration whose slaves

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Writing and reading a device: the ENI (EtherCAT network information, ETG.2100 elements the stand-in needs:
 // Config/Master/Info, one Config/Slave per slave with Info, ProcessData, Mailbox and init commands,
 // PreviousPort, HotConnect and DC, Config/Cyclic and Config/ProcessImage), optionally gzip-compressed; and

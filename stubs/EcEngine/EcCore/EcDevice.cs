@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // An EtherCAT master device and its configuration in memory: master settings, the master unit (EMI), the slave
 // tree under a root slave (the master), groups, process image, custom properties and notifications. Device calls
 // (connect, scan, states) are in EcDevice.Master.cs, project file and ENI in EcDevice.Xml.cs.

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Texts of CoE emergency messages from their error code classes (CiA 301 / ETG.1000.6).
 using System.Globalization;
 using System.Linq;

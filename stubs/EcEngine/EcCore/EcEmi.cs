@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P5 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // A master-unit description (EMI): name, description, icon and six property groups, read from and
 // written to a plain XML file (.emi). A new EcEmi carries the stand-in's default properties.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P5 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // A property group of a master-unit (EMI) file: named properties with the group's visibility and lock flag.
 using System.Collections.Generic;
 using System.Xml.Linq;

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P5 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // The list of known master units: the read-only EMI files installed with the program (<install>/EMI/*.emi)
 // and the user's EMI store (<data>/Emi/*.emi), which the EMI dialog rewrites.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P5 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Names of the EMI property data types and their parsing.
 using System;
 

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P5 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // One property of a master-unit (EMI) group: a string value with its data type, description,
 // visibility and lock flag, plus optional named flags (EObject) read by GetAsBoolean.
 using System;

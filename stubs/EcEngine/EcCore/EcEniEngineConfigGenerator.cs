@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P5 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Writes the input an ENI builder needs for a device's configuration, as plain XML: the master (name, cycle
 // time) and per slave its name, physical address, identity, ESI file, assigned PDOs, and the slave parts'
 // settings (CoE init commands and objects, DC, mailbox protocols) in the form of the project file.

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P5 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // The errors the ENI engine reports through EcBaseEniEngine.ErrorEvent.
 namespace EcCore
 {

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P5 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Writes a C header from the ESI descriptions of a device's configured slaves: per slave its identity and
 // address, one packed struct per PDO of its ESI device (entries with C types by bit length), and a table of its
 // CoE objects (index, sub-index, bit size, name).

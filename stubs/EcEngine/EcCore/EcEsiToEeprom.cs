@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P4 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Builds a slave's EEPROM (SII) image from its ESI device description, in the public SII layout: the
 // configuration area (ESI <Eeprom><ConfigData>, CRC-8 checksum), identity, mailbox settings, EEPROM size, and
 // the categories STRINGS, GENERAL, FMMU, SYNCM, TXPDO and RXPDO, ended by 0xFFFF.

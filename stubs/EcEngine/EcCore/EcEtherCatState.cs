@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // EtherCAT states with their AL state codes, so that states compare in order (INIT < PREOP < SAFEOP < OP).
 // Names that mean the same state share one value.
 namespace EcCore

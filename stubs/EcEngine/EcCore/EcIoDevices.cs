@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // The devices of a configuration, and the project file (.ecc): plain XML <EcViewProject> with one <Device>
 // element per device (see EcDevice.Xml.cs), written so that what is saved loads back whole and the same
 // configuration always gives the same bytes.

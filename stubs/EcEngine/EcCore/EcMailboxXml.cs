@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P4 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Shared handling of the <Mailbox><protocol> elements the slave parts (CoE, EoE, SoE, AoE) write into a slave's
 // element of the project file and the ENI, and of their <InitCmd> transitions.
 using System.Collections.Generic;

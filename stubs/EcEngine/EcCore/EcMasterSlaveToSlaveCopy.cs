@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // The slave-to-slave copy table of a device: links that copy an input variable of one slave to an output
 // variable of another slave. Kept in memory and saved in the project file (<SlaveToSlaveCopy>).
 using System.Collections.Generic;

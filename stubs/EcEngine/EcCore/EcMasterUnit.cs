@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Data the master unit reports: master information, per-slave error counters and DC bus information, the DC
 // object 0x3000, and a CSV writer for exported tables.
 using System.Collections.Generic;

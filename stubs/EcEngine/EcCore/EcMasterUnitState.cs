@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // State of the connection to the master unit. Names that mean the same state share one value.
 namespace EcCore
 {

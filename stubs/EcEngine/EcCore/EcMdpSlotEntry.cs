@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P3 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // An assigned MDP slot of a slave, as listed by EcSlave.MdpSlotList and sent with the MDP notifications.
 namespace EcCore
 {

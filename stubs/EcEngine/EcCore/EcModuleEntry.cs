@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P3 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // The ESI description of an MDP module: its type name, ident, class and name (from <Module><Type>, <Name>).
 namespace EcCore
 {

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Output ports a slave can be appended or inserted at (P_NONE: behind the slave, wherever it fits).
 namespace EcCore
 {

@@ -1,9 +1,9 @@
-// Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // The simulated EtherCAT master behind every device call of the stand-in. Its bus is read from the bus file
 // named by the environment variable ECVIEW_BUS_FILE (an ENI in the format EcDevice.GenerateEni writes): each
 // <Slave> becomes a bus slave (an EcSlave of a hidden bus device) at its physical address, linked through its
 // <PreviousPort>. Without the variable, or when the file is missing or unreadable, the bus is empty. The bus is
-// read once per file name; the values kept per bus slave (states, FoE files, and the P4 device memory keyed on
+// read once per file name; the values kept per bus slave (states, FoE files, and the device memory keyed on
 // the bus slaves) therefore survive disconnect and connect. No timing, no frames.
 using System;
 using System.Collections.Generic;

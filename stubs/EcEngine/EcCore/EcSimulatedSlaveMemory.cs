@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P4 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // The device memory of one slave of the simulated bus (kept per bus slave of EcSimulatedMaster, so it lasts as
 // long as the bus file is not changed): its CoE object dictionary with current values, its EEPROM, its ESC
 // registers, its AoE data and its diagnosis history. Everything starts from the bus slave's identity and

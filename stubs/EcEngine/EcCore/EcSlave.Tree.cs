@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P3 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Tree links of a slave: append, insert, move and take out slaves through their ports, and the groups built on
 // them (a group is a slave with an Ethernet input port and the E-Bus slaves behind it; a hot-connect group can
 // be detached from the line and put at the end of the configuration).

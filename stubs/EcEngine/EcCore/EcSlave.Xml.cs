@@ -1,5 +1,5 @@
-// Stand-in for the engine (EcCore, package P3 of shared/gaps/engine.md): not the real engine.
-// Reading and writing a slave: from an ESI <Device> element (identity, ports, features, PDOs, MDP, P4 parts),
+// Stand-in for the engine (EcCore): not the real engine.
+// Reading and writing a slave: from an ESI <Device> element (identity, ports, features, PDOs, MDP, device parts),
 // and to/from a <Slave> element of the project file or the ENI (Info, ProcessData, Mailbox, PreviousPort,
 // HotConnect, and in the project file also the ESI device, settings, names, custom properties and MDP slots).
 using System;

@@ -1,6 +1,6 @@
-// Stand-in for the engine (EcCore, package P3 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // A configured EtherCAT slave held in memory: identity, names and address, features, ports and their links
-// (EcSlave.Tree.cs), PDOs, variables, MDP slots, settings and the per-slave parts of package P4. A slave is
+// (EcSlave.Tree.cs), PDOs, variables, MDP slots, settings and the per-slave device parts. A slave is
 // created from an ESI <Device> element or from an ENI <Slave> element and written back to the project file
 // and the ENI (EcSlave.Xml.cs). Device-side calls (states, error counters, FoE) go to the simulated master.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P4 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // The AoE (ADS over EtherCAT) part of a slave: as configuration data its AMS NetId and the AoE init commands
 // of its ESI <Mailbox><AoE>, kept in <Mailbox><AoE> of the project file and the ENI; as device access,
 // AoE read and write requests to the connected slave, answered by the simulated slave's memory.

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P4 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // The distributed-clock settings of a slave as configuration data: the operation modes its ESI <Dc> offers,
 // the chosen mode and the SYNC0/SYNC1 cycle and shift times; written to and read from the slave's <DC> element
 // of the project file and the ENI. Choosing another mode takes that mode's defaults.

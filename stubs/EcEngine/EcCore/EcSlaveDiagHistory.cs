@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P4 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // The diagnosis history of a slave (the messages of its CoE object 0x10F3 and the history's settings), as the
 // simulated slave's memory keeps it (EcSimulatedSlaveMemory.ReadDiagHistory, ApplyDiagTask).
 using System.Collections.Generic;

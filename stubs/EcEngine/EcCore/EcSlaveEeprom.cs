@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P4 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // The EEPROM (SII) of a slave: a list of described EEPROM words the program fills in, and whole-EEPROM reads
 // and writes of the connected slave, answered by the simulated slave's memory (which starts from the image
 // EcEsiToEeprom builds from the slave's ESI and identity).

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P4 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // The EoE (Ethernet over EtherCAT) part of a slave as configuration data: the EoE init commands its ESI
 // <Mailbox><EoE><InitCmd> defines, kept in <Mailbox><EoE><InitCmds> of the project file and the ENI.
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P4 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // A list of described ESC registers of a slave (with their bit fields and named values), which the program
 // fills in from its register map. The register values of a connected slave are kept by the simulated slave's
 // memory (EcSimulatedSlaveMemory.ReadEsc/WriteEsc), which the host's device access reads and writes.

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P3 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Transitions of the EtherCAT state machine that init commands run in.
 namespace EcCore
 {

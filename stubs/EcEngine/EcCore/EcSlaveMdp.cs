@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P3 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // MDP (modular device profile) data of a slave: the slots and the modules its ESI <Slots>/<Modules> define.
 // Applying a module to a slot adds the module's PDOs (shifted by the slot) to the slave; clear, move and copy
 // work on those assignments. The assignments and custom module names go to the project file; the ENI carries

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P3 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // The PDOs of a slave held in memory: the input (Tx) and output (Rx) PDOs with their entries, their assignment
 // to sync managers, add/write/delete/move. They come from the ESI <Device> (Sm, TxPdo, RxPdo), from MDP modules
 // and from the <ProcessData> of a project file or ENI, and are written back to <ProcessData>.

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P3 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Expert settings of a slave (start-up checks, timeouts, watchdogs, mailbox polling), kept in memory and
 // saved in the project file as the attributes of <Settings>.
 using System.Xml.Linq;

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P4 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // The SoE (Servo drive profile over EtherCAT) part of a slave as configuration data: the SoE init commands its
 // ESI <Mailbox><SoE><InitCmd> defines (IDN writes), kept in <Mailbox><SoE><InitCmds> of the project file and the ENI.
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P3 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // The process variables of a slave: one per entry of each assigned PDO, with the bit offset the device computes
 // for it in the input or output process image (slaves in bus order, PDOs in sync manager order, entries in order;
 // a pinned group starts at its configured offset). Custom names and comments are kept per entry and saved.

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Converts between encoded image bytes (PNG, BMP, ... as in ESI and EMI files) and WPF images.
 using System;
 using System.IO;

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P3 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Small helpers the stand-in uses to read and write its XML files (project file, ENI, bus file, ESI
 // elements): numbers in the EtherCAT XML notation ("#x1A00" or decimal) and optional child values.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P3 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // Custom properties (key/value strings) that plugins attach to a device, slave, MDP slot or variable.
 namespace EcCore
 {

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcCore, package P2 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcCore): not the real engine.
 // The master mode as the configuration side reports it (EcDevice.ConfigDevice.Settings.Mode); same values as
 // EcDevice.MasterMode.
 namespace EcCore

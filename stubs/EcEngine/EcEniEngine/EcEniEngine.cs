@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcEniEngine, package P5 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcEniEngine): not the real engine.
 // The licence restrictions of the ENI engine. The stand-in is not licensed and has none.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcEniEngine, package P5 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcEniEngine): not the real engine.
 // The ESI catalogue: the EtherCAT slave information files the user added, kept in <data>/Esi/, with a cache
 // (<data>/Esi/cache.xml) of their vendors, groups and devices, and the look-ups the program makes on it.
 // The catalogue is one per process; the first use creates the folder with the sample ESI file shipped

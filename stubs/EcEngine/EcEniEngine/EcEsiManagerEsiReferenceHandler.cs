@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcEniEngine, package P5 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcEniEngine): not the real engine.
 // Callbacks of EcEsiManager.BuildCache: what it finds while reading the catalogue files.
 // (The stand-in follows no references between ESI files, so OnEsiReferenceFound is not raised.)
 namespace EcEniEngine

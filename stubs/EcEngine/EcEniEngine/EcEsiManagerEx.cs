@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcEniEngine, package P5 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcEniEngine): not the real engine.
 // The ESI catalogue as the slave selection dialog queries it: vendors, groups of a vendor, and devices
 // filtered by vendor, visibility, port physics and a search text.
 using System;

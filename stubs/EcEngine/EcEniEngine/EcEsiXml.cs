@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcEniEngine, package P5 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcEniEngine): not the real engine.
 // Reading helpers for the public EtherCAT XML formats (ESI, ENI): element look-up by local name,
 // numbers written as decimal or "#x" hex, localised names, hex data.
 using System;

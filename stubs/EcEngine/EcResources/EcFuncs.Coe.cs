@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources, package P6 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources): not the real engine.
 // The CoE files exchanged with the host (the CoE data file of ObjectDictionaryList; a download file holds the
 // objects to write, with their new values) and the diagnosis history read from object 0x10F3 (ETG.1020):
 // sub-index 1 the maximum number of messages, 5 the flags (bit 0 send as emergency, bits 1-3 disable

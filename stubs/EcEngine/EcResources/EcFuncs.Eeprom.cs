@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources, package P6 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources): not the real engine.
 // The EEPROM (SII) map of the diagnosis page (the words of the SII header after ETG.1000.6 and the first
 // category header, by word address) and the EEPROM files exchanged with the host: binary words from a start
 // word, little-endian (see EcFuncs.cs). UINT entries have a ushort value, UDINT entries a uint.

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources, package P6 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources): not the real engine.
 // The ESC register map (the registers of an EtherCAT slave controller the diagnosis shows, with their bit
 // fields and named values, after the public ESC register description) and the ESC files exchanged with the
 // host: binary ESC bytes from a start address (see EcFuncs.cs). A register's value is read little-endian;

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources, package P6 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources): not the real engine.
 // Master and bus diagnosis files exchanged with the host (see EcFuncs.cs): master information (XML), port
 // status (the ESC error counter bytes 0x0300-0x0313), ESM requests (XML), and the DC settings of a slave
 // read from an ENI (Config/Slave with Info/PhysAddr, DC/CycleTime0 and DC/CycleTime1 in ns, and the

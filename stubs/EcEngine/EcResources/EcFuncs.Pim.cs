@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources, package P6 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources): not the real engine.
 // Parameter index mapping (PIM): the base map of the objects of an axis (CiA 402 drive objects) that can be
 // mapped, and the PIM file that keeps the mapping of each axis:
 //   <Pim>

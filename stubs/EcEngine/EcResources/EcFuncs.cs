@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources, package P6 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources): not the real engine.
 // Helper functions of the engine: number and text conversions, the folders and file names of the files
 // exchanged with the host ("tool communication": the program writes download files that the host's
 // Delegate* write to the device, and reads the upload files the host's Delegate* write), product family

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources): not the real engine.
 // Icons by name ("name@ext", e.g. "welcome_cfg0@png"): the stand-in has no pictures, so every name gets
 // the blank placeholder of EcResourcesHelper, one image per name.
 using System.Collections.Generic;

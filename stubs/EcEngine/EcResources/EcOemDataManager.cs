@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources): not the real engine.
 // The OEM data of the product by key (names, window title, plugin file mask, the master's device name
 // and vendor id). The stand-in's values are below; the optional file <data folder>/oem.ini, one
 // "key=value" per line ('#' starts a comment line), replaces or adds values. A key without value

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources): not the real engine.
 // Resources of the engine by name: the theme files embedded in the stand-in (Themes/*.xaml, empty
 // ResourceDictionaries), and images, for which the stand-in has no pictures: every name gets a blank
 // (transparent) 16x16 PNG placeholder.

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources): not the real engine.
 // Text ids of dialogs, numbered by the stand-in from 7201.
 namespace EcResources
 {

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources): not the real engine.
 // Text ids (int constants, used as LangMan[LangRes.x]), numbered by the stand-in from 7301.
 namespace EcResources
 {

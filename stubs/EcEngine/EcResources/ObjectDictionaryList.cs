@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources, package P6 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources): not the real engine.
 // A CoE object dictionary as a list of sub-index records (TObjects), sorted by index and sub-index, with the
 // data types of ETG.1000.6 (ENUM_EC_TYPE values are the data type codes; the CANopen-style names are
 // aliases of the same codes). Values are typed by their data type (UNSIGNED8 a byte, INTEGER16 a short,

@@ -1,4 +1,4 @@
-// Stand-in for the engine (Logger, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (Logger): not the real engine.
 // The program writes Logger.InternalError..., Logger.LogManager.GlobalLogger... and (Logger.LogLevel)n in
 // classes that have no member named Logger, so the name must resolve from the global namespace. This
 // namespace gives it: the first two derive from the EcResources.Logger classes (whose static members they

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcBase.Contract, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcBase.Contract): not the real engine.
 // Marks an interface with the class that holds its contracts; nothing reads it at run time.
 using System;
 

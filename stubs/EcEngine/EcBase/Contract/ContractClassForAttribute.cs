@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcBase.Contract, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcBase.Contract): not the real engine.
 // Marks a contract class with the interface it holds the contracts of; nothing reads it at run time.
 using System;
 

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources.LangItem, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources.LangItem): not the real engine.
 // Text ids (int constants: the tool bar buttons take them as an int LanguageId), numbered by the
 // stand-in from 7501.
 namespace EcResources.LangItem

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources.Language, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources.Language): not the real engine.
 // One language of EcLanguageManager.Languages: its culture (Key, whose ToString, e.g. "en-US", is the
 // language tag handed to the ESI cache) and its name for the language menu.
 using System.Globalization;

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources.Language, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources.Language): not the real engine.
 // Texts by id in the active language. Without a text table every id answers "Text(<id>)" with an empty
 // tooltip, as EcViewPluginBase.LoadString answers without a host; only the ids that the program uses as
 // file dialog filters answer a filter ("Files (*.x)|*.x|..."), since the dialog rejects any other text.

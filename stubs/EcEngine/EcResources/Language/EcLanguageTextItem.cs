@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources.Language, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources.Language): not the real engine.
 // The text and tooltip of one text id in the active language, as EcLanguageManager answers them.
 namespace EcResources.Language
 {

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources.Language, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources.Language): not the real engine.
 // Text ids (int constants: the program assigns them to int LanguageId properties and indexes
 // EcLanguageManager with them), numbered by the stand-in from 7401.
 namespace EcResources.Language

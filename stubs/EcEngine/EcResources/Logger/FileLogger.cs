@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources.Logger, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources.Logger): not the real engine.
 // Appends the entries LogManager passes on to a text file, one line each. When the file would pass the
 // size it is given, it is renamed to <name>.old<ext> (replacing an older one) and a new file is started.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources.Logger, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources.Logger): not the real engine.
 // What LogManager passes entries to: MemoryLogger and FileLogger both register through it.
 namespace EcResources.Logger
 {

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources.Logger, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources.Logger): not the real engine.
 // Checks of the program's own assumptions: a failed check is logged at level Error through
 // LogManager.GlobalLogger and reported back as true, so the caller can leave the method; nothing is thrown.
 // PexMode, when set (tests), keeps the file dialogs from being shown.

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources.Logger, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources.Logger): not the real engine.
 // One log entry: time, level and message, as kept by MemoryLogger and written by FileLogger.
 using System;
 using System.Globalization;

@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources.Logger, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources.Logger): not the real engine.
 // Dispatches log entries by level to the receivers registered with it (MemoryLogger, FileLogger). Entries
 // named by a LogMsg id take their text from EcLanguageManager. The most recently created LogManager is
 // GlobalLogger, the one that code without a LogManager of its own (and InternalError) writes to.

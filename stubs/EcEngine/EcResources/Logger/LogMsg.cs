@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources.Logger, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources.Logger): not the real engine.
 // Message ids: each is also the id of its text in EcLanguageManager (LangMan[(int)id]) and, for the
 // menus, the LanguageId of a menu entry. MSGnnnn is nnnn; the stand-in numbers the others from 7001, a
 // range no literal id of the program uses. The *_STR_START ids are bases to which a value is added

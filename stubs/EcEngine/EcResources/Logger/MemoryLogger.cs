@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources.Logger, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources.Logger): not the real engine.
 // Keeps the entries LogManager passes on in memory (the newest 10000) for the message window, which asks
 // WasChanged before it reads them again.
 using System.Collections.Generic;

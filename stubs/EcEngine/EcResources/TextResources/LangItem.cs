@@ -1,4 +1,4 @@
-// Stand-in for the engine (EcResources.TextResources, package P1 of shared/gaps/engine.md): not the real engine.
+// Stand-in for the engine (EcResources.TextResources): not the real engine.
 // Resource texts; each value is the text id EcLanguageManager.LookupText answers for, numbered by
 // the stand-in from 7601.
 namespace EcResources.TextResources
