@@ -43,13 +43,13 @@ namespace EcView.Tests
             var fromMaster = new PluginManager.EcViewTreeVisualizer(device.RootSlave);
             var fromSlave = new PluginManager.EcViewTreeVisualizer(di);
 
-            Assert.Equal(new uint[] { 1001, 1002, 1003 }, fromMaster.GetSlaves().Select(fromMaster.GetSlavePhysAddr));
+            Assert.Equal(new uint[] { 1, 2, 3 }, fromMaster.GetSlaves().Select(fromMaster.GetSlavePhysAddr));
             object group = fromMaster.GetGroups().Single();
             Assert.True(fromMaster.IsDefaultGroup(group));
             Assert.Equal(3, fromMaster.GetGroupSlaves(group).Count);
-            Assert.Equal(new uint[] { 1002, 1003 }, fromSlave.GetSlaves().Select(fromSlave.GetSlavePhysAddr));
+            Assert.Equal(new uint[] { 2, 3 }, fromSlave.GetSlaves().Select(fromSlave.GetSlavePhysAddr));
             object port = fromSlave.GetSlavePorts(di).First(p => fromSlave.IsOutputPort(p) && fromSlave.GetConnectedSlave(p) != null);
-            Assert.Equal(1003u, fromSlave.GetSlavePhysAddr(fromSlave.GetConnectedSlave(port)));
+            Assert.Equal(3u, fromSlave.GetSlavePhysAddr(fromSlave.GetConnectedSlave(port)));
         }
     }
 }

@@ -28,8 +28,8 @@ namespace EcView.Tests
 
             string[] lines = File.ReadAllLines(file);
             Assert.Equal("Name;Address;Datatype;Offset", lines[0]);
-            Assert.Contains(lines, l => l.EndsWith(";1001;BOOL;%IX0.2"));
-            Assert.Contains(lines, l => l.EndsWith(";1002;INT;%QW0"));
+            Assert.Contains(lines, l => l.EndsWith(";1;BOOL;%IX0.2"));
+            Assert.Contains(lines, l => l.EndsWith(";2;INT;%QW0"));
         }
 
         /// <summary>

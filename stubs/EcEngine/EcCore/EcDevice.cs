@@ -557,11 +557,11 @@ namespace EcCore
             return source != null ? source.CloneFor(this) : null;
         }
 
-        /// <summary>The lowest free address from the master unit's first slave address (SlaveStartAddress, else 1001) on.</summary>
+        /// <summary>The lowest free address from the master unit's first slave address (SlaveStartAddress, else 1) on.</summary>
         private uint NextFreeAddress(IEnumerable<uint> used)
         {
             var set = new HashSet<uint>(used);
-            uint address = EcXmlHelper.ParseUInt(EmiValue("SlaveStartAddress"), 1001);
+            uint address = EcXmlHelper.ParseUInt(EmiValue("SlaveStartAddress"), 1);
             while (set.Contains(address))
             {
                 address++;

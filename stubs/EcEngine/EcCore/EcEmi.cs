@@ -158,7 +158,7 @@ namespace EcCore
             MasterGrp.Define("CycleTimeList", S, "250;500;1000;2000;4000;10000");
             MasterGrp.Define("InitCmdsRetries", I, "3");
             MasterGrp.Define("MaxSlaveCount", I, "0");
-            MasterGrp.Define("SlaveStartAddress", I, "1001");
+            MasterGrp.Define("SlaveStartAddress", I, "1");
             MasterGrp.Define("MdpScan", B, "true");
             MasterGrp.Define("ByteAlignProcessImage", B, "false");
             MasterGrp.Define("EditCompleteVariableName", B, "false");
