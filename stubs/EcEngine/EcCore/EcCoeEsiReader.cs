@@ -1,7 +1,8 @@
 // Stand-in for the engine (EcCore): not the real engine.
 // Builds a slave's configured CoE object dictionary from the ESI <Profile><Dictionary> (data types with
 // sub-items, arrays and enums; objects with defaults and access flags), and writes and reads that dictionary
-// as the stand-in's <Objects> element (project file, ENI, bus file).
+// as the stand-in's <Objects> element (project file, ENI, bus file). Its data types are also the slave's
+// XML slave description.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -95,6 +96,15 @@ namespace EcCore
                 result.Add(entry);
             }
             return result;
+        }
+
+        /// <summary>The data types of the device's dictionary, name and bit size (empty when it has none).</summary>
+        internal static List<EcSlaveCoe.OdDataType> ReadDataTypes(XElement esiDevice)
+        {
+            return esiDevice.Child("Profile").Child("Dictionary").Child("DataTypes").Children("DataType")
+                .Where(t => !string.IsNullOrEmpty(t.ChildText("Name")))
+                .Select(t => new EcSlaveCoe.OdDataType(t.ChildText("Name"), EcEsiXml.ParseUInt(t.ChildText("BitSize"))))
+                .ToList();
         }
 
         /// <summary>Adds one sub-item, or the elements of an array type (sub-indices start..start+n-1).</summary>

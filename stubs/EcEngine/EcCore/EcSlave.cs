@@ -210,21 +210,26 @@ namespace EcCore
             }
         }
 
-        /// <summary>The XML slave description (not supported by the stand-in: no slave has one).</summary>
+        /// <summary>The XML slave description: the data types of the slave's ESI dictionary (&lt;Profile&gt;&lt;Dictionary&gt;&lt;DataTypes&gt;).</summary>
         public class XmlSlave
         {
-            internal XmlSlave()
+            private readonly EcSlave _SLAVE;
+
+            internal XmlSlave(EcSlave slave)
             {
+                _SLAVE = slave;
             }
 
-            public bool IsSupported { get { return false; } }
+            /// <summary>True when the slave's ESI carries data types.</summary>
+            public bool IsSupported { get { return GetDataTypes().Count > 0; } }
 
-            public string TabName { get { return string.Empty; } }
+            /// <summary>Caption of the XML slave tab: the ESI device type (empty without data types).</summary>
+            public string TabName { get { return IsSupported ? _SLAVE.Type : string.Empty; } }
 
-            /// <summary>The data types an XML slave offers: none.</summary>
+            /// <summary>The data types of the slave's ESI (name and bit size); none without an ESI.</summary>
             public List<EcSlaveCoe.OdDataType> GetDataTypes()
             {
-                return new List<EcSlaveCoe.OdDataType>();
+                return EcCoeEsiReader.ReadDataTypes(_SLAVE.n_esiDevice);
             }
         }
 
@@ -255,7 +260,7 @@ namespace EcCore
             SettingsData = new EcSlaveSettings(this);
             PdosData = new EcSlavePdo(this);
             VariablesData = new EcSlaveVariables(this);
-            XmlSlaveData = new XmlSlave();
+            XmlSlaveData = new XmlSlave(this);
             CoeData = new EcSlaveCoe(this);
             DcData = new EcSlaveDc(this);
             AoeData = new EcSlaveAoe(this);
