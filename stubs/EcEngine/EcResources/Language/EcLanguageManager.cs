@@ -1,7 +1,9 @@
 // Stand-in for the engine (EcResources.Language): not the real engine.
 // Texts by id in the active language. Without a text table every id answers "Text(<id>)" with an empty
-// tooltip, as EcViewPluginBase.LoadString answers without a host; only the ids that the program uses as
-// file dialog filters answer a filter ("Files (*.x)|*.x|..."), since the dialog rejects any other text.
+// tooltip, as EcViewPluginBase.LoadString answers without a host; the ids that the program uses as
+// file dialog filters answer a filter ("Files (*.x)|*.x|..."), since the dialog rejects any other text,
+// and the ids that it fills with String.Format answer "Text(<id>)" followed by one placeholder per value
+// it fills ("Text(348) {0} {1}"), so that the values show.
 // A table for a language is the optional file <data folder>/Language/<tag>.txt (e.g. ja-JP.txt), UTF-8,
 // one "id<TAB>text[<TAB>tooltip]" per line, '#' starting a comment line, \n and \t standing for line
 // feed and tab; ids missing there answer as without a table. The languages are English (en-US) and
@@ -43,6 +45,60 @@ namespace EcResources.Language
             { 3832, "EEPROM files (*.bin)|*.bin|All files (*.*)|*.*" },
             { 5032, "EMI files (*.emi)|*.emi|All files (*.*)|*.*" },
             { (int)TextResources.LangItem.IDCONFIGFILE, "Configuration files (*.{0})|*.{0}|All files (*.*)|*.*" },
+        };
+
+        /// <summary>
+        /// Texts the program fills with String.Format, and the number of values its callers fill in.
+        /// </summary>
+        private static readonly Dictionary<int, int> _FORMAT_VALUE_COUNTS = new Dictionary<int, int>
+        {
+            // DeviceViewModel.ShowMasterError: error text, error code
+            { 321, 2 },
+            { 336, 2 },
+            { 3150, 2 },
+            { 3357, 2 },
+            { 3358, 2 },
+            { 3450, 2 },
+            { 3451, 2 },
+            { 3640, 2 },
+            { 3670, 2 },
+            { 3671, 2 },
+            { 3830, 2 },
+            { 3835, 2 },
+            { 5830, 2 },
+            { 5831, 2 },
+            { 5933, 2 },
+            // messages
+            { 3, 1 },       // unknown ENI-engine error
+            { 334, 1 },     // maximum slave count
+            { 1061, 3 },    // master state not set: error text, error code, state
+            { 4245, 2 },    // address range: lowest, highest
+            { 25018, 2 },
+            { 25025, 4 },   // slave not in the catalogue: address, vendor id, product code, revision
+            { (int)TextResources.LangItem.IDTRIALMSGDATE, 3 },    // day, month, year
+            { (int)TextResources.LangItem.IDTRIALMSGEND, 1 },     // end date
+            { (int)Logger.LogMsg.MSG4209, 1 },                      // ESI file not read: file
+            { (int)Logger.LogMsg.EC_SEG_DC_MODE_NOT_FOUND_IN_ENI, 2 },  // DC modes
+            { (int)Logger.LogMsg.EC_UI_IMAGE_BUFFER_SIZE_MISMATCH, 3 }, // size, image types
+            // dialogs and tab pages
+            { 348, 2 },     // copy of a master unit: name or description, attempt
+            { 349, 2 },
+            { 532, 1 },     // slave selection: slave name
+            { 533, 1 },
+            { 534, 1 },
+            { 539, 1 },
+            { 602, 1 },     // About: version
+            { 611, 1 },     // About: date
+            { 816, 1 },     // ESI manager: file count
+            { 825, 4 },     // ESI manager: file, vendor id, product code, revision
+            { 826, 5 },     // the same and the other file
+            { 2034, 1 },    // axis number
+            { LangItem.EcLanguageID.IE_AXIS_NO_ASSIGNED_DETAIL, 1 },
+            { 2515, 1 },    // DC: cycle time of the sync unit in ms
+            { 2526, 1 },
+            { 5003, 1 },    // EMI dialog: file count
+            { 5927, 2 },    // diagnosis history: messages, maximum
+            { LangRes.Cnc_38, 1 },  // watchdog time in ms
         };
         #endregion
 
@@ -133,7 +189,16 @@ namespace EcResources.Language
                 {
                     return new EcLanguageTextItem(filter, String.Empty);
                 }
-                return new EcLanguageTextItem("Text(" + id.ToString(CultureInfo.InvariantCulture) + ")", String.Empty);
+                string text = "Text(" + id.ToString(CultureInfo.InvariantCulture) + ")";
+                int count;
+                if (_FORMAT_VALUE_COUNTS.TryGetValue(id, out count))
+                {
+                    for (int i = 0; i < count; i++)
+                    {
+                        text += " {" + i.ToString(CultureInfo.InvariantCulture) + "}";
+                    }
+                }
+                return new EcLanguageTextItem(text, String.Empty);
             }
         }
         #endregion
