@@ -49,7 +49,7 @@ namespace EcCore
         /// <summary>Language text id of the master-unit menu (0 = none).</summary>
         public int LanguageId { get; set; }
 
-        /// <summary>True for the master units installed with the program (not in the user's EMI store).</summary>
+        /// <summary>True for the master units installed with the program (&lt;install&gt;/EMI); one imported from elsewhere can be saved.</summary>
         public bool ReadOnly { get; internal set; }
 
         public EcEmiGroup MasterGrp { get; private set; }
@@ -79,7 +79,8 @@ namespace EcCore
             var document = XDocument.Load(fileName);
             FromXml(document.Root);
             FileName = fileName;
-            ReadOnly = !EcEmiManager.IsInStore(fileName);
+            ReadOnly = string.Equals(Path.GetDirectoryName(Path.GetFullPath(fileName)), Path.GetFullPath(EcEmiManager.InstalledDirectory),
+                StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>Writes this master unit into the user's EMI store (its own file there, or a new one named after it).</summary>
