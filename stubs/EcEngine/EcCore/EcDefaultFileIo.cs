@@ -1,7 +1,8 @@
 // Stand-in for the engine (EcCore): not the real engine.
 // Answers where the engine lives (the folder of EcEngine.dll) and where it keeps its data (ESI catalogue,
 // EMI store, log file): the folder named by the environment variable ECVIEW_DATA_DIR, else
-// <LocalApplicationData>/EcView, created when first asked for.
+// <CommonApplicationData>/<ProductName>, the folder the program names to plugins as "AppDataDir" (ProductName
+// as without oem.ini, which lives in this folder), created when first asked for.
 using System;
 using System.IO;
 
@@ -15,9 +16,6 @@ namespace EcCore
         #region Constants
         /// <summary>Environment variable that moves the data folder (tests, portable installs).</summary>
         internal const string DATA_DIR_VARIABLE = "ECVIEW_DATA_DIR";
-
-        /// <summary>Name of the data folder below LocalApplicationData.</summary>
-        private const string _DATA_DIR_NAME = "EcView";
         #endregion
 
         #region Public Methods
@@ -36,14 +34,14 @@ namespace EcCore
         #region Internal Methods
         /// <summary>
         /// Returns the data folder of the engine, ending in a directory separator: ECVIEW_DATA_DIR when
-        /// set and not empty, else &lt;LocalApplicationData&gt;/EcView. The folder is created when missing.
+        /// set and not empty, else &lt;CommonApplicationData&gt;/&lt;ProductName&gt;. The folder is created when missing.
         /// </summary>
         internal static string GetDataDir()
         {
             string dir = Environment.GetEnvironmentVariable(DATA_DIR_VARIABLE);
             if (String.IsNullOrWhiteSpace(dir))
             {
-                dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), _DATA_DIR_NAME);
+                dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), EcDefaultSettings.ProductName);
             }
             dir = Path.GetFullPath(dir);
             Directory.CreateDirectory(dir);
