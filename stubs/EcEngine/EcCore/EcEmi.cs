@@ -49,7 +49,7 @@ namespace EcCore
         /// <summary>Language text id of the master-unit menu (0 = none).</summary>
         public int LanguageId { get; set; }
 
-        /// <summary>True for the master units installed with the program (not in the user's EMI store).</summary>
+        /// <summary>True for the master units installed with the program (&lt;install&gt;/EMI); one imported from elsewhere can be saved.</summary>
         public bool ReadOnly { get; internal set; }
 
         public EcEmiGroup MasterGrp { get; private set; }
@@ -79,7 +79,8 @@ namespace EcCore
             var document = XDocument.Load(fileName);
             FromXml(document.Root);
             FileName = fileName;
-            ReadOnly = !EcEmiManager.IsInStore(fileName);
+            ReadOnly = string.Equals(Path.GetDirectoryName(Path.GetFullPath(fileName)), Path.GetFullPath(EcEmiManager.InstalledDirectory),
+                StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>Writes this master unit into the user's EMI store (its own file there, or a new one named after it).</summary>
@@ -158,7 +159,7 @@ namespace EcCore
             MasterGrp.Define("CycleTimeList", S, "250;500;1000;2000;4000;10000");
             MasterGrp.Define("InitCmdsRetries", I, "3");
             MasterGrp.Define("MaxSlaveCount", I, "0");
-            MasterGrp.Define("SlaveStartAddress", I, "1001");
+            MasterGrp.Define("SlaveStartAddress", I, "1");
             MasterGrp.Define("MdpScan", B, "true");
             MasterGrp.Define("ByteAlignProcessImage", B, "false");
             MasterGrp.Define("EditCompleteVariableName", B, "false");
