@@ -95,6 +95,7 @@ namespace EcHost
             {
                 n_online = false;
                 n_diagnosisMode = false;
+                EcSimulatedMaster.HostSessionOpen = false;
                 return true;
             }
         }
@@ -129,7 +130,10 @@ namespace EcHost
             }
         }
 
-        /// <summary>Starts the diagnosis session (online); refused while the bus is empty.</summary>
+        /// <summary>
+        /// Starts the diagnosis session (online); refused while the bus is empty. Until it ends the engine's own
+        /// device calls reach the same bus.
+        /// </summary>
         public int DiagnosisModeStart(out string errorMessage)
         {
             lock (_LOCK)
@@ -141,6 +145,7 @@ namespace EcHost
                 }
                 n_online = true;
                 n_diagnosisMode = true;
+                EcSimulatedMaster.HostSessionOpen = true;
                 errorMessage = String.Empty;
                 return _RESULT_OK;
             }
@@ -152,6 +157,7 @@ namespace EcHost
             lock (_LOCK)
             {
                 n_diagnosisMode = false;
+                EcSimulatedMaster.HostSessionOpen = false;
                 errorMessage = String.Empty;
                 return _RESULT_OK;
             }

@@ -319,7 +319,10 @@ namespace EcCore
             }
         }
 
-        /// <summary>Compares the slaves of the configuration (config, else this device) with the slaves on the bus.</summary>
+        /// <summary>
+        /// Compares the slaves of the configuration (config, else this device) with the slaves on the bus (while
+        /// connected or while the host's diagnosis session is open).
+        /// </summary>
         public MasterDiffItem[] CreateMasterDiffList(EcIoDevices config)
         {
             EcDevice configured = this;
@@ -331,7 +334,7 @@ namespace EcCore
                     configured = config.Devices[index];
                 }
             }
-            IList<EcSlave> bus = n_connected ? EcSimulatedMaster.BusSlaves : new List<EcSlave>();
+            IList<EcSlave> bus = n_connected || EcSimulatedMaster.HostSessionOpen ? EcSimulatedMaster.BusSlaves : new List<EcSlave>();
             var items = new List<MasterDiffItem>();
             for (int i = 0; i < Math.Max(configured.Slaves.Count, bus.Count); i++)
             {

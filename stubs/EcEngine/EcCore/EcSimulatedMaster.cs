@@ -4,7 +4,9 @@
 // <Slave> becomes a bus slave (an EcSlave of a hidden bus device) at its physical address, linked through its
 // <PreviousPort>. Without the variable, or when the file is missing or unreadable, the bus is empty. The bus is
 // read once per file name; the values kept per bus slave (states, FoE files, and the device memory keyed on
-// the bus slaves) therefore survive disconnect and connect. No timing, no frames.
+// the bus slaves) therefore survive disconnect and connect. While the host's diagnosis session is open the engine's
+// own device calls reach the bus without the device being connected (the host holds the bus then). No timing, no
+// frames.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -37,6 +39,13 @@ namespace EcCore
         private static string n_loadedFile;
         private static EcDevice n_bus;
         private static string n_busInfo = string.Empty;
+
+        /// <summary>
+        /// ESC error counters: invalid frame and RX error per port (0x0300), forwarded RX error (0x0308), ECAT
+        /// processing unit (0x030C), PDI (0x030D), lost link (0x0310).
+        /// </summary>
+        private const ushort _ESC_ERROR_COUNTERS = 0x0300;
+        private const int _ESC_ERROR_COUNTER_BYTES = 0x14;
 
         #endregion
 
@@ -75,6 +84,12 @@ namespace EcCore
             get { return Bus.Slaves; }
         }
 
+        /// <summary>
+        /// True while the host's diagnosis session is open (set by the host): the engine's own device calls then
+        /// reach the bus although the device is not connected, and they change no slave state.
+        /// </summary>
+        internal static bool HostSessionOpen { get; set; }
+
         /// <summary>Why the bus is as it is: the file it was read from, or why it is empty.</summary>
         internal static string BusInfo
         {
@@ -112,7 +127,7 @@ namespace EcCore
             }
         }
 
-        /// <summary>The bus slave at the configured slave's physical address while its device is connected, else null.</summary>
+        /// <summary>The bus slave at the configured slave's physical address while its device is connected or the host's session is open, else null.</summary>
         internal static EcSlave FindBusSlave(EcSlave configured)
         {
             if (configured == null || configured.IsRootSlave || configured.Device == null)
@@ -122,10 +137,10 @@ namespace EcCore
             return FindBusSlave(configured.Device, configured.Address);
         }
 
-        /// <summary>The bus slave at the physical address while the device is connected, else null.</summary>
+        /// <summary>The bus slave at the physical address while the device is connected or the host's session is open, else null.</summary>
         internal static EcSlave FindBusSlave(EcDevice device, uint address)
         {
-            if (device == null || !device.IsConnected)
+            if (device == null || !(device.IsConnected || HostSessionOpen))
             {
                 return null;
             }
@@ -167,18 +182,20 @@ namespace EcCore
             s.State = state;
         }
 
-        /// <summary>Error counters of a bus slave: the simulated bus has no errors.</summary>
+        /// <summary>Error counters of a bus slave, read from its ESC registers 0x0300-0x0313.</summary>
         internal static EcMasterUnit.SlaveErr GetSlaveErr(EcSlave busSlave)
         {
+            byte[] data;
+            EcSimulatedSlaveMemory.OfBusSlave(busSlave).ReadEsc(_ESC_ERROR_COUNTERS, _ESC_ERROR_COUNTER_BYTES, out data);
             return new EcMasterUnit.SlaveErr
             {
                 ErrCode = 0,
-                ProcUnitErrCntr = 0,
-                PdiErrorCntr = 0,
-                InvalidFrameCntr = new byte[4],
-                RxErrCntr = new byte[4],
-                FwdRxErrCntr = new byte[4],
-                LostLinkCntr = new byte[4],
+                ProcUnitErrCntr = data[0x0C],
+                PdiErrorCntr = data[0x0D],
+                InvalidFrameCntr = new[] { data[0x00], data[0x02], data[0x04], data[0x06] },
+                RxErrCntr = new[] { data[0x01], data[0x03], data[0x05], data[0x07] },
+                FwdRxErrCntr = data.Skip(0x08).Take(4).ToArray(),
+                LostLinkCntr = data.Skip(0x10).Take(4).ToArray(),
             };
         }
 
