@@ -23,12 +23,12 @@ namespace EcView.Tests
             var properties = new PluginManager.EcViewEditCustomProperties(
                 EcCustomPropertyList.CreateVariablesHelper(aio.CustomProperties, ai1), ai1);
             Assert.True(properties.IsCustomPropertyOfVariable());
-            Assert.Equal("EV-AIO2.AI Inputs.AI 1", properties.GetVariableDefaultName());
+            Assert.Equal("Slave_001 [EV-AIO2].AI Inputs.AI 1", properties.GetVariableDefaultName());
 
             properties.SetVariableCustomName("Pressure");
 
-            Assert.Equal("EV-AIO2.AI Inputs.Pressure", properties.GetVariableCustomName());
-            Assert.Contains(Tree(gui)[0].VariablesData.CfgVariables, v => v.FullName == "EV-AIO2.AI Inputs.Pressure");
+            Assert.Equal("Slave_001 [EV-AIO2].AI Inputs.Pressure", properties.GetVariableCustomName());
+            Assert.Contains(Tree(gui)[0].VariablesData.CfgVariables, v => v.FullName == "Slave_001 [EV-AIO2].AI Inputs.Pressure");
         }
 
         [Fact]

@@ -219,7 +219,7 @@ namespace EcCore
                 slave = busSlave.CloneFor(this);
             }
             slave.Address = busSlave.Address;
-            slave.Name = string.IsNullOrEmpty(busSlave.Name) ? slave.Type : busSlave.Name;
+            slave.Name = string.IsNullOrEmpty(busSlave.Name) ? NewSlaveName(slave.Type) : busSlave.Name;
             return slave;
         }
 

@@ -197,6 +197,7 @@ namespace EcCore
         private long n_imageVersion;
         private uint n_inputBytes;
         private uint n_outputBytes;
+        private int n_lastSlaveNumber;
 
         #endregion
 
@@ -518,9 +519,30 @@ namespace EcCore
         {
             var slave = new EcSlave(this, false);
             slave.LoadEsi(esi);
-            slave.Name = slave.Type;
+            slave.Name = NewSlaveName(slave.Type);
             slave.Address = NextFreeAddress(Slaves.Select(s => s.Address));
             return slave;
+        }
+
+        /// <summary>
+        /// A slave name of the program's form "Slave_NNN [type]"; NNN follows the highest number the device's slaves
+        /// use and every number handed out before (slaves made but not yet added), so it is unique in the device.
+        /// </summary>
+        internal string NewSlaveName(string type)
+        {
+            foreach (EcSlave slave in Slaves)
+            {
+                string name = slave.Name ?? string.Empty;
+                int start = name.IndexOf('_') + 1;
+                int end = name.IndexOf(" [", StringComparison.Ordinal);
+                int number;
+                if (end > start && int.TryParse(name.Substring(start, end - start), out number))
+                {
+                    n_lastSlaveNumber = Math.Max(n_lastSlaveNumber, number);
+                }
+            }
+            n_lastSlaveNumber++;
+            return string.Format("Slave_{0:000} [{1}]", n_lastSlaveNumber, type);
         }
 
         internal EcEsiManager.Device FindEsiDevice(uint vendorId, uint productCode, uint revisionNo)
