@@ -78,6 +78,7 @@ namespace EcCore
                     SetFeature(EFeature.CanOverEthercat, true);
                     SetFeature(EFeature.CoeObjectDictionary, true);
                     SetFeature(EFeature.EInitCmds, true);
+                    SetFeature(EFeature.Exceptions, true);
                     SetFeature(EFeature.CoeSdoInfo, EcXmlHelper.ParseBool(EcXmlHelper.Attr(coe, "SdoInfo")));
                     SetFeature(EFeature.EPdoConfiguration, EcXmlHelper.ParseBool(EcXmlHelper.Attr(coe, "PdoAssign")) || EcXmlHelper.ParseBool(EcXmlHelper.Attr(coe, "PdoConfig")));
                     SetFeature(EFeature.EPdoScanning, EcXmlHelper.ParseBool(EcXmlHelper.Attr(coe, "PdoUpload")));
@@ -92,6 +93,7 @@ namespace EcCore
             MdpData = EcXmlHelper.First(esiDevice, "Slots") != null ? new EcSlaveMdp(this, esiDevice) : null;
             SetFeature(EFeature.Mdp, MdpData != null);
             SetFeature(EFeature.MdpSlots, MdpData != null);
+            SetFeature(EFeature.EMailboxGateway, MdpData != null);
             SetFeature(EFeature.MdpMpaScan, MdpData != null && IsSupported(EFeature.CanOverEthercat));
             UpdateMdpPort();
             SlaveConfig.LoadEsi(esiDevice);
@@ -308,6 +310,7 @@ namespace EcCore
                         SetFeature(EFeature.CanOverEthercat, true);
                         SetFeature(EFeature.CoeObjectDictionary, true);
                         SetFeature(EFeature.EInitCmds, true);
+                        SetFeature(EFeature.Exceptions, true);
                     }
                     SetMailboxFeatures(protocols.Contains("FoE"), protocols.Contains("EoE"), protocols.Contains("SoE"),
                         protocols.Contains("AoE"), protocols.Contains("VoE"));

@@ -554,7 +554,7 @@ namespace EcResources
             }
         }
 
-        /// <summary>The access flags of an access word, as EcSlaveCoe lists them.</summary>
+        /// <summary>The access flags of an access word, as EcSlaveCoe lists them (each write state as Write* and AccessWrite*).</summary>
         internal static List<EcSlaveCoe.ECoeOdFlags> AccessToFlags(ushort access)
         {
             List<EcSlaveCoe.ECoeOdFlags> flags = new List<EcSlaveCoe.ECoeOdFlags>();
@@ -573,14 +573,17 @@ namespace EcResources
             if ((access & Coe_Object_Flags.WRITE_PREOP) != 0)
             {
                 flags.Add(EcSlaveCoe.ECoeOdFlags.WritePreop);
+                flags.Add(EcSlaveCoe.ECoeOdFlags.AccessWritePreOp);
             }
             if ((access & Coe_Object_Flags.WRITE_SAFEOP) != 0)
             {
                 flags.Add(EcSlaveCoe.ECoeOdFlags.WriteSafeop);
+                flags.Add(EcSlaveCoe.ECoeOdFlags.AccessWriteSafeOp);
             }
             if ((access & Coe_Object_Flags.WRITE_OP) != 0)
             {
                 flags.Add(EcSlaveCoe.ECoeOdFlags.WriteOp);
+                flags.Add(EcSlaveCoe.ECoeOdFlags.AccessWriteOp);
             }
             if ((access & Coe_Object_Flags.RXPDO) != 0)
             {
