@@ -399,13 +399,14 @@ namespace EcCore
         /// <summary>True when the configuration changed since the process image was last laid out.</summary>
         public bool UpdateDependenciesNeeded { get; private set; }
 
-        /// <summary>Lays out the process image again and tells the views.</summary>
+        /// <summary>Lays out the process image again and tells the views and the plugins' error checks.</summary>
         public void UpdateDependencies()
         {
             n_imageVersion = 0;
             EnsureProcessImage();
             UpdateDependenciesNeeded = false;
             SendGenericNotification(NotificationCode.CfgUpdateRequest);
+            SendGenericNotification(NotificationCode.UpdatedEniStructure);
         }
 
         public void VerifyUpdateDependencies()

@@ -372,6 +372,7 @@ namespace EcCore
             {
                 GroupSettings.HcIdentificationValue = (ushort)Address;
             }
+            device.SendGenericNotification(NotificationCode.AddedSlave);
             device.SendGenericNotification(NotificationCode.CfgUpdateRequest);
         }
 
@@ -401,6 +402,7 @@ namespace EcCore
             n_detachedHcNode = false;
             Parent = null;
             bool done = AttachBehind(lineEnd, this);
+            device.SendGenericNotification(NotificationCode.AddedSlave);
             device.SendGenericNotification(NotificationCode.CfgUpdateRequest);
             return done;
         }

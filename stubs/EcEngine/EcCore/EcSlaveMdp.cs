@@ -371,6 +371,10 @@ namespace EcCore
             }
         }
 
+        /// <summary>
+        /// Tells the views of a change; a change of a slot's module first has the device's tree rebuilt (AddedSlave,
+        /// the slot nodes with it) and then the slave's MDP tab refreshed (CfgUpdateRequest).
+        /// </summary>
         private void Changed(NotificationCode code, Slot slot)
         {
             if (_SLAVE.Device == null)
@@ -378,7 +382,15 @@ namespace EcCore
                 return;
             }
             _SLAVE.Device.OnConfigurationChanged();
+            if (slot != null)
+            {
+                _SLAVE.Device.SendGenericNotification(NotificationCode.AddedSlave);
+            }
             _SLAVE.Device.SendGenericNotification(code, slot != null ? new EcMdpSlotEntry(_SLAVE, slot) : null, null);
+            if (slot != null)
+            {
+                _SLAVE.Device.SendGenericNotification(NotificationCode.CfgUpdateRequest);
+            }
         }
 
         /// <summary>Writes the slot assignments and custom names (project file).</summary>

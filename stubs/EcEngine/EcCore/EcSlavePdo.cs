@@ -273,7 +273,10 @@ namespace EcCore
             return Write(pdo, excluded, entries, true);
         }
 
-        /// <summary>As Write; updateDependencies = false leaves the process image update to the next read.</summary>
+        /// <summary>
+        /// As Write; updateDependencies = false would skip the dependency update, which the stand-in leaves to the next
+        /// read of the process image either way. EPdoUpdated is sent either way.
+        /// </summary>
         public bool Write(Pdo pdo, List<uint> excluded, List<PdoEntry> entries, bool updateDependencies)
         {
             Pdo stored = Find(pdo);
@@ -298,7 +301,7 @@ namespace EcCore
             {
                 stored.SetExcluded(excluded);
             }
-            Changed(NotificationCode.EPdoUpdated, updateDependencies);
+            Changed(NotificationCode.EPdoUpdated);
             return true;
         }
 
@@ -451,15 +454,12 @@ namespace EcCore
             _SMS.Clear();
         }
 
-        private void Changed(NotificationCode code, bool notify = true)
+        private void Changed(NotificationCode code)
         {
             if (_SLAVE.Device != null)
             {
                 _SLAVE.Device.OnConfigurationChanged();
-                if (notify)
-                {
-                    _SLAVE.Device.SendGenericNotification(code);
-                }
+                _SLAVE.Device.SendGenericNotification(code);
             }
         }
 
