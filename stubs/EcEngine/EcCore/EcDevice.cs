@@ -198,6 +198,8 @@ namespace EcCore
         private uint n_inputBytes;
         private uint n_outputBytes;
         private int n_lastSlaveNumber;
+        /// <summary>Addresses of slaves made since the last change of the tree (not yet in it).</summary>
+        private readonly HashSet<uint> _NEW_ADDRESSES = new HashSet<uint>();
 
         #endregion
 
@@ -426,6 +428,7 @@ namespace EcCore
         internal void OnTopologyChanged()
         {
             n_slaves = null;
+            _NEW_ADDRESSES.Clear();
             OnConfigurationChanged();
         }
 
@@ -521,7 +524,8 @@ namespace EcCore
             var slave = new EcSlave(this, false);
             slave.LoadEsi(esi);
             slave.Name = NewSlaveName(slave.Type);
-            slave.Address = NextFreeAddress(Slaves.Select(s => s.Address));
+            slave.Address = NextFreeAddress(Slaves.Select(s => s.Address).Concat(_NEW_ADDRESSES));
+            _NEW_ADDRESSES.Add(slave.Address);
             return slave;
         }
 
