@@ -113,7 +113,7 @@ namespace EcViewModel.TreeVM
 
             // Configuration
             ViewModels["Variables"] = new VariablesPdoListViewModel(DeviceVm, this, null);
-            ViewModels["Advanced"] = new CfgGeneralExpertViewModel(MainDialogVm, DeviceVm.Device.Device, Slave);
+            ViewModels["Advanced"] = new CfgGeneralExpertViewModel(MainDialogVm, null, Slave);
             ViewModels["Pdos"] = new CfgPdoViewModel(MainDialogVm, DeviceVm, Slave);
             ViewModels["Mdp"] = new CfgMdpViewModel(MainDialogVm, DeviceVm, Slave);
             ViewModels["InitCmds"] = new InitCmdsViewModel(DeviceVm, Slave, MainDialogVm);
