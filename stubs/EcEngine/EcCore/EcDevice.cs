@@ -22,8 +22,8 @@ namespace EcCore
             EOffline,
             ELocalBusCoupler,
             ERemoteConfiguration,
-            Config = EOffline,
-            Remote = ERemoteConfiguration,
+            Config,
+            Remote,
         }
 
         public enum SettingsDcMode
