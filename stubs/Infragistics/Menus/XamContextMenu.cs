@@ -1,6 +1,9 @@
 // Stand-in for the third-party control suite's context menu (Infragistics.Controls.Menus.XamContextMenu):
 // a plain WPF ContextMenu whose item containers are XamMenuItems and which reports clicks through ItemClicked.
+// It builds its items anew when ItemsSource is set again to the same collection, which the program does each
+// time a tree node's menu opens (MainDialogResources).
 using System;
+using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -20,6 +23,26 @@ namespace Infragistics.Controls.Menus
         /// Raised when an item without sub-items is clicked.
         /// </summary>
         public event EventHandler<ItemClickedEventArgs> ItemClicked;
+
+        /// <summary>
+        /// The items. Set again to the same collection, the items are built anew, so that they read their
+        /// view models again (their enabled state, for example).
+        /// </summary>
+        public new IEnumerable ItemsSource
+        {
+            get { return base.ItemsSource; }
+            set
+            {
+                if (ReferenceEquals(base.ItemsSource, value))
+                {
+                    Items.Refresh();
+                }
+                else
+                {
+                    base.ItemsSource = value;
+                }
+            }
+        }
 
         protected override DependencyObject GetContainerForItemOverride()
         {
