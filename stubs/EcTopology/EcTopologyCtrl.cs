@@ -2,7 +2,7 @@
 // plug-in, which draws the bus with its ports, cables and states and prints it. This one shows the
 // devices below RootDevice as a plain tree (name, address, type, state in diagnosis), sets
 // SelectedDevice when a node is clicked and selects the node of a SelectedDevice set by the program.
-// Printing is left to the base (HasPrintSupport stays false).
+// It prints the tree as shown (File > Print), without preparing a printout first.
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -26,6 +26,7 @@ namespace EcTopology
         {
             _TREE.SelectedItemChanged += TreeSelectedItemChanged;
             Content = _TREE;
+            HasPrintSupport = true;
         }
         #endregion
 
@@ -53,6 +54,18 @@ namespace EcTopology
             if (item != null)
             {
                 item.Header = TextOf(device);
+            }
+        }
+
+        /// <summary>
+        /// Prints the tree as shown on the printer the user picks.
+        /// </summary>
+        public override void PrintTopology(object prepared, string projectFile, string programVersion)
+        {
+            PrintDialog dialog = new PrintDialog();
+            if (dialog.ShowDialog() == true)
+            {
+                dialog.PrintVisual(_TREE, "Topology");
             }
         }
 
