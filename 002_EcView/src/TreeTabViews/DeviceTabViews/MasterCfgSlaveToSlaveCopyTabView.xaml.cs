@@ -29,7 +29,7 @@ namespace EcView.TreeTabViews.DeviceTabViews
             if (tree.ActiveNode.HasChildren)
                 tree.ActiveNode.IsExpanded = !tree.ActiveNode.IsExpanded;
             else
-                if (btnApplySlot.Command != null && btnApplySlot.Command.CanExecute(null))
+                if (btnApplySlot.Command.CanExecute(null))
                     btnApplySlot.Command.Execute(null);
 		}
 

@@ -14,8 +14,7 @@ namespace EcView.TreeTabViews.SlaveTabViews
 
         private void XamGridExCellDoubleClicked(object sender, CellClickedEventArgs e)
         {
-            // No command while no init command is selected (SelectedItem.EditCommand).
-            if (btnEdit.Command != null && btnEdit.Command.CanExecute(null))
+            if (btnEdit.Command.CanExecute(null))
                 btnEdit.Command.Execute(null);
         }
     }

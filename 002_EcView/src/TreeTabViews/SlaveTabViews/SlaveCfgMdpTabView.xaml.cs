@@ -14,13 +14,13 @@ namespace EcView.TreeTabViews.SlaveTabViews
 
         private void XamDataTreeExMouseDoubleClickedOnSlots(object sender, MouseButtonEventArgs e)
         {
-            if (btnClearSlot.Command != null && btnClearSlot.Command.CanExecute(null))
+            if (btnClearSlot.Command.CanExecute(null))
                 btnClearSlot.Command.Execute(null);
         }
 
         private void XamDataTreeExMouseDoubleClickedOnModules(object sender, MouseButtonEventArgs e)
         {
-            if (btnApplySlot.Command != null && btnApplySlot.Command.CanExecute(null))
+            if (btnApplySlot.Command.CanExecute(null))
                 btnApplySlot.Command.Execute(null);
         }
     }
