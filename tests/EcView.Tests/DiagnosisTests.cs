@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Windows.Threading;
 using EcCore;
 using EcResources;
 using EcViewModel;
@@ -31,18 +30,6 @@ namespace EcView.Tests
             device.SettingsData.Mode = EcDevice.MasterMode.ELocalBusCoupler;
             Assert.True(gui.Connect());
             return gui;
-        }
-
-        /// <summary>Runs the GUI thread's dispatcher (the program's message loop) until done or the time is up.</summary>
-        private static void RunDispatcher(Func<bool> done, int milliseconds = 3000)
-        {
-            var end = DateTime.Now.AddMilliseconds(milliseconds);
-            var frame = new DispatcherFrame();
-            var poll = new DispatcherTimer(TimeSpan.FromMilliseconds(20), DispatcherPriority.Background,
-                (s, e) => frame.Continue = !done() && DateTime.Now < end, Dispatcher.CurrentDispatcher);
-            poll.Start();
-            Dispatcher.PushFrame(frame);
-            poll.Stop();
         }
 
         /// <summary>CoeOdViewModel.loadFromFile, then saveToFile: a .coe file through the OD of a slave.</summary>

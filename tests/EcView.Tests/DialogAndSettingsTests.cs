@@ -1,7 +1,5 @@
-using System.Collections.Generic;
 using System.Linq;
 using EcCore;
-using EcEniEngine;
 using EcViewModel;
 using EcViewModel.DialogsVM;
 using EcViewModel.ItemVM;
@@ -19,18 +17,16 @@ namespace EcView.Tests
         [Fact]
         public void TreeStyleClassicNestsTheTerminalsOfACouplerAndFlatDoesNot()
         {
-            AddTestEsi();
             EcDevice device = NewMaster();
             EcGuiDevice gui = Gui(device);
             Append(device, AIO2);
-            foreach (uint productCode in new[] { COUPLER, TERMINAL, TERMINAL })
-            {
-                Assert.True(device.AddSlave(device.CreateSlave(TEST_VENDOR, productCode, 1)));
-            }
+            Assert.True(device.AddSlave(device.CreateSlave(VENDOR_2, COUPLER, COUPLER_REVISION)));
+            Assert.True(device.AddSlave(device.CreateSlave(VENDOR_2, TERMINAL, 0)));
+            Assert.True(device.AddSlave(device.CreateSlave(VENDOR_2, TERMINAL, 0)));
             gui.VerifyUpdateDependencies();
 
             // DeviceViewModel.UpdateChildren: top level nodes of the chosen style (ETreeStyle)
-            Assert.Equal(new[] { "EV-AIO2:0", "TT-CPL:2" }, gui.SlavesAsClassicView.Children.Select(n => n.Slave.Type + ":" + n.Children.Count));
+            Assert.Equal(new[] { "EV-AIO2:0", "ST-CPL:2" }, gui.SlavesAsClassicView.Children.Select(n => n.Slave.Type + ":" + n.Children.Count));
             Assert.Equal(4, gui.SlavesAsFlatView.Children.Count);
             Assert.Equal(Tree(gui), Tree(gui, flat: true));
         }

@@ -7,7 +7,6 @@ using System.Windows.Threading;
 using EcCore;
 using EcEniEngine;
 using EcViewModel;
-using EcViewModel.DialogsVM;
 using EcViewModel.ItemVM;
 using Xunit;
 
@@ -31,19 +30,13 @@ namespace EcView.Tests
         protected const uint DI8 = 0x101;
         protected const uint DO8 = 0x102;
         protected const uint AIO2 = 0x203;
+        protected const uint IOM = 0x310;
 
-        /// <summary>Test data: a made-up vendor with a coupler (Ethernet in, E-Bus out) and an E-Bus terminal.</summary>
-        protected const uint TEST_VENDOR = 0xECF;
-        protected const uint COUPLER = 0x11;
-        protected const uint TERMINAL = 0x12;
-        private const string _TEST_ESI =
-            "<EtherCATInfo><Vendor><Id>#x00000ECF</Id><Name>Test Devices</Name></Vendor><Descriptions><Devices>" +
-            "<Device Physics=\"YYK\"><Type ProductCode=\"#x11\" RevisionNo=\"#x1\">TT-CPL</Type><Name>Coupler</Name></Device>" +
-            "<Device Physics=\"KK\"><Type ProductCode=\"#x12\" RevisionNo=\"#x1\">TT-DI2</Type><Name>Terminal</Name>" +
-            "<Sm Enable=\"1\" StartAddress=\"#x1000\" ControlByte=\"#x20\" DefaultSize=\"1\">Inputs</Sm>" +
-            "<TxPdo Fixed=\"1\" Mandatory=\"1\" Sm=\"0\"><Index>#x1A00</Index><Name>Inputs</Name>" +
-            "<Entry><Index>#x6000</Index><SubIndex>1</SubIndex><BitLen>2</BitLen><Name>In</Name><DataType>BIT2</DataType></Entry>" +
-            "</TxPdo></Device></Devices></Descriptions></EtherCATInfo>";
+        /// <summary>The second sample vendor: a coupler (Ethernet in, E-Bus out) and E-Bus terminals.</summary>
+        protected const uint VENDOR_2 = 2;
+        protected const uint COUPLER = 0x44C2C52;
+        protected const uint COUPLER_REVISION = 0x110000;
+        protected const uint TERMINAL = 0x401;
         #endregion
 
         private readonly List<EcGuiDevice> _GUI_DEVICES = new List<EcGuiDevice>();
@@ -69,6 +62,8 @@ namespace EcView.Tests
             Environment.SetEnvironmentVariable("ECVIEW_DATA_DIR", DataDir);
             Environment.SetEnvironmentVariable("ECVIEW_BUS_FILE", null);
             App = new EcAppInstance();
+            // the catalogue is one per process: load the one of this data folder, as the ESI manager does on closing
+            EcEsiManager.Create(App.EniEngine).LoadCache("1033", false);
         }
 
         protected string DataDir { get; private set; }
@@ -79,21 +74,6 @@ namespace EcView.Tests
         protected static string Sample(string name)
         {
             return Path.Combine(EcDefaultFileIo.GetInstallDir(), "Samples", name);
-        }
-
-        /// <summary>
-        /// File > ESI Manager > Add (EditEsiFilesDialogViewModel.AddEsiFiles, then RebuildCache with the
-        /// dialog's EmptyReferenceHandler): the test devices join the catalogue.
-        /// </summary>
-        protected void AddTestEsi()
-        {
-            string file = Path.Combine(DataDir, "TestDevices.xml");
-            File.WriteAllText(file, _TEST_ESI);
-            EcEsiManager esiManager = EcEsiManager.Create(App.EniEngine);
-            Assert.True(EcEsiManager.IsEsiFile(file));
-            EcEsiManager.AddEsiResult result = esiManager.AddEsiWithReferences(new[] { file }, "1033");
-            Assert.Empty(result.Files.Single().Enties);
-            esiManager.BuildCache("1033", new EditEsiFilesDialogViewModel.EmptyReferenceHandler());
         }
 
         /// <summary>File > New (MainDialogViewModel.Reset, AddDevice): the default master unit as a new master.</summary>
@@ -122,6 +102,18 @@ namespace EcView.Tests
             Assert.NotNull(slave);
             Assert.True(device.AddSlave(slave));
             return slave;
+        }
+
+        /// <summary>Runs the GUI thread's dispatcher (the program's message loop) until done or the time is up.</summary>
+        protected static void RunDispatcher(Func<bool> done, int milliseconds = 3000)
+        {
+            var end = DateTime.Now.AddMilliseconds(milliseconds);
+            var frame = new DispatcherFrame();
+            var poll = new DispatcherTimer(TimeSpan.FromMilliseconds(20), DispatcherPriority.Background,
+                (s, e) => frame.Continue = !done() && DateTime.Now < end, Dispatcher.CurrentDispatcher);
+            poll.Start();
+            Dispatcher.PushFrame(frame);
+            poll.Stop();
         }
 
         /// <summary>

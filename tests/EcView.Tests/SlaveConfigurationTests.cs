@@ -1,14 +1,17 @@
 using System.Collections.Generic;
+using System.Linq;
+using EcCore;
+using EcViewModel;
 using EcViewModel.ItemVM;
 using Xunit;
 
 namespace EcView.Tests
 {
     /// <summary>
-    /// Slave configuration: the selection helper of the PDO lists. The tree node of a slave
-    /// (SlaveViewModel) and the tab view models do not load under Mono.
+    /// Slave configuration: the selection helper of the PDO lists, and the notifications an edit sends through the
+    /// master's EcGuiDevice. The tree node of a slave (SlaveViewModel) and the tab view models do not load under Mono.
     /// </summary>
-    public class SlaveConfigurationTests
+    public class SlaveConfigurationTests : EngineTest
     {
         /// <summary>A row of the PDO lists as their selection helper sees it (CfgPdoViewModelPdoVm, a ViewModelBase).</summary>
         private class PdoRow : TreeSelectionHelper.IItem
@@ -52,6 +55,35 @@ namespace EcView.Tests
             var moved = new[] { new PdoRow("#x1601", "AO 2"), new PdoRow("#x1600", "AO") };
             Assert.True(outputs.Update(shown, moved, shown[0]));
             Assert.Equal("AO", shown[0].Name);
+        }
+
+        [Fact]
+        public void OfflineEditsSendWhatTheTreeAndTheirTabsRefreshOn()
+        {
+            EcDevice device = NewMaster();
+            EcSlave aio = Append(device, AIO2);
+            EcSlave iom = Append(device, IOM);
+            EcGuiDevice gui = Gui(device);
+            var received = new List<NotificationCode>();
+            gui.GenericNotificationEvent += (code, data, msgs) => received.Add(code);
+
+            // CfgPdoViewModel.CallEditPdoDialog: a PDO edited (refreshes the PDO tab)
+            EcSlavePdo.Pdo pdo = aio.PdosData.InputPdos[0];
+            Assert.True(aio.PdosData.Write(pdo, new List<uint>(), pdo.PdoEntries.ToList(), false));
+            // InitCmdsViewModelCoeItem: an init command added (refreshes the init command tab)
+            Assert.True(aio.CoeData.AddInitCmd(new EcSlaveCoe.InitCmd { Index = 0x8000, SubIndex = 2, Data = new byte[] { 1, 0 } }));
+            // CfgMdpViewModel.ApplySlot: a module put into a slot (rebuilds the tree with its slot nodes, refreshes the MDP tab)
+            EcSlaveMdp.Slot slot = iom.MdpData.Slots.First(s => !s.IsModuleAssigned);
+            Assert.True(iom.MdpData.ApplySlot(slot, iom.MdpData.FindModuleEntry("EV-M-DO4")));
+            // the dependency update after an offline edit runs the plugins' error checks
+            gui.UpdateDependencies();
+            RunDispatcher(() => received.Contains(NotificationCode.UpdatedEniStructure));
+
+            Assert.Contains(NotificationCode.EPdoUpdated, received);
+            Assert.Contains(NotificationCode.ERefreshInitCmds, received);
+            Assert.Equal(new[] { NotificationCode.AddedSlave, NotificationCode.AddedMdpSlot, NotificationCode.CfgUpdateRequest },
+                received.SkipWhile(c => c != NotificationCode.AddedSlave).Take(3).ToArray());
+            Assert.Contains(NotificationCode.UpdatedEniStructure, received);
         }
     }
 }

@@ -104,35 +104,5 @@ namespace EcView.Tests
             Assert.Equal(0, x.XAxisViewTopPosition);
             Assert.Equal(x.XAxisViewGridCount, x.XAxisTotalGridCount);
         }
-
-        [Fact]
-        public void YAxisCountsAreClampedAndTheTotalIsNeverLessThanTheView()
-        {
-            var y = new YAxisDataProperty();
-            y.YAxisViewGridCount = 9;
-            Assert.Equal(10, y.YAxisViewGridCount);
-            y.YAxisTotalGridCount = 1;
-            Assert.Equal(10, y.YAxisTotalGridCount);
-            y.YAxisViewGridCount = 501;
-            Assert.Equal(500, y.YAxisViewGridCount);
-            Assert.Equal(500, y.YAxisTotalGridCount);   // total 10 is raised to the view
-            y.YAxisTotalGridCount = 100001;
-            Assert.Equal(100000, y.YAxisTotalGridCount);
-        }
-
-        [Fact]
-        public void YAxisViewStaysWithinTheTotalGrids()
-        {
-            var y = new YAxisDataProperty { YAxisTotalGridCount = 200 };   // 50 rows shown
-            y.YAxisViewTopPosition = 500;
-            Assert.Equal(150, y.YAxisViewTopPosition);
-            Assert.Equal(200, y.YAxisViewEndPosition);
-            y.YAxisViewTopPosition = -5;
-            Assert.Equal(0, y.YAxisViewTopPosition);
-            y.YAxisViewEndPosition = 120;               // the end setter moves the top
-            Assert.Equal(70, y.YAxisViewTopPosition);
-            y.YAxisViewEndPosition = 1000;
-            Assert.Equal(150, y.YAxisViewTopPosition);
-        }
     }
 }

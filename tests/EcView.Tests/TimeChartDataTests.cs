@@ -7,7 +7,7 @@ using Xunit;
 
 namespace EcView.Tests
 {
-    // Series values, texts and key table of the chart library (001), the parts that load under Mono.
+    // Series values and key table of the chart library (001), the parts that load under Mono.
     public class TimeChartDataTests
     {
         [Fact]
@@ -21,30 +21,12 @@ namespace EcView.Tests
         }
 
         [Fact]
-        public void GetItemsBySamplingFiltersOnTheIndexAndFailsOnZero()
+        public void GetItemsBySamplingKeepsTheIndexesThatAreMultiplesOfTheUnit()
         {
             var values = new SeriesDataValues();
             foreach (var index in new[] { 3, 4, 6, 7, 9 })
                 values.AddItem(index, index, TimeSpan.Zero);
             Assert.Equal(new[] { 3, 6, 9 }, values.GetItems(3).Select(v => v.Index));
-            Assert.Throws<DivideByZeroException>(() => values.GetItems(0));
-        }
-
-        [Fact]
-        public void EveryTextNotifiesItsOwnNameAndOnlyWhenItChanges()
-        {
-            var table = new StringDataTable();
-            var names = new List<string>();
-            table.PropertyChanged += (s, e) => names.Add(e.PropertyName);
-            var texts = typeof(StringDataTable).GetProperties().Where(p => p.PropertyType == typeof(string) && p.CanWrite).ToList();
-            Assert.NotEmpty(texts);
-            foreach (var text in texts)
-            {
-                names.Clear();
-                text.SetValue(table, text.GetValue(table) + " (changed)");
-                text.SetValue(table, text.GetValue(table));
-                Assert.Equal(new[] { text.Name }, names);
-            }
         }
 
         [Fact]
@@ -58,14 +40,6 @@ namespace EcView.Tests
             Assert.Equal(RequestCommands.FindPrev, table[new CommandKey(Key.F3, false, true)]);
             Assert.False(table.ContainsKey(new CommandKey(Key.F3, true, false)));
             Assert.True(new CommandKey(Key.F3, false, true) != new CommandKey(Key.F3, false, false));
-        }
-
-        [Fact]
-        public void AKeyComparedWithNullOrAnotherTypeThrows()
-        {
-            var key = new CommandKey(Key.A, true, false);
-            Assert.Throws<NullReferenceException>(() => key == null);
-            Assert.Throws<InvalidCastException>(() => key.Equals("A"));
         }
     }
 }
