@@ -124,6 +124,11 @@ namespace EcViewModel
                 HasNetSlaveDiagModeComm = false;
             }
 
+            if(TopMaster == null)
+            {
+                return;
+            }
+
             TopMaster.UpdateChildrenState();
 
             if(HasStateChangeDiagMode)
@@ -271,7 +276,7 @@ namespace EcViewModel
                 if(isErrorOccured == false)
                 {
                     List<MasterDiffDialogItem> mismatchItemList;
-                    if(TopMaster.MismatchAnalyzerByMewtocol(out mismatchItemList) == false)
+                    if(TopMaster == null || TopMaster.MismatchAnalyzerByMewtocol(out mismatchItemList) == false)
                     {
                         return false;
                     }

@@ -134,7 +134,10 @@ namespace EcViewModel
 
                 // hack to undo changed flag (develop only)
                 Boolean lastFlag = IoDevicesVm.ConfigurationChanged;
-                TopMaster.DispDeviceName = MasterName;
+                if (TopMaster != null)
+                {
+                    TopMaster.DispDeviceName = MasterName;
+                }
                 IoDevicesVm.ConfigurationChanged = lastFlag;
             }
             return false;

@@ -511,6 +511,11 @@ namespace EcViewModel
 				}
 				return result;
 			}
+			if ((cmd == EcCmd.EExportEni || cmd == EcCmd.EExportProcessVariables || cmd == EcCmd.EScanBus) && n_mainDialogVm.GetFirstDevice() == null)
+			{
+				// no master to export or scan: a failed command
+				return false;
+			}
 			if (cmd == EcCmd.EExportEni)
 			{
 				string niFile = (string) data[0]; // .ni
