@@ -1,6 +1,7 @@
-// Stand-in for the host program (stubs/EcHost): not the real host. The host's own files, in
-// <LocalApplicationData>/EcView (ECVIEW_DATA_DIR does not move them): the install date, written once at the first
-// start and never rewritten (the trial check of the program counts from it), and the list of recent files.
+// Stand-in for the host program (stubs/EcHost): not the real host. The host's own files: the installer's record
+// of the install date beside EcHost.exe (the build, the installer's stand-in, writes it once; the start only reads
+// it, and the trial check of the program counts from it), and the list of recent files in
+// <LocalApplicationData>/EcView (ECVIEW_DATA_DIR does not move it).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -19,10 +20,10 @@ namespace EcHost
         #endregion
 
         #region Public Properties
-        /// <summary>The file that holds the install date (yyyy-MM-dd).</summary>
+        /// <summary>The installer's record of the install date (yyyy-MM-dd), beside EcHost.exe.</summary>
         public static string InstallDateFile
         {
-            get { return Path.Combine(Folder, "EcHost.InstallDate.txt"); }
+            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EcHost.InstallDate.txt"); }
         }
 
         private static string RecentFilesFile
@@ -38,24 +39,16 @@ namespace EcHost
 
         #region Public Methods
         /// <summary>
-        /// The install date: today at the first start (then recorded), else the recorded date.
+        /// The install date as the installer recorded it.
         /// </summary>
-        /// <returns>false when the date can be neither read nor recorded.</returns>
+        /// <returns>false when the record is missing, unreadable or later than today.</returns>
         public static bool TryGetInstallDate(out DateTime installDate)
         {
-            installDate = DateTime.Today;
+            installDate = DateTime.MaxValue;
             try
             {
-                if (!File.Exists(InstallDateFile))
-                {
-                    Directory.CreateDirectory(Folder);
-                    using (StreamWriter writer = new StreamWriter(new FileStream(InstallDateFile, FileMode.CreateNew, FileAccess.Write)))
-                    {
-                        writer.Write(installDate.ToString(_DATE_FORMAT, CultureInfo.InvariantCulture));
-                    }
-                    return true;
-                }
-                return DateTime.TryParseExact(File.ReadAllText(InstallDateFile).Trim(), _DATE_FORMAT, CultureInfo.InvariantCulture, DateTimeStyles.None, out installDate);
+                return DateTime.TryParseExact(File.ReadAllText(InstallDateFile).Trim(), _DATE_FORMAT, CultureInfo.InvariantCulture, DateTimeStyles.None, out installDate)
+                    && installDate <= DateTime.Today;
             }
             catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
             {

@@ -24,7 +24,7 @@ namespace EcHost
     public static class Program
     {
         #region Constants
-        /// <summary>Exit code when the trial check refuses (or the install date cannot be had).</summary>
+        /// <summary>Exit code when the trial check refuses (or the installer's record of the install date is not valid).</summary>
         private const int _EXIT_TRIAL_REFUSED = 1;
 
         /// <summary>Cycle time of the simulated PLC's master in microseconds.</summary>
@@ -59,7 +59,7 @@ namespace EcHost
             DateTime installDate;
             if (!HostFiles.TryGetInstallDate(out installDate))
             {
-                MessageBox.Show("The install date can be neither read nor recorded: " + HostFiles.InstallDateFile,
+                MessageBox.Show("The installer's record of the install date is missing, unreadable or later than today: " + HostFiles.InstallDateFile,
                     EcDefaultSettings.ProductName, MessageBoxButton.OK, MessageBoxImage.Stop);
                 return _EXIT_TRIAL_REFUSED;
             }
