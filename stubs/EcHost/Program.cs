@@ -2,7 +2,7 @@
 // embeds it does it: engine start-up, the dialog service, the main view model with the host-given properties
 // and the device access of the simulated PLC (SimulatedPlc), the trial check on the recorded install date,
 // the command line in its two passes, the main window, and the exit code.
-// Command line: EcHost.exe [file.ecc | /CFG=file.ecc] [/DIAG] [/ENIBUILDER] [/ESI2C] [/ADMIN] [/?]
+// Command line: EcHost.exe [file.ecc | /CFG=file.ecc] [/DIAG] [/ECLYSER] [/ENIBUILDER] [/ESI2C] [/ADMIN] [/?]
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -44,6 +44,7 @@ namespace EcHost
             // Switches a host sets before the view model exists.
             ViewModelSettings.UseWelcomePage = true;
             ViewModelSettings.UseTopologyView = File.Exists(Path.Combine(EcDefaultFileIo.GetInstallDir(), "EcTopology.dll"));
+            ViewModelSettings.UseEcLyserMode = MainDialogViewModel.IsCmdLineParamSet(args, "ECLYSER");
 
             ServiceLocator.Register<IDialogService>(new DialogService(new WindowViewModelMappings()));
 

@@ -2432,6 +2432,10 @@ namespace EcViewModel.TreeVM
                 return EConfigureMasterError.ESuccess;
             }
 
+            // analyser mode: the master runs the local ENI file chosen on the device tab
+            if (ViewModelSettings.UseEcLyserMode)
+                return ConfigureMasterWithLocalEniFile() ? EConfigureMasterError.ESuccess : EConfigureMasterError.EFailed;
+
             var eniStream = new MemoryStream();
             if (!Device.Device.GenerateEni(eniStream, false))
                 return EConfigureMasterError.EGenEniFailed;
