@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Windows;
 
 using EcCore;
@@ -29,6 +30,9 @@ namespace EcHost
 
         /// <summary>Cycle time of the simulated PLC's master in microseconds.</summary>
         private const uint _MASTER_CYCLE_TIME_US = 1000;
+
+        /// <summary>The axis of the simulated PLC's motion program that is an encoder.</summary>
+        private const int _ENCODER_AXIS = 3;
         #endregion
 
         #region Public Methods
@@ -92,14 +96,16 @@ namespace EcHost
 
         #region Private Methods
         /// <summary>
-        /// The properties only a host sets: what the PLC tells about itself. The simulated PLC runs no motion
-        /// program (no axis in use), names its master, takes node addresses from the bus and has no revision
-        /// check of its own.
+        /// The properties only a host sets: what the PLC tells about itself. The simulated PLC's motion program
+        /// uses axes 1 to 3 (axis 3 an encoder), it names its master, takes node addresses from the bus and has
+        /// no revision check of its own.
         /// </summary>
         private static void SetHostProperties(MainDialogViewModel viewModel)
         {
-            viewModel.UsedAxisList = new List<int>();
-            viewModel.AxisIsEncorderList = new List<MainDialogViewModel.TAxisKindData>();
+            viewModel.UsedAxisList = new List<int> { 1, 2, 3 };
+            viewModel.AxisIsEncorderList = viewModel.UsedAxisList
+                .Select(a => new MainDialogViewModel.TAxisKindData { axisNo = (ushort)a, isEncorder = a == _ENCODER_AXIS })
+                .ToList();
             viewModel.IsEnablePIDSX_ENG = true;
             viewModel.IsSlaveForNodeAddressDiscriminationIsFollowSetting = false;
             viewModel.MasterName = "PLC (simulated master)";

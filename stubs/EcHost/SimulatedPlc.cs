@@ -6,7 +6,8 @@
 // expects (EcFuncs.cs lists them); writes take the download file the program names and read back.
 // Return codes: 0 done, 1 refused or failed (with a message), 3 no slave on the bus (scan). The progress
 // flags are not used: nothing here takes long. This part: the session with the PLC (online, diagnosis
-// mode, handshake), states (ESM), master information, the ENI and the host's .nad file.
+// mode, handshake), states (ESM), master information, the ENI and the host's .nad file (its content and the
+// host's checks: SimulatedPlc.Project.cs).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -45,6 +46,7 @@ namespace EcHost
         /// </summary>
         public void Attach(MainDialogViewModel viewModel)
         {
+            n_viewModel = viewModel;
             viewModel.DelegateGetSlaveAndCoeFile = GetSlaveAndCoeFile;
             viewModel.DelegateGetOnlySlave = GetOnlySlave;
             viewModel.DelegateMewComOnline = GoOnline;
@@ -116,7 +118,7 @@ namespace EcHost
         /// <summary>
         /// Before the diagnosis mode: the callers read the first answer as "no slave on the bus" and the
         /// second as "no axis" (the delegate type names them p_isAnyAxisBusy and p_isInOperationDiagsisMode).
-        /// The simulated PLC runs no axis, so none is busy.
+        /// The simulated PLC's axes never move, so none is busy.
         /// </summary>
         public int DiagnosisModePreCheck(out bool noSlave, out bool noAxis, out string errorMessage)
         {
@@ -323,22 +325,27 @@ namespace EcHost
 
         #region Network information file (.nad)
         /// <summary>
-        /// The host's network information of a project: the bus file it was made with
-        /// (&lt;EcHostNetwork BusFile="..."/&gt;).
+        /// The host takes the configuration: its checks (their messages shown), then the network information of
+        /// the project, written whatever the checks found: the bus file it was made with, each slave's axis
+        /// number and node-address discrimination, and the PIM file beside it. 1 when a check found an error.
         /// </summary>
         public int SaveNadFile(string path)
         {
             string errorMessage;
-            return Call(out errorMessage, () =>
+            bool taken = CheckConfiguration();
+            int result = Call(out errorMessage, () =>
             {
-                new XDocument(new XElement("EcHostNetwork", new XAttribute("BusFile", EcSimulatedMaster.BusFileName ?? String.Empty))).Save(path);
-                return null;
+                new XDocument(new XElement("EcHostNetwork", new XAttribute("BusFile", EcSimulatedMaster.BusFileName ?? String.Empty),
+                    SlaveElements())).Save(path);
+                return n_viewModel.SaveEcPimFile(PimFile(path)) ? null : "The PIM file could not be written: " + PimFile(path);
             });
+            return taken ? result : _RESULT_ERROR;
         }
 
         /// <summary>
         /// Reads the network information of a project (none is fine): while no bus file is set, the one
-        /// it names becomes the bus of the simulated master.
+        /// it names becomes the bus of the simulated master; the slaves get back their axis numbers and
+        /// node-address discrimination, and then their PIM from the PIM file beside it.
         /// </summary>
         public int LoadNadFile(string path)
         {
@@ -349,12 +356,14 @@ namespace EcHost
                 {
                     return null;
                 }
-                string busFile = (string)XDocument.Load(path).Root.Attribute("BusFile");
+                XElement root = XDocument.Load(path).Root;
+                string busFile = (string)root.Attribute("BusFile");
                 if (EcSimulatedMaster.BusFileName == null && !String.IsNullOrEmpty(busFile) && File.Exists(busFile))
                 {
                     Environment.SetEnvironmentVariable(EcSimulatedMaster.BUS_FILE_VARIABLE, busFile);
                 }
-                return null;
+                ReadSlaveElements(root);
+                return !File.Exists(PimFile(path)) || n_viewModel.LoadEcPimFile(PimFile(path)) ? null : "The PIM file could not be read: " + PimFile(path);
             });
         }
         #endregion
