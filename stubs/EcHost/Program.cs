@@ -2,10 +2,11 @@
 // embeds it does it: engine start-up, the dialog service, the main view model with the host-given properties
 // and the device access of the simulated PLC (SimulatedPlc), the trial check on the recorded install date,
 // the command line in its two passes, the main window, and the exit code.
-// Command line: EcHost.exe [file.ecc | /CFG=file.ecc] [/DIAG] [/ENIBUILDER] [/ESI2C] [/ADMIN] [/?]
+// Command line: EcHost.exe [file.ecc | /CFG=file.ecc] [/DIAG] [/ECLYSER] [/ENIBUILDER] [/ESI2C] [/ADMIN] [/?]
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Windows;
 
 using EcCore;
@@ -24,11 +25,14 @@ namespace EcHost
     public static class Program
     {
         #region Constants
-        /// <summary>Exit code when the trial check refuses (or the install date cannot be had).</summary>
+        /// <summary>Exit code when the trial check refuses (or the installer's record of the install date is not valid).</summary>
         private const int _EXIT_TRIAL_REFUSED = 1;
 
         /// <summary>Cycle time of the simulated PLC's master in microseconds.</summary>
         private const uint _MASTER_CYCLE_TIME_US = 1000;
+
+        /// <summary>The axis of the simulated PLC's motion program that is an encoder.</summary>
+        private const int _ENCODER_AXIS = 3;
         #endregion
 
         #region Public Methods
@@ -44,6 +48,7 @@ namespace EcHost
             // Switches a host sets before the view model exists.
             ViewModelSettings.UseWelcomePage = true;
             ViewModelSettings.UseTopologyView = File.Exists(Path.Combine(EcDefaultFileIo.GetInstallDir(), "EcTopology.dll"));
+            ViewModelSettings.UseEcLyserMode = MainDialogViewModel.IsCmdLineParamSet(args, "ECLYSER");
 
             ServiceLocator.Register<IDialogService>(new DialogService(new WindowViewModelMappings()));
 
@@ -59,7 +64,7 @@ namespace EcHost
             DateTime installDate;
             if (!HostFiles.TryGetInstallDate(out installDate))
             {
-                MessageBox.Show("The install date can be neither read nor recorded: " + HostFiles.InstallDateFile,
+                MessageBox.Show("The installer's record of the install date is missing, unreadable or later than today: " + HostFiles.InstallDateFile,
                     EcDefaultSettings.ProductName, MessageBoxButton.OK, MessageBoxImage.Stop);
                 return _EXIT_TRIAL_REFUSED;
             }
@@ -91,14 +96,16 @@ namespace EcHost
 
         #region Private Methods
         /// <summary>
-        /// The properties only a host sets: what the PLC tells about itself. The simulated PLC runs no motion
-        /// program (no axis in use), names its master, takes node addresses from the bus and has no revision
-        /// check of its own.
+        /// The properties only a host sets: what the PLC tells about itself. The simulated PLC's motion program
+        /// uses axes 1 to 3 (axis 3 an encoder), it names its master, takes node addresses from the bus and has
+        /// no revision check of its own.
         /// </summary>
         private static void SetHostProperties(MainDialogViewModel viewModel)
         {
-            viewModel.UsedAxisList = new List<int>();
-            viewModel.AxisIsEncorderList = new List<MainDialogViewModel.TAxisKindData>();
+            viewModel.UsedAxisList = new List<int> { 1, 2, 3 };
+            viewModel.AxisIsEncorderList = viewModel.UsedAxisList
+                .Select(a => new MainDialogViewModel.TAxisKindData { axisNo = (ushort)a, isEncorder = a == _ENCODER_AXIS })
+                .ToList();
             viewModel.IsEnablePIDSX_ENG = true;
             viewModel.IsSlaveForNodeAddressDiscriminationIsFollowSetting = false;
             viewModel.MasterName = "PLC (simulated master)";
