@@ -563,12 +563,9 @@ namespace EcCore
         public List<EcSlave> BuildSlaveList(uint count, EcEsiManager.Device device)
         {
             var result = new List<EcSlave>();
-            var used = Slaves.Select(s => s.Address).ToList();
             for (uint i = 0; i < count && device != null; i++)
             {
                 EcSlave slave = CreateSlave(device);
-                slave.Address = NextFreeAddress(used);
-                used.Add(slave.Address);
                 if (result.Count > 0 && !result[result.Count - 1].AppendSlave(slave))
                 {
                     EcSlave.AttachBehind(result[0], slave);
