@@ -94,6 +94,9 @@ namespace EcCore
             SetFeature(EFeature.Mdp, MdpData != null);
             SetFeature(EFeature.MdpSlots, MdpData != null);
             SetFeature(EFeature.EMailboxGateway, MdpData != null);
+            // slots that name the module idents they take: the slave identifies its modules per slot
+            SetFeature(EFeature.EDeviceIdentificationViaSlots, EcXmlHelper.All(EcXmlHelper.First(esiDevice, "Slots"), "Slot")
+                .Any(slot => EcXmlHelper.First(slot, "ModuleIdent") != null));
             SetFeature(EFeature.MdpMpaScan, MdpData != null && IsSupported(EFeature.CanOverEthercat));
             UpdateMdpPort();
             SlaveConfig.LoadEsi(esiDevice);

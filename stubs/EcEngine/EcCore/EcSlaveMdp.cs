@@ -82,7 +82,7 @@ namespace EcCore
 
             public EcSlaveMdp Parent { get; private set; }
 
-            /// <summary>Slot number, counting from 0.</summary>
+            /// <summary>Slot number, counting from 1.</summary>
             public uint Nr { get; private set; }
 
             /// <summary>Slot name, e.g. "001: Slot".</summary>
@@ -146,7 +146,7 @@ namespace EcCore
                     owner.ImageData = owner._ENTRIES[0].ImageData;
                 }
             }
-            uint nr = 0;
+            uint nr = 1;
             foreach (XElement slot in EcXmlHelper.All(slots, "Slot"))
             {
                 uint count = Math.Max(1u, EcXmlHelper.ParseUInt(EcXmlHelper.Attr(slot, "MaxInstances"), 1));
@@ -154,7 +154,7 @@ namespace EcCore
                 List<uint> allowed = EcXmlHelper.All(slot, "ModuleIdent").Select(m => EcXmlHelper.ParseUInt(m.Value)).ToList();
                 for (uint i = 0; i < count; i++, nr++)
                 {
-                    var s = new Slot(this, nr, string.Format("{0:D3}: {1}", nr + 1, name), slot)
+                    var s = new Slot(this, nr, string.Format("{0:D3}: {1}", nr, name), slot)
                     {
                         ImageData = EcXmlHelper.ParseHex(EcXmlHelper.Child(slot, "ImageData16x14")),
                     };
@@ -332,6 +332,11 @@ namespace EcCore
                 return;
             }
             slot.CustomName = string.IsNullOrEmpty(name) ? null : name;
+            if (_SLAVE.Device != null)
+            {
+                // the slot's tree node shows the name: the tree rebuilds its nodes on AddedSlave
+                _SLAVE.Device.SendGenericNotification(NotificationCode.AddedSlave);
+            }
             Changed(NotificationCode.CfgUpdateRequest, null);
         }
 
