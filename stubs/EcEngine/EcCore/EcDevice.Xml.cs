@@ -203,7 +203,6 @@ namespace EcCore
                 if (detached != null && detached.Contains(slave))
                 {
                     slave.n_detachedHcNode = true;
-                    slave.Parent = RootSlave;
                     _DETACHED.Add(slave);
                     continue;
                 }

@@ -757,7 +757,6 @@ namespace EcCore
                 if (slave.n_detachedHcNode)
                 {
                     copy.n_detachedHcNode = true;
-                    copy.Parent = dst.RootSlave;
                     dst.AddDetachedNode(copy);
                 }
                 else if (slave.Parent != null && slave.ParentPort != null)

@@ -366,7 +366,6 @@ namespace EcCore
             EcDevice device = Device;
             Extract(true);
             n_detachedHcNode = true;
-            Parent = device.RootSlave;
             device.AddDetachedNode(this);
             if (hotConnect && !GroupSettings.HcIdentificationValue.HasValue)
             {
