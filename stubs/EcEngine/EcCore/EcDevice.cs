@@ -22,8 +22,8 @@ namespace EcCore
             EOffline,
             ELocalBusCoupler,
             ERemoteConfiguration,
-            Config,
-            Remote,
+            Config = EOffline,
+            Remote = ERemoteConfiguration,
         }
 
         public enum SettingsDcMode
