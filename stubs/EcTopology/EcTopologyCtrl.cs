@@ -2,10 +2,12 @@
 // plug-in, which draws the bus with its ports, cables and states and prints it. This one shows the
 // devices below RootDevice as a plain tree (name, address, type, state in diagnosis), sets
 // SelectedDevice when a node is clicked and selects the node of a SelectedDevice set by the program.
-// It prints the tree as shown (File > Print), without preparing a printout first.
+// File > Print prints the devices below RootDevice as an indented list laid out for the printer's pages,
+// whether or not the control is shown, without preparing a printout first.
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
 
 using EcViewPlugin;
 
@@ -58,15 +60,26 @@ namespace EcTopology
         }
 
         /// <summary>
-        /// Prints the tree as shown on the printer the user picks.
+        /// Prints the devices below RootDevice, one line each and indented by depth, on the printer the user picks;
+        /// the lines flow over as many pages as they need.
         /// </summary>
         public override void PrintTopology(object prepared, string projectFile, string programVersion)
         {
             PrintDialog dialog = new PrintDialog();
-            if (dialog.ShowDialog() == true)
+            if (dialog.ShowDialog() != true)
             {
-                dialog.PrintVisual(_TREE, "Topology");
+                return;
             }
+            FlowDocument document = new FlowDocument
+            {
+                PageWidth = dialog.PrintableAreaWidth,
+                PageHeight = dialog.PrintableAreaHeight,
+                ColumnWidth = dialog.PrintableAreaWidth,
+                FontSize = 12,
+            };
+            document.Blocks.Add(new Paragraph(new Run(projectFile + "  " + programVersion)));
+            AddLines(document, RootDevice, 0);
+            dialog.PrintDocument(((IDocumentPaginatorSource)document).DocumentPaginator, "Topology");
         }
 
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
@@ -88,6 +101,15 @@ namespace EcTopology
                 item.Items.Add(CreateItem(child));
             }
             return item;
+        }
+
+        private static void AddLines(FlowDocument document, Device device, int depth)
+        {
+            document.Blocks.Add(new Paragraph(new Run(TextOf(device))) { Margin = new Thickness(depth * 20, 0, 0, 0) });
+            foreach (Device child in device.Children)
+            {
+                AddLines(document, child, depth + 1);
+            }
         }
 
         /// <summary>
