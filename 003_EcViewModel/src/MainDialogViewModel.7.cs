@@ -708,7 +708,7 @@ namespace EcViewModel
                 int lengthStr = name.IndexOf(" [") - indexStr;
 
                 int nodeInt = 0;
-                if (int.TryParse(name.Substring(indexStr, lengthStr), out nodeInt))
+                if (lengthStr > 0 && int.TryParse(name.Substring(indexStr, lengthStr), out nodeInt))
                 {
                     nodeList.Add(nodeInt);
                 }

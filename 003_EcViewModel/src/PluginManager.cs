@@ -130,7 +130,7 @@ namespace EcViewModel
 			{
 				foreach (EcSlaveVariables.Variable pv in slave.VariablesData.CfgVariables)
 				{
-					IEcCustomPropertyList cpl = EcCustomPropertyList.CreateVariablesHelper(slave.Device.CustomProperties, pv);
+					IEcCustomPropertyList cpl = EcCustomPropertyList.CreateVariablesHelper(slave.CustomProperties, pv);
 					list.Add(new EcViewEditCustomProperties(cpl, pv));
 				}
 			}

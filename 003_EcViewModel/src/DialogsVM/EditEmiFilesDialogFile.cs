@@ -268,6 +268,7 @@ namespace EcViewModel.DialogsVM
             emiDataOut.LocalSystemGrp["NetworkAdapter"].Fixed = file["LocalSystemGrp"]["LockNetworkAdapter"].ValueForFixedOrVisible;
 
             emiDataOut.RemoteSystemGrp.Visible = file["RemoteSystemGrp"]["ShowGroup"].ValueForFixedOrVisible;
+            emiDataOut.RemoteSystemGrp.Fixed = file["RemoteSystemGrp"]["LockGroup"].ValueForFixedOrVisible;
             emiDataOut.RemoteSystemGrp["IPAddress"].Value = file["RemoteSystemGrp"]["IPAddress"].Value;
             emiDataOut.RemoteSystemGrp["IPAddress"].Visible = file["RemoteSystemGrp"]["ShowIPAddress"].ValueForFixedOrVisible;
             emiDataOut.RemoteSystemGrp["IPAddress"].Fixed = file["RemoteSystemGrp"]["LockIPAddress"].ValueForFixedOrVisible;
