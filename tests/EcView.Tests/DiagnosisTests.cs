@@ -85,6 +85,10 @@ namespace EcView.Tests
             gui.ScheduleAction(false, paramList => done.Set(), true);
 
             Assert.True(done.WaitOne(3000));
+            // a master in remote configuration mode (DeviceViewModel.RemoteConnect) is polled at the remote period
+            EcDevice remote = NewMaster();
+            remote.SettingsData.Mode = EcDevice.MasterMode.ERemoteConfiguration;
+            Assert.Equal(EcDefaultSettings.MasterUnitRemoteWorkerSleepTimeMs, Gui(remote).n_WorkerSleepTimeMs);
         }
 
         [Fact]

@@ -75,14 +75,17 @@ namespace EcView.Tests
             // CfgMdpViewModel.ApplySlot: a module put into a slot (rebuilds the tree with its slot nodes, refreshes the MDP tab)
             EcSlaveMdp.Slot slot = iom.MdpData.Slots.First(s => !s.IsModuleAssigned);
             Assert.True(iom.MdpData.ApplySlot(slot, iom.MdpData.FindModuleEntry("EV-M-DO4")));
+            // MdpSlotViewModel.CustomModuleName: the module renamed (its slot node shows the name)
+            iom.MdpData.SetCustomModuleName(slot, "Valves");
             // the dependency update after an offline edit runs the plugins' error checks
             gui.UpdateDependencies();
             RunDispatcher(() => received.Contains(NotificationCode.UpdatedEniStructure));
 
             Assert.Contains(NotificationCode.EPdoUpdated, received);
             Assert.Contains(NotificationCode.ERefreshInitCmds, received);
-            Assert.Equal(new[] { NotificationCode.AddedSlave, NotificationCode.AddedMdpSlot, NotificationCode.CfgUpdateRequest },
-                received.SkipWhile(c => c != NotificationCode.AddedSlave).Take(3).ToArray());
+            Assert.Equal(new[] { NotificationCode.AddedSlave, NotificationCode.AddedMdpSlot, NotificationCode.CfgUpdateRequest,
+                    NotificationCode.AddedSlave, NotificationCode.CfgUpdateRequest },
+                received.SkipWhile(c => c != NotificationCode.AddedSlave).Take(5).ToArray());
             Assert.Contains(NotificationCode.UpdatedEniStructure, received);
         }
     }
