@@ -2,9 +2,10 @@
 // plug-in, which draws the bus with its ports, cables and states and prints it. This one shows the
 // devices below RootDevice as a plain tree (name, address, type, state in diagnosis), sets
 // SelectedDevice when a node is clicked and selects the node of a SelectedDevice set by the program.
-// File > Print prints the devices below RootDevice as an indented list laid out for the printer's pages,
-// whether or not the control is shown, without preparing a printout first.
+// It supports prepared printing: PreparePrinting lays out the device it is handed as plain lines (depth and
+// text), and File > Print prints those lines, indented by depth, over the printer's pages.
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -29,6 +30,7 @@ namespace EcTopology
             _TREE.SelectedItemChanged += TreeSelectedItemChanged;
             Content = _TREE;
             HasPrintSupport = true;
+            HasPreparePrintSupport = true;
         }
         #endregion
 
@@ -60,8 +62,19 @@ namespace EcTopology
         }
 
         /// <summary>
-        /// Prints the devices below RootDevice, one line each and indented by depth, on the printer the user picks;
-        /// the lines flow over as many pages as they need.
+        /// Lays out the device and those below it, one line each with its depth; plain data, so that it can
+        /// cross from the preparing thread.
+        /// </summary>
+        public override object PreparePrinting(Device device, string projectFile, string programVersion)
+        {
+            List<KeyValuePair<int, string>> lines = new List<KeyValuePair<int, string>>();
+            AddLines(lines, device, 0);
+            return lines;
+        }
+
+        /// <summary>
+        /// Prints the prepared lines, indented by depth, on the printer the user picks; the lines flow over as
+        /// many pages as they need.
         /// </summary>
         public override void PrintTopology(object prepared, string projectFile, string programVersion)
         {
@@ -78,7 +91,10 @@ namespace EcTopology
                 FontSize = 12,
             };
             document.Blocks.Add(new Paragraph(new Run(projectFile + "  " + programVersion)));
-            AddLines(document, RootDevice, 0);
+            foreach (KeyValuePair<int, string> line in (List<KeyValuePair<int, string>>)prepared)
+            {
+                document.Blocks.Add(new Paragraph(new Run(line.Value)) { Margin = new Thickness(line.Key * 20, 0, 0, 0) });
+            }
             dialog.PrintDocument(((IDocumentPaginatorSource)document).DocumentPaginator, "Topology");
         }
 
@@ -103,12 +119,12 @@ namespace EcTopology
             return item;
         }
 
-        private static void AddLines(FlowDocument document, Device device, int depth)
+        private static void AddLines(List<KeyValuePair<int, string>> lines, Device device, int depth)
         {
-            document.Blocks.Add(new Paragraph(new Run(TextOf(device))) { Margin = new Thickness(depth * 20, 0, 0, 0) });
+            lines.Add(new KeyValuePair<int, string>(depth, TextOf(device)));
             foreach (Device child in device.Children)
             {
-                AddLines(document, child, depth + 1);
+                AddLines(lines, child, depth + 1);
             }
         }
 
