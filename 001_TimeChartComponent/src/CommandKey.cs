@@ -37,10 +37,11 @@ namespace TimeChartComponent
         #region Method (public operator)
         /// <summary>
         /// Compares field by field rather than by reference, so two separately built descriptors
-        /// for Ctrl+S are equal. Both operands are dereferenced, so each must be an instance.
+        /// for Ctrl+S are equal. A null operand equals only another null.
         /// </summary>
         public static bool operator ==(CommandKey command1, CommandKey command2)
         {
+            if (ReferenceEquals(command1, null) || ReferenceEquals(command2, null)) return ReferenceEquals(command1, command2);
             return command1.InputKey == command2.InputKey
                     && command1.IsPressControl == command2.IsPressControl
                     && command1.IsPressShift == command2.IsPressShift;
@@ -51,6 +52,7 @@ namespace TimeChartComponent
         /// </summary>
         public static bool operator !=(CommandKey command1, CommandKey command2)
         {
+            if (ReferenceEquals(command1, null) || ReferenceEquals(command2, null)) return !ReferenceEquals(command1, command2);
             return command1.InputKey != command2.InputKey
                     || command1.IsPressControl != command2.IsPressControl
                     || command1.IsPressShift != command2.IsPressShift;
