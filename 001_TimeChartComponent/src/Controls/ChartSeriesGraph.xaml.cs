@@ -262,6 +262,7 @@ namespace TimeChartComponent.Controls
                 case "ScaleMinGrid":
                 case "DataType":
                 case "Visibled":
+                case "Enabled":
                     DrawGraph();
                     break;
                 case "Selected":
