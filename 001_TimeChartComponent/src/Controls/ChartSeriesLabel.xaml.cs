@@ -200,6 +200,7 @@ namespace TimeChartComponent.Controls
         case "Index":
         case "SeriesName":
           SetTitle();
+          SetSize();
           break;
         case "LabelMode":
           SetTitle();
