@@ -107,21 +107,21 @@ namespace TimeChartComponent.Controls
             ScaleTimeProperty time = ChartData.XAxis.SamplingTable[index];
 
             // Elapsed-time units use custom TimeSpan formats with escaped separators. The
-            // precision drops from four fractional digits down to whole hours. "%h" needs the %
-            // because a lone custom specifier is otherwise read as a standard format. Any other
+            // precision drops from four fractional digits down to whole hours. The hour part is
+            // the total hour count, so whole days are folded into it. Any other
             // unit labels the line with the sample's data index.
             switch (ChartData.XAxis.XAxisUnitType)
             {
                 case TimeChartData.XAxisUnitTypes.ElapsedTime_US:
-                    return time.Time.ToString(@"h\:mm\:ss\.ffff");
+                    return ((long)time.Time.TotalHours).ToString() + time.Time.ToString(@"\:mm\:ss\.ffff");
                 case TimeChartData.XAxisUnitTypes.ElapsedTime_MS:
-                    return time.Time.ToString(@"h\:mm\:ss\.fff");
+                    return ((long)time.Time.TotalHours).ToString() + time.Time.ToString(@"\:mm\:ss\.fff");
                 case TimeChartData.XAxisUnitTypes.ElapsedTime_S:
-                    return time.Time.ToString(@"h\:mm\:ss");
+                    return ((long)time.Time.TotalHours).ToString() + time.Time.ToString(@"\:mm\:ss");
                 case TimeChartData.XAxisUnitTypes.ElapsedTime_M:
-                    return time.Time.ToString(@"h\:mm");
+                    return ((long)time.Time.TotalHours).ToString() + time.Time.ToString(@"\:mm");
                 case TimeChartData.XAxisUnitTypes.ElapsedTime_H:
-                    return time.Time.ToString(@"%h");
+                    return ((long)time.Time.TotalHours).ToString();
                 default:
                     return time.Index.ToString();
             }
