@@ -129,9 +129,9 @@ namespace EcViewModel.DialogService
 			if (Logger.InternalError.AssertArgument(openFileDialog != null, "ShowOpenFileDialog: openFileDialog is null!"))
                 return false;
 
-            EcViewModel.DialogService.OpenFileDialog dialog = new EcViewModel.DialogService.OpenFileDialog(openFileDialog);
-			// True only for DialogResult.OK; Cancel and every other result map to false.
-			return dialog.ShowDialog(FindOwnerWindow(ownerViewModel)) == System.Windows.Forms.DialogResult.OK;
+            using (EcViewModel.DialogService.OpenFileDialog dialog = new EcViewModel.DialogService.OpenFileDialog(openFileDialog))
+				// True only for DialogResult.OK; Cancel and every other result map to false.
+				return dialog.ShowDialog(FindOwnerWindow(ownerViewModel)) == System.Windows.Forms.DialogResult.OK;
 		}
 
 		public bool ShowSaveFileDialog(object ownerViewModel, ISaveFileDialog saveFileDialog)
@@ -139,8 +139,8 @@ namespace EcViewModel.DialogService
 			if (Logger.InternalError.AssertArgument(saveFileDialog != null, "ShowSaveFileDialog: saveFileDialog is null!"))
                 return false;
 
-            EcViewModel.DialogService.SaveFileDialog dialog = new EcViewModel.DialogService.SaveFileDialog(saveFileDialog);
-			return dialog.ShowDialog(FindOwnerWindow(ownerViewModel)) == System.Windows.Forms.DialogResult.OK;
+            using (EcViewModel.DialogService.SaveFileDialog dialog = new EcViewModel.DialogService.SaveFileDialog(saveFileDialog))
+				return dialog.ShowDialog(FindOwnerWindow(ownerViewModel)) == System.Windows.Forms.DialogResult.OK;
 		}
 
 		public bool ShowFolderBrowserDialog(object ownerViewModel, IFolderBrowserDialog folderBrowserDialog)
@@ -152,8 +152,8 @@ namespace EcViewModel.DialogService
 			if (Logger.InternalError.AssertArgument(folderBrowserDialog != null, "ShowFolderBrowserDialog: folderBrowserDialog is null!"))
                 return false;
 
-            EcViewModel.DialogService.FolderBrowserDialog dialog = new EcViewModel.DialogService.FolderBrowserDialog(folderBrowserDialog);
-			return dialog.ShowDialog(FindOwnerWindow(ownerViewModel)) == System.Windows.Forms.DialogResult.OK;
+            using (EcViewModel.DialogService.FolderBrowserDialog dialog = new EcViewModel.DialogService.FolderBrowserDialog(folderBrowserDialog))
+				return dialog.ShowDialog(FindOwnerWindow(ownerViewModel)) == System.Windows.Forms.DialogResult.OK;
 		}
 
 		#region Dependency Property Methods
@@ -230,6 +230,7 @@ namespace EcViewModel.DialogService
 					dialog.Close();
 				};
 				viewModelBase.RequestClose += handler;
+				dialog.Closed += delegate { viewModelBase.RequestClose -= handler; };
 			}
 
 			return dialog.ShowDialog();
