@@ -404,8 +404,11 @@ namespace EcViewModel.DialogsVM
 
 					AddFileToList(EditEmiFilesDialogFile.Convert(emi));
 				}
-				catch
-				{/* ignored */}
+				catch (Exception ex)
+				{
+					DialogService.ServiceLocator.Resolve<IDialogService>().ShowMessageBox(_OWNER_VIEW_MODEL, ex.Message,
+						EcDefaultSettings.ProductName, MessageBoxButton.OK, MessageBoxImage.Error);
+				}
 			}
 		}
 
@@ -426,9 +429,10 @@ namespace EcViewModel.DialogsVM
 						EcEmi block = EditEmiFilesDialogFile.Convert(emi[0]);
 						block.Export(saveFileViewModel.FileName);
 					}
-					catch
+					catch (Exception ex)
 					{
-						/* ignored */
+						DialogService.ServiceLocator.Resolve<IDialogService>().ShowMessageBox(_OWNER_VIEW_MODEL, ex.Message,
+							EcDefaultSettings.ProductName, MessageBoxButton.OK, MessageBoxImage.Error);
 					}
 				}
 			}
