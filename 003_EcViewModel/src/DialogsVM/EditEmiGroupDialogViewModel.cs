@@ -223,8 +223,8 @@ namespace EcViewModel.DialogsVM
                 if (string.IsNullOrEmpty(Description))
                     return false;
 
-                if (Names != null)
-                    return Names.All(name => !Name.Equals(name));
+                if (Names != null && !Names.All(name => !Name.Equals(name)))
+                    return false;
 
                 if (Descriptions != null)
                     return Descriptions.All(desc => !Description.Equals(desc));
