@@ -533,7 +533,7 @@ namespace EcViewModel.DialogsVM
                         }
                         if (forPd)
                         {
-                            name = FormatName(elem.GetName()) + "_" + name;
+                            name = FormatName(elem.GetSlaveName()) + "_" + name;
                         }
                         string[] type = FormatDataType(elem.GetDatatype(), elem.GetBitSize()).Split(':');
                         bool isBit = false;
@@ -860,7 +860,7 @@ namespace EcViewModel.DialogsVM
                     }
                     if (name.Equals("LINT"))
                     {
-                        return "EC_T_UINT64";
+                        return "EC_T_INT64";
                     }
                     if (name.Equals("USINT"))
                     {
