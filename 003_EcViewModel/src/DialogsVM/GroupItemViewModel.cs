@@ -243,6 +243,7 @@ namespace EcViewModel.DialogsVM
                 return;
             }
             n_isChecked = newState;
+            OnPropertyChanged(@"IsChecked");
 
             var owner = Owner;
             var item = this;
