@@ -29,7 +29,7 @@ namespace EcViewModel.DialogsVM
                     return;
                 }
 
-                n_rootGroupSlave = n_groupSlaves.First();
+                n_rootGroupSlave = n_groupSlaves.FirstOrDefault();
                 if (null == n_rootGroupSlave)
                 {
                     return;
