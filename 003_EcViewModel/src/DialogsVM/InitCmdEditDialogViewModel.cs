@@ -20,7 +20,7 @@ namespace EcViewModel.DialogsVM
             if (InternalError.AssertArgument(parent != null, "InitCmdEditDialogViewModel: parent is null"))
                 return;
 
-            if (InternalError.AssertArgument(parent != null, "InitCmdEditDialogViewModel: coeObject is null"))
+            if (InternalError.AssertArgument(coeObject != null, "InitCmdEditDialogViewModel: coeObject is null"))
                 return;
 
             n_parent = parent;
@@ -561,8 +561,8 @@ namespace EcViewModel.DialogsVM
                                 }
                             }
                         }
-                        n_duringSelectItem = false;
                     }
+                    n_duringSelectItem = false;
                 }
             }
         }
