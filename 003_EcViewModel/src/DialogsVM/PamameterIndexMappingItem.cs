@@ -101,7 +101,7 @@ namespace EcViewModel.DialogsVM
             get { return m_mappingFlag; }
             set
             {
-                if (m_mappingFlag == value) { return; }
+                if (m_mappingFlag == value && value != EcFuncs.PIM_MappingFlag.Inherit) { return; }
                 m_mappingFlag = value;
 
                 switch (m_mappingFlag)
