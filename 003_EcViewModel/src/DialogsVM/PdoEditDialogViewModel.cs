@@ -562,7 +562,7 @@ namespace EcViewModel.DialogsVM
       this.Update();
 
       // update this
-      this.SelectedPdoEntry = locPdoEntryVm;
+      this.SelectedPdoEntry = this.PdoEntries.FirstOrDefault(e => e.PdoEntry == locPdoEntryVm.PdoEntry);
     }
 
     private void MoveDown()
@@ -582,7 +582,7 @@ namespace EcViewModel.DialogsVM
       this.Update();
 
       // update this
-      this.SelectedPdoEntry = locPdoEntryVm;
+      this.SelectedPdoEntry = this.PdoEntries.FirstOrDefault(e => e.PdoEntry == locPdoEntryVm.PdoEntry);
     }
     #endregion
 
