@@ -262,6 +262,7 @@ namespace EcViewModel.DialogsVM
             Swaptypes = tmp;
 
             n_selectedSwaptype = Swaptypes[(int)PdoEntry.SwapData < Swaptypes.Count ? (int)PdoEntry.SwapData : 0];
+            OnPropertyChanged("SelectedSwaptype");
         }
     }
 }
