@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Windows.Input;
 using EcBase;
 using EcResources;
+using EcResources.Logger;
 using EcViewModel.DialogService;
 
 namespace EcViewModel.DialogsVM
@@ -42,7 +43,7 @@ namespace EcViewModel.DialogsVM
 
     public void UpdateProgress()
     {
-      if (this.n_dialog.Value <= this.n_dialog.Maximum)
+      if (this.n_dialog.Value < this.n_dialog.Maximum)
       {
         this.n_dialog.Value++;
       }
@@ -181,6 +182,10 @@ namespace EcViewModel.DialogsVM
 
     private void WorkerCompleted(Object sender, RunWorkerCompletedEventArgs e)
     {
+      if (e.Error != null)
+      {
+        LogManager.GlobalLogger.LogException(e.Error, LogMsg.Internal, e.Error.Message);
+      }
       this.CloseSignal = true;
     }
 
