@@ -19,7 +19,7 @@ namespace EcViewModel.DialogsVM
 
     public static Boolean Show(Object ownerViewModel, String text, Action[] action, Boolean supportsCancellation = false)
     {
-      ProgressDialogViewModelHelper locProgressDialogVmHelper = new ProgressDialogViewModelHelper(text, action[0]);
+      ProgressDialogViewModelHelper locProgressDialogVmHelper = new ProgressDialogViewModelHelper(text, (Action)Delegate.Combine(action));
       return locProgressDialogVmHelper.Show(ownerViewModel, supportsCancellation);
     }
 
@@ -43,10 +43,14 @@ namespace EcViewModel.DialogsVM
       {
         locBgWorker.UpdateText(this._TEXT);
         EcBaseProgress.Current = new Progress(locBgWorker);
-
-        this._ACTION.Invoke();
-
-        EcBaseProgress.Current = null;
+        try
+        {
+          this._ACTION.Invoke();
+        }
+        finally
+        {
+          EcBaseProgress.Current = null;
+        }
       }
     }
 
