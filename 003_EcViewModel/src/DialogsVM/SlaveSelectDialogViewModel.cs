@@ -95,7 +95,7 @@ namespace EcViewModel.DialogsVM
 		{
 			private static bool IsSafetyGroup(EcEsiManager.Device deviceRow, EcEsiManager.DeviceGroup groupRow)
 			{
-				return deviceRow.Id == VENDOR_ID_BACKHOFF && groupRow.Id.Equals("Safety");
+				return deviceRow.VendorId == VENDOR_ID_BACKHOFF && groupRow.Id.Equals("Safety");
 			}
 
 			public SlaveSelectDialogVendor(EcEsiManagerEx esiManager, EcEsiManager.Vendor vendor, EcEsiManager.Device[] devices = null)
@@ -854,9 +854,9 @@ namespace EcViewModel.DialogsVM
 		    }
 			
 	        var selDevice = SelectedDevice;
-	        ReloadDevicesFromDataSet(selectedVendor);
-
 	        SelectedDevice = null;
+
+	        ReloadDevicesFromDataSet(selectedVendor);
 
 	        if (selDevice != null && reselect)
 	        {
