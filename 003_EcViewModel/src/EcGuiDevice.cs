@@ -266,7 +266,14 @@ namespace EcViewModel
 
             foreach (var ac in actions)
             {
-                ac.n_Action(ac.n_ParamList);
+                try
+                {
+                    ac.n_Action(ac.n_ParamList);
+                }
+                catch (Exception exc)
+                {
+                    Logger.LogException(exc, LogMsg.Internal, exc.Message);
+                }
             }
         }
         
