@@ -240,6 +240,8 @@ namespace EcViewModel.ItemVM
                     }
                     else
                     {
+                        if (this.CombinedOffset)
+                            this.OutputOffset = this.PinnedOutputOffset; // Keep the output process image offset
                         this.CombinedOffset = false;
                         this.Offset          = value; // Set the inpu process image offset 
                     }
@@ -276,7 +278,11 @@ namespace EcViewModel.ItemVM
                     }
                     else
                     {
+                        uint inputOffset     = this.PinnedInputOffset;
+                        bool wasCombined     = this.CombinedOffset;
                         this.CombinedOffset  = false;
+                        if (wasCombined)
+                            this.Offset      = inputOffset;     // Keep the input process image offset
                         this.OutputOffset    = value;           // Set the output process image offset
                     }
 
@@ -308,10 +314,15 @@ namespace EcViewModel.ItemVM
 
                 if (value == false)
                 {
+                    ushort? hcIdentificationValue = GroupSettings.HcIdentificationValue;
                     GroupSettings.HcIdentificationValue = null;
 
                     if (!Slave.GroupOpRemoveHcGroup(true))
+                    {
+                        GroupSettings.HcIdentificationValue = hcIdentificationValue;
+                        this.OnPropertyChanged(string.Empty);
                         return;
+                    }
 
                     Slave.GroupOpRemoveHcGroup(false);
                 }
@@ -498,6 +509,8 @@ namespace EcViewModel.ItemVM
 
                     slavesOfGroup.Add(slave);
                     groupMember = true;
+                    if (this.GroupSettings.GroupMemberCnt == (uint)slavesOfGroup.Count)
+                        break;
                     continue;
                 }
                 else
