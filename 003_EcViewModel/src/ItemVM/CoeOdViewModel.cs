@@ -219,6 +219,7 @@ namespace EcViewModel.ItemVM
             if (resultCode != 0)
             {
                 EcFuncs.writeErrorLog("【ERROR!!】DelegateEcDiagnosisModeGetEsmNotification!!(" + outErrorMessage + ")");
+                if (this._MAIN_VM.Worker != null) this._MAIN_VM.Worker.RunWorkerAsync();
                 return;
             }
 
@@ -406,6 +407,8 @@ namespace EcViewModel.ItemVM
                 if (_MAIN_VM.DelegateEcDiagnosisModeGetEsmNotification(out esm_op_status, out esm_operation, out AccessJudgeStatus, out slvniitState, out err) != 0)
                 {
                     EcFuncs.writeErrorLog("【ERROR!!】DelegateEcDiagnosisModeGetEsmNotification!!(" + err + ")");
+                    if (_MAIN_VM.Worker != null) _MAIN_VM.Worker.RunWorkerAsync();
+                    n_isRefreshPending = true;          // Try again later
                     return;
                 }
 
@@ -893,6 +896,11 @@ namespace EcViewModel.ItemVM
             var odObjectsOnline = ConvertObjectsOnline(_COE_OD_HELPER.OdObjectsOffline);
 
             _DEVICE.VerifyUpdateDependencies();
+
+            if (_SLAVE == null)
+            {
+                return ReadItemsDiag(this, _COE_OD_HELPER.OdObjectsOnline, indexOnly);
+            }
 
             if (odObjectsOnline == null || odObjectsOnline.Entries == null)
             {
@@ -1851,7 +1859,7 @@ namespace EcViewModel.ItemVM
                         OdObjectsOffline = _SLAVE.CoeData.OdEntries;
                     }
                 }
-                else if (_SLAVE.CoeData.OdEntries.Exists(i => i.Index == coeOdEntries[0].Index))
+                else if (coeOdEntries.Count > 0 && _SLAVE.CoeData.OdEntries.Exists(i => i.Index == coeOdEntries[0].Index))
                 {
                     var oldEntry = _SLAVE.CoeData.OdEntries.Where(x => x.Index == coeOdEntries[0].Index).FirstOrDefault();
                     int position = _SLAVE.CoeData.OdEntries.IndexOf(oldEntry);
