@@ -33,7 +33,7 @@ namespace EcViewModel.ItemVM
         /// <returns> returns the value of the coe entry as a formatted string </returns>
         public static string ConvertCoeOdEntryToString(CoeOdSubEntry coeEntry, InitCmdsViewModelCoeItem initCmd)
         {
-            if (initCmd != null && initCmd.ValueToWrite != null)
+            if (coeEntry != null && initCmd != null && initCmd.ValueToWrite != null)
                 return coeEntry.ValueToFormattedString(initCmd.ValueToWrite);
             if (coeEntry == null || coeEntry.Value == null)
                 return "-";
