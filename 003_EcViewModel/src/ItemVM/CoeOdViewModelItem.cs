@@ -73,7 +73,8 @@ namespace EcViewModel.ItemVM
 
             if (src.SubItems != null)
             {
-                dst.SubItems.Clear();
+                while (dst.SubItems.Count > src.SubItems.Count)
+                    dst.SubItems.RemoveAt(dst.SubItems.Count - 1);
                 for (int ii = 0; ii < src.SubItems.Count; ii++)
                 {
                     if (dst.SubItems.Count <= ii)
