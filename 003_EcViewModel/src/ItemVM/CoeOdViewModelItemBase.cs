@@ -246,6 +246,7 @@ namespace EcViewModel.ItemVM
                 {
                     Err = 0;
                     sErrText = string.Empty;
+                    System.Windows.Input.Mouse.OverrideCursor = null;
                     n_DeviceVm.ShowMasterError(3640, sErrText, Err);
                     return;
                 }
