@@ -670,7 +670,7 @@ namespace EcViewModel.ItemVM
                 this.Items = p_items;
             }
 
-            for (int i = 0; i < n_items.Count; i++)
+            for (int i = 0; i < n_items.Count && i < escRegisterData.Count; i++)
             {
                 var itemVm = n_items[i];
                 var oldItem = escRegisterData[i];
@@ -932,6 +932,10 @@ namespace EcViewModel.ItemVM
             if (EnumValues != null && n_valueToWrite is int)
             {
                 // Enumの場合
+                if ((int)n_valueToWrite < 0)
+                {
+                    return;
+                }
                 valueWrite = EnumValues[(int)n_valueToWrite].Value;
             }
             Parent.WriteItemValue(this.SubItem, valueWrite);
