@@ -373,6 +373,24 @@ namespace EcViewModel.ItemVM
                 else
                 {
                     this.n_errorData = slaveErr;
+                    OnPropertyChanged("ProcUnitErrCntr");
+                    OnPropertyChanged("PdiErrorCntr");
+                    OnPropertyChanged("InvalidFrameCntr0");
+                    OnPropertyChanged("InvalidFrameCntr1");
+                    OnPropertyChanged("InvalidFrameCntr2");
+                    OnPropertyChanged("InvalidFrameCntr3");
+                    OnPropertyChanged("LostLinkCntr0");
+                    OnPropertyChanged("LostLinkCntr1");
+                    OnPropertyChanged("LostLinkCntr2");
+                    OnPropertyChanged("LostLinkCntr3");
+                    OnPropertyChanged("FwdRxErrCntr0");
+                    OnPropertyChanged("FwdRxErrCntr1");
+                    OnPropertyChanged("FwdRxErrCntr2");
+                    OnPropertyChanged("FwdRxErrCntr3");
+                    OnPropertyChanged("RxErrCntr0");
+                    OnPropertyChanged("RxErrCntr1");
+                    OnPropertyChanged("RxErrCntr2");
+                    OnPropertyChanged("RxErrCntr3");
                 }
             }
         }
@@ -388,6 +406,10 @@ namespace EcViewModel.ItemVM
             if (_DEVICE_VM.MainDialogVm.IsActiveView(this))
             {
                 _DEVICE_VM.MainDialogVm.DelegateGetEcPortStatus((ushort)_SLAVE.Address, out rBuf, out commError, false);
+                if (!String.IsNullOrEmpty(commError))
+                {
+                    return true;
+                }
 
                 EcResources.EcFuncs.TPortStatusData portStatus;
                 EcResources.EcFuncs.convertToolCommPortStatusData(rBuf, out portStatus);
