@@ -484,6 +484,10 @@ namespace EcViewModel.ItemVM
             }
             if (this._DEVICE_VM.MainDialogVm.Worker == null)
             {
+                if ((bool)paramList[0])
+                {
+                    this._DEVICE_VM.Device.JobMon.Stop(this._JOB);
+                }
                 return;
             }
 
@@ -497,6 +501,10 @@ namespace EcViewModel.ItemVM
             if (this._DEVICE_VM.MainDialogVm.Worker != null)
             {
                 this._DEVICE_VM.MainDialogVm.Worker.RunWorkerAsync();
+            }
+            if ((bool)paramList[0])
+            {
+                this._DEVICE_VM.Device.JobMon.Stop(this._JOB);
             }
         }
 
@@ -799,7 +807,7 @@ namespace EcViewModel.ItemVM
                 items.Add(item);
             }
 
-            items = new ObservableCollection<DiagSlaveHistoryViewModelItem>(items.OrderByDescending<DiagSlaveHistoryViewModelItem, string>((DiagSlaveHistoryViewModelItem n) => n.MsgId));
+            items = new ObservableCollection<DiagSlaveHistoryViewModelItem>(items.OrderByDescending<DiagSlaveHistoryViewModelItem, int>((DiagSlaveHistoryViewModelItem n) => int.Parse(n.MsgId)));
 
             if (this.n_items == null || this.n_items.Count != items.Count)
             {
@@ -808,15 +816,15 @@ namespace EcViewModel.ItemVM
                 return true;
             }
 
-            foreach (DiagSlaveHistoryViewModelItem i in this.n_items)
+            for (int k = 0; k < items.Count; k++)
             {
-                foreach (DiagSlaveHistoryViewModelItem j in items)
+                DiagSlaveHistoryViewModelItem i = this.n_items[k];
+                DiagSlaveHistoryViewModelItem j = items[k];
+                if (!(i.Time.Equals(j.Time) && i.Acknowledged.Equals(j.Acknowledged)))
                 {
-                    if (!(i.Time.Equals(j.Time) && i.Acknowledged.Equals(j.Acknowledged)))
-                    {
-                        this.MessageCount = string.Format(LangMan[5927].Text, items.Count, diagnosisHistory.maximumMessages);
-                        this.Items = items;
-                    }
+                    this.MessageCount = string.Format(LangMan[5927].Text, items.Count, diagnosisHistory.maximumMessages);
+                    this.Items = items;
+                    break;
                 }
             }
 
