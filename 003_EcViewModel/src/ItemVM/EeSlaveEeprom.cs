@@ -788,12 +788,28 @@ namespace EcViewModel.ItemVM
                 {
                     DeviceVm.Device.JobMon.Start(_JOB);
                     
-                    DeviceVm.Device.ScheduleAction(false, ReadItemsInBackground, true);
+                    DeviceVm.Device.ScheduleAction(false, ReadItemsAndStopJob, true);
                 }
             }
         }
 
         #region ◆全体項目の更新＆取得
+
+        /// <summary>
+        /// Reads the items in the background, then stops the job
+        /// </summary>
+        /// <param name="paramList">parameter list</param>
+        private void ReadItemsAndStopJob(object[] paramList)
+        {
+            try
+            {
+                ReadItemsInBackground(paramList);
+            }
+            finally
+            {
+                DeviceVm.Device.JobMon.Stop(_JOB);
+            }
+        }
 
         /// <summary>
         /// バックグラウンドで項目を取得する
@@ -1105,7 +1121,7 @@ namespace EcViewModel.ItemVM
                 Items = p_items;
             }
 
-            for (int ii = 0; ii < n_items.Count; ii++) //表示形式の件数分繰り返し
+            for (int ii = 0; ii < n_items.Count && ii < Eepromdata.Count; ii++) //表示形式の件数分繰り返し
             {
                 DiagSlaveEepromViewModelItem viewEeprom = n_items[ii];
                 EcFuncs.TEEPROMData eepromValue = Eepromdata[ii];
