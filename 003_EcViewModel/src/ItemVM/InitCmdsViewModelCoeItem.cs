@@ -75,7 +75,8 @@ namespace EcViewModel.ItemVM
 
                     cmd.Data = copy.Data;
                     cmd.Comment = copy.Comment;
-                    cmd.Transition = copy.Transition;
+                    cmd.Transition.Clear();
+                    foreach (var transition in copy.Transition) cmd.Transition.Add(transition);
                     cmd.CompleteAccess = copy.CompleteAccess;
                 }
             }
