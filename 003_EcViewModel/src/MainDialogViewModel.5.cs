@@ -295,11 +295,12 @@ namespace EcViewModel
         {
             try
             {
-                using (Stream stream = File.Open(filename, FileMode.Create, FileAccess.Write))
+                using (MemoryStream stream = new MemoryStream())
                 {
                     TopMaster.UpdateChildren(false);
                     if (SaveConfiguration(stream, filename))
                     {
+                        File.WriteAllBytes(filename, stream.ToArray());
                         UpdateRecentFiles(filename);
                         PluginManager.OnSaveConfiguration();
                         if (isCreateNam)
