@@ -679,11 +679,11 @@ namespace EcViewModel
             bool res = false;
 
             TNameFileLayout.TMaster[] m = new TNameFileLayout.TMaster[this.IoDevicesVm.Children.Count];
+            List<TPIM_DATA> pimDatas = new List<TPIM_DATA>();
             for (int i = 0; i < m.Length; i++)
             {
                 DeviceViewModel dev = (DeviceViewModel)this.IoDevicesVm.Children[i];
 
-                List<TPIM_DATA> pimDatas = new List<TPIM_DATA>();
                 for (int j = 0; j < this.IoDevicesVm.Children[i].Children.Count; j++)
                 {
                     SlaveViewModel childSlave = (SlaveViewModel)this.IoDevicesVm.Children[i].Children[j];
@@ -749,10 +749,10 @@ namespace EcViewModel
                     }
                 }
 
-                // pimファイル出力
-                res = makeToolCommPimDataDownloadFile(p_dstFileFullPath, pimDatas);
-
             }
+
+            // pimファイル出力
+            res = makeToolCommPimDataDownloadFile(p_dstFileFullPath, pimDatas);
             return res;
         }
 
@@ -791,6 +791,10 @@ namespace EcViewModel
                                         //軸連結数分データ探索
                                         mappingData = pimDataList.FirstOrDefault(x =>
                                                                                             x.axisNo == (UInt16)(slave.AxisNo + loopConnectAxis));
+                                    }
+                                    if (mappingData.mappingDatas == null)
+                                    {
+                                        continue;
                                     }
                                     foreach (TPIM_MAPPING_DATA lawMappingData in mappingData.mappingDatas)
                                     {
