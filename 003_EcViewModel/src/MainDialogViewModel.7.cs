@@ -165,6 +165,11 @@ namespace EcViewModel
                                 query = p_PimData.FirstOrDefault(x => x.axisNo == (UInt16)(slave.AxisNo + loopConnectAxis));
                             }
 
+                            if (query.mappingDatas == null)
+                            {
+                                continue;
+                            }
+
                             // 複数軸スレーブのSearch結果を収める。
                             foreach (TPIM_MAPPING_DATA mappingData in query.mappingDatas)
                             {
@@ -763,16 +768,22 @@ namespace EcViewModel
         /// </summary>
         public void BackgroundWorkerStart()
         {
+            System.ComponentModel.BackgroundWorker oldWorker = m_worker;
+            //以前にワーカースレッドが動作している場合はそのワーカースレッドの終了を待つ
+            if (oldWorker != null)
+            {
+                oldWorker.CancelAsync();
+                while (oldWorker.IsBusy)
+                {
+                    Application.DoEvents();
+                }
+            }
+
             m_worker = new BackgroundWorker();
             m_worker.WorkerReportsProgress = true;
             m_worker.WorkerSupportsCancellation = true;
             m_worker.DoWork += new DoWorkEventHandler(m_worker_DoWork);
 
-            //以前にワーカースレッドが動作している場合はそのワーカースレッドの終了を待つ
-            while (m_worker.IsBusy)
-            {
-                Application.DoEvents();
-            }
             m_worker.RunWorkerAsync(this);
         }
         /// <summary>
@@ -780,11 +791,12 @@ namespace EcViewModel
         /// </summary>
         public void BackgroundWorkerEnd()
         {
-            if (m_worker != null)
+            System.ComponentModel.BackgroundWorker worker = m_worker;
+            if (worker != null)
             {
-                m_worker.Dispose(); 
-                m_worker.CancelAsync(); // ワーカーを停止します
-                while (m_worker.IsBusy)
+                worker.Dispose(); 
+                worker.CancelAsync(); // ワーカーを停止します
+                while (worker.IsBusy)
                 {
                     Application.DoEvents();
                 }
