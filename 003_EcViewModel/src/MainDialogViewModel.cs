@@ -551,6 +551,8 @@ namespace EcViewModel
         {
             base.OnDispose();
             PropertyChanged -= OnPropertyChanged;
+            _TIMER.Stop();
+            _TIMER.Tick -= UpdateOnTimer;
 
             IoDevicesVm.Children.Clear();
             _WORKSPACES.Clear();
