@@ -132,11 +132,15 @@ namespace EcViewModel
         /// </summary>
         public void Reset()
         {
+            SlaveNameLabel = string.Empty;
             SlaveName = string.Empty;
             SlaveDescription = string.Empty;
             SlaveVendor = string.Empty;
             SlaveDescriptionLabel = string.Empty;
             SlaveVendorLabel = string.Empty;
+            SlaveRevisionLabel = string.Empty;
+            SlaveRevision = string.Empty;
+            ShowSlaveRevision = false;
 
             OnPropertyChanged(string.Empty);
         }
