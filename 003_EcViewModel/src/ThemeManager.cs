@@ -37,7 +37,11 @@ namespace EcViewModel
                 throw new FileNotFoundException(fileName);
             }
 
-            var themeResources = (ResourceDictionary)XamlReader.Load(stream);
+            ResourceDictionary themeResources;
+            using (stream)
+            {
+                themeResources = (ResourceDictionary)XamlReader.Load(stream);
+            }
             Application.Current.Resources.MergedDictionaries.Add(themeResources);
         }
 
