@@ -1684,10 +1684,8 @@ namespace EcViewModel.TreeVM
                 bool IsSubDevice;
                 uint subDeviceProductCode;
                 uint subDeviceRevisionNo;
-                if (getSubDeviceInfoFromESIFile(tmpSlaveInfo.vendorId, tmpSlaveInfo.productCode, tmpSlaveInfo.revisionNumber, out IsAnyDeviceSet, out IsSubDevice, out subDeviceProductCode, out subDeviceRevisionNo))
-                {
-                    busSlaveInfo.Add(tmpSlaveInfo);
-                }
+                getSubDeviceInfoFromESIFile(tmpSlaveInfo.vendorId, tmpSlaveInfo.productCode, tmpSlaveInfo.revisionNumber, out IsAnyDeviceSet, out IsSubDevice, out subDeviceProductCode, out subDeviceRevisionNo);
+                busSlaveInfo.Add(tmpSlaveInfo);
             }
 
             
@@ -2411,7 +2409,7 @@ namespace EcViewModel.TreeVM
                 Disconnect();
 
             if (!result && !wasCanceled &&
-                CurrentMode == EcDevice.MasterMode.ELocalBusCoupler && busScanned)
+                CurrentMode == EcDevice.MasterMode.ELocalBusCoupler && !busScanned)
             {
                 ServiceLocator.Resolve<IDialogService>().ShowMessageBox(MainDialogVm,
                     LangMan[5607].Text, EcDefaultSettings.ProductName,
@@ -3250,6 +3248,7 @@ namespace EcViewModel.TreeVM
 
             if (!CheckErrorStates())
             {
+                Device.Device.Name = MainDialogVm.MasterName;
                 return;
             }
 
@@ -3384,9 +3383,18 @@ namespace EcViewModel.TreeVM
             if (!dialogService.ShowOpenFileDialog(MainDialogVm, openFileDialog))
                 return;
 
+            bool imported = false;
             ProgressDialogViewModelHelper
                 .Show(MainDialogVm, LangMan[5621].Text,
-                () => Device.Device.ImportEni(openFileDialog.FileName), false);
+                () => imported = Device.Device.ImportEni(openFileDialog.FileName), false);
+
+            if (!imported)
+            {
+                dialogService.ShowMessageBox(MainDialogVm, MainDialogVm.LastErrorMessage,
+                    EcDefaultSettings.ProductName, MessageBoxButton.OK,
+                    MessageBoxImage.Asterisk);
+                return;
+            }
 
             UpdateChildren();
 
@@ -3700,6 +3708,8 @@ namespace EcViewModel.TreeVM
 
             // Replace device in data model
             Device.Device.AppInstance.IoDevices.ReplaceDevice(Device.Device, newDevice);
+            OnRemoveFromDevice();
+            Device = newGuiDevice;
         }
 
         #endregion
@@ -3937,7 +3947,7 @@ namespace EcViewModel.TreeVM
                 if (wasCanceled)
                     return false;
                 else
-                    return true;
+                    return false;
             }
         }
 
