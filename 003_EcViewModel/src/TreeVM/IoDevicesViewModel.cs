@@ -172,7 +172,7 @@ namespace EcViewModel.TreeVM
 
                 LoadConfiguration(new MemoryStream(n_currentConfigInConfigMode.ToArray()), CurrentFilename, false);
 
-                for (int i = 0; i < IoDevices.Devices.Count; i++)
+                for (int i = 0; i < IoDevices.Devices.Count && i < bkList.Count; i++)
                     IoDevices.Devices[i].CopyGenericNotificationHandler(bkList[i]);
 
                 n_currentConfigInConfigMode = null;
