@@ -463,7 +463,7 @@ namespace EcViewModel.TreeVM
         {
             get
             {
-                return true;
+                return SlotVm != null && SlotVm.ModuleEntry != null;
             }
         }
 
@@ -494,7 +494,7 @@ namespace EcViewModel.TreeVM
         {
             get
             {
-                return true;
+                return SlotVm != null && SlotVm.ModuleEntry != null;
             }
         }
 
@@ -712,29 +712,34 @@ namespace EcViewModel.TreeVM
             public static void SetSlot(MainDialogViewModel mainDialogVm, MdpSlaveViewModel slaveVm, EcCore.EcSlaveMdp.Slot slot, EOperation op)
             {
                 System.Windows.Input.Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
-
-                // Allow only one Cut Slot flagged
-                ResetPendingCutSlot(slaveVm, GetMdpData());
-
-                // Create clipboard data
-                MdpData mdpData = new MdpData()
+                try
                 {
-                    Time = DateTime.Now,
-                    Device = slaveVm.Slave.Device.AppInstance.IoDevices.Devices.IndexOf(slaveVm.Slave.Device),
-                    Address = slaveVm.Slave.Address,
-                    Type = slaveVm.Slave.Type,
-                    SlotNr = slot.Nr,
-                    ModuleIdent = slot.ModuleEntry.EcModuleEntry.ModuleType.ModuleIdent,
-                    Operation = op,
-                    ConfigFile = mainDialogVm.IoDevicesVm.SaveConfigurationToMemoryStream().ToArray()
-                };
-                n_lastMdpData = mdpData;
-                using (StringWriter writer = new StringWriter())
-                {
-                    n_mdpDataSerializer.Serialize(writer, mdpData);
-                    Clipboard.SetData(_SLOT_DATA_FORMAT, writer.ToString());
+                    // Allow only one Cut Slot flagged
+                    ResetPendingCutSlot(slaveVm, GetMdpData());
+
+                    // Create clipboard data
+                    MdpData mdpData = new MdpData()
+                    {
+                        Time = DateTime.Now,
+                        Device = slaveVm.Slave.Device.AppInstance.IoDevices.Devices.IndexOf(slaveVm.Slave.Device),
+                        Address = slaveVm.Slave.Address,
+                        Type = slaveVm.Slave.Type,
+                        SlotNr = slot.Nr,
+                        ModuleIdent = slot.ModuleEntry.EcModuleEntry.ModuleType.ModuleIdent,
+                        Operation = op,
+                        ConfigFile = mainDialogVm.IoDevicesVm.SaveConfigurationToMemoryStream().ToArray()
+                    };
+                    n_lastMdpData = mdpData;
+                    using (StringWriter writer = new StringWriter())
+                    {
+                        n_mdpDataSerializer.Serialize(writer, mdpData);
+                        Clipboard.SetData(_SLOT_DATA_FORMAT, writer.ToString());
+                    }
                 }
-                System.Windows.Input.Mouse.OverrideCursor = null;
+                finally
+                {
+                    System.Windows.Input.Mouse.OverrideCursor = null;
+                }
             }
 
             private static void ResetPendingCutSlot(MdpSlaveViewModel slaveVm, MdpData data)
