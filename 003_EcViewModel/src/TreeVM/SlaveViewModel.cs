@@ -15,7 +15,7 @@ namespace EcViewModel.TreeVM
     /// <summary>
     /// Shows one EtherCAT slave in the TreeView. It holds the item view models of the slave's tab
     /// pages, the axis and parameter index mapping data of the slave and the slave edit commands
-    /// (SlaveViewModel.2.cs) with their clipboard (SlaveViewModel.3.cs).
+    /// (SlaveViewModel.Editing.cs) with their clipboard (SlaveViewModel.Clipboard.cs).
     /// </summary>
     /// <remarks>
     /// Every DeviceViewModel also owns one SlaveViewModel for the root slave (the master unit). It is

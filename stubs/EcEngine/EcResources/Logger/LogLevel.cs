@@ -1,6 +1,6 @@
 // Stand-in for the engine (EcResources.Logger): not the real engine.
 // Severity of a log entry. The four levels of the level menu and of plugin messages come first in that
-// order (Info 0, Warn 1, Error 2, Alarm 3: MainDialogViewModel.3.cs builds the menu from
+// order (Info 0, Warn 1, Error 2, Alarm 3: MainDialogViewModel.EditingAndMenus.cs builds the menu from
 // LOG_LEVEL_STR_START + 0..3, PluginManager casts the plugin's type 0..3); the upper-case names are
 // aliases of the same values.
 namespace EcResources.Logger
