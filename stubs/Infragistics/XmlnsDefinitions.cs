@@ -1,4 +1,4 @@
-// Stand-in for the third-party WPF control suite: the XAML namespace URIs that 002 uses, mapped onto the
+// Stand-in for the third-party WPF control suite: the XAML namespace URIs that EcView uses, mapped onto the
 // CLR namespaces of this stand-in.
 using System.Windows.Markup;
 

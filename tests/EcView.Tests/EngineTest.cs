@@ -18,7 +18,7 @@ namespace EcView.Tests
     /// <summary>
     /// Base of the tests that run the program's code with the engine stand-in: a fresh data folder
     /// (ECVIEW_DATA_DIR) and no bus (ECVIEW_BUS_FILE) per test, removed afterwards.
-    /// Under Mono only the parts of 003 without WPF types load (see README): the tree node of a master
+    /// Under Mono only the parts of EcViewModel without WPF types load (see README): the tree node of a master
     /// (DeviceViewModel) does not, the device it wraps (EcGuiDevice) and the tree built from it
     /// (SlaveTreeNode) do; the tests set up the configuration with the engine calls of the handlers they
     /// name and run the program's code that loads.
