@@ -411,7 +411,7 @@ namespace EcViewModel
 					string[] cmdData = remoteCmd.Split('=');
 					if (cmdData.Length == 2)
 					{
-						string[] data2 = cmdData[1].Split(':');
+						string[] remoteParts = cmdData[1].Split(':');
 						if (cmdData[0].Equals("REMOTE"))
 						{
 							DeviceViewModel devVm = n_mainDialogVm.SelectedDeviceTreeNode;
@@ -420,17 +420,17 @@ namespace EcViewModel
 							// "REMOTE=127.0.0.1:8888:1"
 							// "REMOTE=localhsot:8888:1"
 							// "REMOTE=DeploymentPC:8888:1"
-							if (data2.Length == 3)
+							if (remoteParts.Length == 3)
 							{
 								IPAddress ipAddress;
-								if (!IPAddress.TryParse(data2[0], out ipAddress))
+								if (!IPAddress.TryParse(remoteParts[0], out ipAddress))
 								{
 									// not an IP address, try DNS lookup	
 									ipAddress = null;
 									IPHostEntry hostEntry;
 									try
 									{
-										hostEntry = Dns.GetHostEntry(data2[0]);
+										hostEntry = Dns.GetHostEntry(remoteParts[0]);
 									}
 									catch (Exception)
 									{
@@ -452,8 +452,8 @@ namespace EcViewModel
 								if (ipAddress != null)
 								{
 									n_mainDialogVm.SelectedDeviceTreeNode.Device.Emi.RemoteSystemGrp["IPAddress"].Value = ipAddress.ToString();
-									n_mainDialogVm.SelectedDeviceTreeNode.Device.Emi.RemoteSystemGrp["Port"].Value = data2[1];
-									n_mainDialogVm.SelectedDeviceTreeNode.Device.Emi.RemoteSystemGrp["MasterInstance"].Value = data2[2];
+									n_mainDialogVm.SelectedDeviceTreeNode.Device.Emi.RemoteSystemGrp["Port"].Value = remoteParts[1];
+									n_mainDialogVm.SelectedDeviceTreeNode.Device.Emi.RemoteSystemGrp["MasterInstance"].Value = remoteParts[2];
 									devVm.CurrentMode = EcDevice.MasterMode.Config;
 									devVm.RemoteConnect();
 									result = true;
@@ -470,7 +470,7 @@ namespace EcViewModel
 							// 0 means: IP/Index not found!
 							int index = 0;
 							IPAddress ipAdr;
-							if (IPAddress.TryParse(data2[0], out ipAdr))
+							if (IPAddress.TryParse(remoteParts[0], out ipAdr))
 							{
 								for (int i = 0; i < devVm.NetworkAdapters.Count; i++)
 								{

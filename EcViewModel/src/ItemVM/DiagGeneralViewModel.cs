@@ -784,8 +784,8 @@ namespace EcViewModel.ItemVM
             var messageAll = String.Empty;
             UInt16 esmOpertaion = 0;
             UInt16[] esmOperationSlaveEachAddress;
-            uint num = 0;
-            uint num2 = 0;
+            uint sentFrames = 0;
+            uint receivedFrames = 0;
             var masterInfoAll = default(EcFuncs.TMasterInformationData);
             UInt16 inIdx = 0;
             UInt16 inSubIdx = 0;
@@ -795,7 +795,7 @@ namespace EcViewModel.ItemVM
             if (!this._MAIN_DIALOG_VM.IsActiveView(this))
                 return true;
 
-            this._MAIN_DIALOG_VM.DelegateEcDiagnosisModeGetEsmNotification(out esmOpertaion, out esmOperationSlaveEachAddress, out num, out num2, out messageAll);
+            this._MAIN_DIALOG_VM.DelegateEcDiagnosisModeGetEsmNotification(out esmOpertaion, out esmOperationSlaveEachAddress, out sentFrames, out receivedFrames, out messageAll);
             MainDialogViewModel.SlaveEsmNotification = esmOperationSlaveEachAddress;
             MainDialogViewModel.MasterEsmNotification = esmOpertaion;
             this.OnPropertyChanged("CurrentState");
@@ -842,10 +842,10 @@ namespace EcViewModel.ItemVM
             this.n_masterInfo.TopologyOk = masterInfoAll.bToporogyOk;
             this.n_masterInfo.LinkConnected = masterInfoAll.bLinkConnected;
             this.n_masterInfo.SlavesInMasterState = masterInfoAll.bSlavesInMasterState;
-            this.n_masterInfo.NumOfTxFrames = num;
-            uint num5 = (uint)Math.Abs((long)num - (long)num2);
-            if (num5 <= 3) num5 = 0;
-            this.n_masterInfo.NumOfLostFrames = num5;
+            this.n_masterInfo.NumOfTxFrames = sentFrames;
+            uint lostFrames = (uint)Math.Abs((long)sentFrames - (long)receivedFrames);
+            if (lostFrames <= 3) lostFrames = 0;
+            this.n_masterInfo.NumOfLostFrames = lostFrames;
 
 
             this.UpdateMasterInfo();
@@ -982,7 +982,7 @@ namespace EcViewModel.ItemVM
             this.OnPropertyChanged("RequestedState");
             var escData = String.Empty;
             var message = String.Empty;
-            int num;
+            int resultCode;
             if (this.IsMasterMode())
             {
                 if (this._MAIN_DIALOG_VM.Worker != null)
@@ -995,7 +995,7 @@ namespace EcViewModel.ItemVM
                 }
                 EcFuncs.MewCommMakeFileName(21, out escData);
                 EcFuncs.makeToolCommEsmDataDownloadFile(escData, this.GetStateConvertEcEtherCatState(newState));
-                num = this._MAIN_DIALOG_VM.DelegateWriteEcESM(0, Path.Combine(EcFuncs.TEMP_DIRECTORY_DOWNLOAD_PATH, escData), out message, true);
+                resultCode = this._MAIN_DIALOG_VM.DelegateWriteEcESM(0, Path.Combine(EcFuncs.TEMP_DIRECTORY_DOWNLOAD_PATH, escData), out message, true);
                 while (((this._MAIN_DIALOG_VM.Worker != null) && (this._MAIN_DIALOG_VM.Worker.IsBusy)))
                 {
                     System.Windows.Forms.Application.DoEvents();
@@ -1004,7 +1004,7 @@ namespace EcViewModel.ItemVM
                 {
                     this._MAIN_DIALOG_VM.Worker.RunWorkerAsync();
                 }
-                if (num != 0)
+                if (resultCode != 0)
                 {
                     MessageBox.Show(LangMan[1064].Text, MainDialogViewModel.EC_APPLICATION_TITLE, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     EcFuncs.writeErrorLog("【ERROR!!】DelegateWriteEcESM_Error!!(" + message + ")");
@@ -1031,7 +1031,7 @@ namespace EcViewModel.ItemVM
                 }
                 EcFuncs.MewCommMakeFileName(21, out escData);
                 EcFuncs.makeToolCommEsmDataDownloadFile(escData, this.GetStateConvertEcEtherCatState(newState));
-                num = this._MAIN_DIALOG_VM.DelegateWriteEcESM((UInt16)this._SLAVE.Address, Path.Combine(EcFuncs.TEMP_DIRECTORY_DOWNLOAD_PATH, escData), out message, true);
+                resultCode = this._MAIN_DIALOG_VM.DelegateWriteEcESM((UInt16)this._SLAVE.Address, Path.Combine(EcFuncs.TEMP_DIRECTORY_DOWNLOAD_PATH, escData), out message, true);
                 while (((this._MAIN_DIALOG_VM.Worker != null) && (this._MAIN_DIALOG_VM.Worker.IsBusy)))
                 {
                     System.Windows.Forms.Application.DoEvents();
@@ -1044,7 +1044,7 @@ namespace EcViewModel.ItemVM
                 {
                     this._MAIN_DIALOG_VM.Worker.RunWorkerAsync();
                 }
-                if (num != 0)
+                if (resultCode != 0)
                 {
                     MessageBox.Show(LangMan[1064].Text, MainDialogViewModel.EC_APPLICATION_TITLE, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                     EcFuncs.writeErrorLog("【ERROR!!】DelegateWriteEcESM_Error!!(" + message + ")");

@@ -345,56 +345,56 @@ namespace EcViewModel.ItemVM
                 _TObjects.bitLength = (ushort)16;
                 _TObjects.nameSize = 0;
                 _TObjects.name = string.Empty;
-                int value2 = this.Flags;
+                int flags = this.Flags;
                 switch (task)
                 {
                     case EcSlaveDiagHistory.ETask.ShowEmergencyMessages:
                         if (!value)
                         {
-                            value2 &= ~1;
+                            flags &= ~1;
                         }
                         else
                         {
-                            value2 |= 1;
+                            flags |= 1;
                         }
 
                         break;
                     case EcSlaveDiagHistory.ETask.ShowInfoMessages:
                         if (value)
                         {
-                            value2 &= ~2;
+                            flags &= ~2;
                         }
                         else
                         {
-                            value2 |= 2;
+                            flags |= 2;
                         }
 
                         break;
                     case EcSlaveDiagHistory.ETask.ShowWarningMessages:
                         if (value)
                         {
-                            value2 &= ~4;
+                            flags &= ~4;
                         }
                         else
                         {
-                            value2 |= 4;
+                            flags |= 4;
                         }
 
                         break;
                     case EcSlaveDiagHistory.ETask.ShowErrorMessages:
                         if (value)
                         {
-                            value2 &= ~8;
+                            flags &= ~8;
                         }
                         else
                         {
-                            value2 |= 8;
+                            flags |= 8;
                         }
 
                         break;
                 }
 
-                _TObjects.settingValue = (ushort)value2;
+                _TObjects.settingValue = (ushort)flags;
                 _TObjects.stringValue = string.Empty;
                 _TObjects.rawValue = null;
                 _CoebData.Add(_TObjects);
