@@ -46,7 +46,7 @@ namespace EcViewModel.DialogsVM
                 if (n_tgtAxisNo == result) { return; }
                 n_tgtAxisNo = result;
                 OnPropertyChanged("TgtAxisNo");
-                TgtAxisOffset = (ushort)(result - (ushort)SlaveVM.AxisNo);
+                TgtAxisOffset = (ushort)(result - SlaveVM.AxisNo);
             }
         }
 

@@ -3944,10 +3944,7 @@ namespace EcViewModel.TreeVM
             }
             else
             {
-                if (wasCanceled)
-                    return false;
-                else
-                    return false;
+                return false;
             }
         }
 
