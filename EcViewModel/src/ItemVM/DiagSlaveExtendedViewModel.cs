@@ -373,24 +373,7 @@ namespace EcViewModel.ItemVM
                 else
                 {
                     this.n_errorData = slaveErr;
-                    OnPropertyChanged("ProcUnitErrCntr");
-                    OnPropertyChanged("PdiErrorCntr");
-                    OnPropertyChanged("InvalidFrameCntr0");
-                    OnPropertyChanged("InvalidFrameCntr1");
-                    OnPropertyChanged("InvalidFrameCntr2");
-                    OnPropertyChanged("InvalidFrameCntr3");
-                    OnPropertyChanged("LostLinkCntr0");
-                    OnPropertyChanged("LostLinkCntr1");
-                    OnPropertyChanged("LostLinkCntr2");
-                    OnPropertyChanged("LostLinkCntr3");
-                    OnPropertyChanged("FwdRxErrCntr0");
-                    OnPropertyChanged("FwdRxErrCntr1");
-                    OnPropertyChanged("FwdRxErrCntr2");
-                    OnPropertyChanged("FwdRxErrCntr3");
-                    OnPropertyChanged("RxErrCntr0");
-                    OnPropertyChanged("RxErrCntr1");
-                    OnPropertyChanged("RxErrCntr2");
-                    OnPropertyChanged("RxErrCntr3");
+                    OnPropertyChanged(string.Empty);
                 }
             }
         }
