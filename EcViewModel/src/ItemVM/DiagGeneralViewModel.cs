@@ -1098,6 +1098,9 @@ namespace EcViewModel.ItemVM
                 case EcEtherCatState.EEcEtherCatStateOperational:
                     esmOperation = EcFuncs.EsmOperation.cESM_OPERATION;
                     break;
+                case EcEtherCatState.EEcEtherCatStateBootstrap:
+                    esmOperation = EcFuncs.EsmOperation.O_BOOT;
+                    break;
             }
             return esmOperation;
         }

@@ -50,6 +50,7 @@ namespace EcResources
             O_NONE = 0,
             O_INIT = 1,
             O_PREOP = 2,
+            O_BOOT = 3,
             O_SAFEOP = 4,
             O_OP = 8,
             cESM_INIT = O_INIT,
